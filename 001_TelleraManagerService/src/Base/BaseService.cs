@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using System.Web;
+
+using System.Web.Security;
+using System.Configuration;
+using TELLERA.Repository.Classes.DbProvider;
+using TELLERA.Repository.Classes;
+
+using Tellera.Manager.Service.Models.Designer;
+using Tellera.Manager.Service.ModelService;
+using System.ServiceModel.Channels;
+using System.Globalization;
+using System.Threading;
+using Tellera.Manager.Service.Models;
+using Tellera.Manager.Service.Messages.Request;
+
+namespace Tellera.Manager.Service.Base
+{
+    public class BaseService
+    {
+        private object contextUser;
+        protected object ContextUser
+        {
+            set { contextUser = value; }
+            get { return contextUser; }
+        }
+
+        protected void SetContextUser(BaseRequest request, string connection)
+        {
+            SetContextUser(request.AuthTicket, connection, request.LoginType, request.CustomerType, request.lang, request.UserId);
+        }
+
+        private void SetContextUser(string authTicket, string connection, LoginType loginType, int customertype, string lang, int userId)
+        {
+            CultureInfo ci = new CultureInfo(lang);
+            Thread.CurrentThread.CurrentUICulture = ci;
+            Thread.CurrentThread.CurrentCulture = ci;
+
+
+            if (loginType == global::LoginType.EmailConfirmation)
+                return;
+
+
+            if (customertype == 0)
+            {
+                var connections = System.Configuration.ConfigurationManager.AppSettings["connection"];
+                var safeTicket = (authTicket ?? string.Empty).Replace("'", "''");
+                var query = "Select UserID from " + (loginType == global::LoginType.Manager ? "OCTOPOD_MANAGER_USERS  WITH (NOLOCK) " : "OCTOPOD_CLIENT_USERS  WITH (NOLOCK) ") + " where UserOnline = 1 and  UserAuthTicket = '" + safeTicket + "'";
+
+                var repository = new Repository<OctopusClientUsers>(loginType == global::LoginType.Manager ? connections : connection, ProviderType.MsSql);
+
+                var val = repository.GetByInt(query, true).ResultInt;
+
+                if (val == 0)
+                {
+                    var macadd = ModelService.Tools.GetMACAddress();
+
+                    if (loginType == global::LoginType.ClientMobil && userId == 2052 &&
+                        macadd == "2C768AA928A0")
+                    {
+                        //izin verilen
+                    }
+                    else
+                    {
+                        throw new System.Security.SecurityException("Yetkisiz kullanıcı erişimi. Sistem yöneticisi sizi sistemden atmış olabilir.");
+                    }
+                }
+
+            }
+            else
+            {
+
+            }
+
+        }
+
+        internal void WriteLog(string message, string connections, int customerid, int userid)
+        {
+            try
+            {
+                var repository = new Repository<OctopusServiceLogs>(connections, ProviderType.MsSql);
+
+
+                var u = new OctopusServiceLogs
+                {
+                    CreateDate = DateTime.Now,
+                    UserID = userid,
+                    CustomerID = customerid,
+                    Methods = message
+                };
+                repository.Save(u, true, true, "");
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

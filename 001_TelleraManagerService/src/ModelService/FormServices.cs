@@ -1,0 +1,417 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Mail;
+using System.Web;
+using System.Web.UI.WebControls;
+using Tellera.Manager.Service.Models.Designer;
+
+namespace Tellera.Manager.Service.ModelService
+{
+    public class FormServices
+    {
+        public static bool SendEmail(OctopusWorkFlow firstflow,OctopusProject project, string formname, int masterid, string entdb, string connection, int userid)
+        {
+            try
+            {
+                var sendusers = "";
+                var flowcon = new OctopusWorkFlowConnection();
+                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.Target.Equals(firstflow.FieldName));
+                var firstflowdata = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldName.Equals(flowcon.Source));
+
+
+                if (firstflowdata.FieldType == "a13")
+                {
+                    var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                    var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                    var qtable = GetFlowQueryTable(dataTable, masterDataTable, firstflowdata, entdb, connection, userid);
+                    foreach (DataRow dr in qtable.Rows)
+                    {
+                        var curruser = Tools.GetUserID(Convert.ToInt32(dr[0].ToString()), connection);
+                        if (curruser.UserID > 0)
+                        {
+                            if (!sendusers.Contains(curruser.UserEmail))
+                                sendusers = sendusers + curruser.UserEmail + ";";
+                        }
+                    }
+                }
+                else if (!string.IsNullOrEmpty(firstflow.FieldVarible))
+                {
+                    var currentflow = project.Detail.WorkFlow
+                            .FirstOrDefault(p => p.FieldName.Equals(firstflow.FieldVarible));
+
+                    if (!currentflow.FieldQuery.ToUpper().Contains("SELECT"))
+                        sendusers = currentflow.FieldQuery;
+                    else
+                    {
+                        var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                        var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                        var queryTable = GetFlowQueryTable(dataTable, masterDataTable, currentflow, entdb, connection, userid);
+
+                        foreach (DataRow dr in queryTable.Rows)
+                            sendusers = sendusers + dr[0] + ";";
+                    }
+                }
+                else
+                {
+                    string[] users = firstflow.FieldUsers.Split(',');
+                    foreach (var user in users)
+                    {
+                        var curruser = Tools.GetUserID(Convert.ToInt32(user.Trim()), connection);
+                        if (curruser.UserID > 0)
+                        {
+                            if (!sendusers.Contains(curruser.UserEmail))
+                                sendusers = sendusers + curruser.UserEmail + ";";
+                        }
+                    }
+
+                }
+                var mailBody = HttpUtility.HtmlDecode(firstflow.FieldEmail);
+                if (mailBody.Contains("$P"))
+                {
+                    var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                    var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+
+                    var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
+                    foreach (var itm in itemlist)
+                    {
+                        var curritem = itm;
+                        var queryTable = GetFlowQueryTable(dataTable, masterDataTable, curritem, entdb, connection, userid);
+                        if (queryTable.Rows.Count > 0)
+                        {
+                            foreach (DataColumn dc in queryTable.Columns)
+                            {
+                                mailBody = mailBody.Replace("$P" + dc.ColumnName + "$", queryTable.Rows[0][dc.ColumnName].ToString());
+                                mailBody = mailBody.Replace("$P" + dc.ColumnName, queryTable.Rows[0][dc.ColumnName].ToString());
+                            }
+                        }
+                    }
+
+
+                    foreach (DataColumn dc in dataTable.Columns)
+                    {
+                        mailBody = mailBody.Replace("$P" + dc.ColumnName + "$", dataTable.Rows[0][dc.ColumnName].ToString());
+                        mailBody = mailBody.Replace("$P" + dc.ColumnName, dataTable.Rows[0][dc.ColumnName].ToString());
+                    }
+
+                    if (masterDataTable.Rows.Count > 0)
+                    {
+                        foreach (DataColumn dc in masterDataTable.Columns)
+                        {
+                            mailBody = mailBody.Replace("$P" + dc.ColumnName + "$", masterDataTable.Rows[0][dc.ColumnName].ToString());
+                            mailBody = mailBody.Replace("$P" + dc.ColumnName, masterDataTable.Rows[0][dc.ColumnName].ToString());
+                        }
+                    }
+
+                    if (mailBody.Contains("return"))
+                        mailBody = Tools.GetIfStateValue(mailBody, userid, connection);
+                }
+
+                var mailSubject = firstflow.FieldQuery2;
+                
+                if (!String.IsNullOrEmpty(mailSubject))
+                {
+                    if (mailSubject.Contains("$P"))
+                    {
+                        var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
+                        var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
+
+                        var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
+                        foreach (var itm in itemlist)
+                        {
+                            var curritem = itm;
+                            var queryTable = GetFlowQueryTable(dataTable, masterDataTable, curritem, entdb,connection, userid);
+                            if (queryTable.Rows.Count > 0)
+                            {
+                                foreach (DataColumn dc in queryTable.Columns)
+                                {
+                                    mailSubject = mailSubject.Replace("$P" + dc.ColumnName + "$", queryTable.Rows[0][dc.ColumnName].ToString());
+                                    mailSubject = mailSubject.Replace("$P" + dc.ColumnName, queryTable.Rows[0][dc.ColumnName].ToString());
+                                }
+                            }
+                        }
+
+                        foreach (DataColumn dc in dataTable.Columns)
+                        {
+                            mailSubject = mailSubject.Replace("$P" + dc.ColumnName + "$", dataTable.Rows[0][dc.ColumnName].ToString());
+                            mailSubject = mailSubject.Replace("$P" + dc.ColumnName, dataTable.Rows[0][dc.ColumnName].ToString());
+                        }
+
+                        if (masterDataTable.Rows.Count > 0)
+                        {
+                            foreach (DataColumn dc in masterDataTable.Columns)
+                            {
+                                mailSubject = mailSubject.Replace("$P" + dc.ColumnName + "$", masterDataTable.Rows[0][dc.ColumnName].ToString());
+                                mailSubject = mailSubject.Replace("$P" + dc.ColumnName, masterDataTable.Rows[0][dc.ColumnName].ToString());
+                            }
+                        }
+
+                        if (mailSubject.Contains("return"))
+                            mailSubject = Tools.GetIfStateValue(mailSubject, userid, connection);
+                    }
+                }
+                else
+                    mailSubject = "Octopod";
+
+                if (sendusers!="")
+                {
+                    var detailCount = "";
+                    var master = new DataTable("new");
+                    var detail = new DataTable("new detail");
+                    if (!string.IsNullOrEmpty(firstflow.FieldQuery) && firstflow.FieldVisible)
+                    {
+                        if (firstflow.FieldQuery.ToUpper().Contains("SELECT"))
+                        {
+                            var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
+                            detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
+                            var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1);
+                            var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid).ResultTable;
+                            detailCount = dt.Rows[0][0].ToString();
+                        }
+                        else
+                            detailCount = firstflow.FieldQuery;
+                    }
+
+                    #region Ek Dosya Ekle
+
+                    var attachments = new List<Attachment>();
+                    if (!string.IsNullOrEmpty(firstflow.FieldQuery3))
+                    {
+                        var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 3);
+
+                        var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid, 1)
+                            .ResultTable;
+
+                        for (var i = 0; i < dt.Rows.Count; i++)
+                        {
+                            var dr = dt.Rows[i];
+                            var bytefile = (Byte[]) dr[1];
+
+                            var attch = new Attachment(new MemoryStream(bytefile), dr[0].ToString());
+
+                            attachments.Add(attch);
+                        }
+                    }
+
+                    #endregion
+
+                    MailService.MailGonderYeni(mailSubject, mailBody, sendusers, project, formname,
+                        Convert.ToInt32(masterid), firstflow.FieldVisible, detailCount,firstflow.FieldTypeOption, entdb, connection, userid, false, 0, "", attachments);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Tools.LogYaz(ex.Message,connection,userid);
+                return false;
+            }
+        }
+
+        public static string GetFlowTableValue(OctopusProject project,DataTable master, DataTable detail,
+            OctopusWorkFlowDetail item, OctopusItems formitem, string entdb, string connection, int userid)
+        {
+            try
+            {
+                var itemvalue = item.ItemValue;
+                if (item.ItemValueType == "Form")
+                {
+                    var mindex = master.Columns.IndexOf(itemvalue);
+                    if (mindex == -1)
+                    {
+                        mindex = master.Columns.IndexOf(formitem.FieldUserName);
+                        if (mindex != -1)
+                        {
+                            return master.Rows[0][formitem.FieldUserName].ToString();
+                        }
+                    }
+                    if (mindex != -1)
+                    {
+                        return master.Rows[0][itemvalue].ToString();
+                    }
+                    double result = 0;
+                    var dindex = detail.Columns.IndexOf(itemvalue);
+                    if (dindex == -1)
+                    {
+                        dindex = detail.Columns.IndexOf(formitem.FieldUserName);
+                        itemvalue = formitem.FieldUserName;
+                    }
+                    if (dindex != -1)
+                    {
+                        var dc = detail.Columns[dindex];
+                        for (var i = 0; i < detail.Rows.Count; i++)
+                        {
+                            if (dc.DataType == typeof(double))
+                                result = result + Convert.ToDouble(detail.Rows[i][itemvalue]);
+                            else if (dc.DataType == typeof(int))
+                                result = result + Convert.ToInt32(detail.Rows[i][itemvalue]);
+                            else
+                                return detail.Rows[i][itemvalue].ToString();
+                        }
+
+                        return result.ToString();
+                    }
+                }
+                else
+                {
+                    var qitem = project.Detail.WorkFlow
+                            .FirstOrDefault(p => p.FieldName.Equals(item.ItemValueType));
+
+                    var queryText = qitem.FieldQuery;
+                   
+                    if (queryText.Contains("$P"))
+                    {
+                        foreach (DataColumn dc in master.Columns)
+                        {
+                            queryText = queryText.Replace("$P" + dc.ColumnName+"$", master.Rows[0][dc.ColumnName].ToString());
+                            queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
+                        }
+
+                        if (detail.Rows.Count > 0)
+                        {
+                            foreach (DataColumn dc in detail.Columns)
+                            {
+                                queryText = queryText.Replace("$P" + dc.ColumnName + "$", detail.Rows[0][dc.ColumnName].ToString());
+                                queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
+                            }
+                        }
+                    }
+
+                    if (queryText.Contains("return"))
+                        queryText = Tools.GetIfStateValue(queryText, userid, connection);
+
+                    var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid).ResultTable;
+                    var queryresult = dt.Columns.IndexOf(itemvalue);
+                    if (queryresult != -1)
+                        if (dt.Rows.Count > 0)
+                            return dt.Rows[0][itemvalue].ToString();
+                }
+                return null;
+            }
+            catch (Exception ex)
+            {
+                Tools.LogYaz(ex.Message, connection, userid);
+                return null;
+            }
+        }
+
+        public static DataTable GetFlowQueryTable(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid)
+        {
+            try
+            {
+                var queryText = item.FieldQuery;
+
+                if (queryText.Contains("$P"))
+                {
+                    foreach (DataColumn dc in master.Columns)
+                    {
+                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", master.Rows[0][dc.ColumnName].ToString());
+                        queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
+                    }
+
+                    if (detail.Rows.Count > 0)
+                    {
+                        foreach (DataColumn dc in detail.Columns)
+                        {
+                            queryText = queryText.Replace("$P" + dc.ColumnName + "$",
+                                detail.Rows[0][dc.ColumnName].ToString());
+                            queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
+                        }
+                    }
+                }
+
+                if (queryText.Contains("$PEntDb"))
+                {
+                    queryText = queryText.Replace("$PEntDb$", entdb);
+                    queryText = queryText.Replace("$PEntDb", entdb);
+                }
+
+                if (queryText.Contains("$PActiveUser"))
+                {
+                    queryText = queryText.Replace("$PActiveUser$", userid.ToString());
+                    queryText = queryText.Replace("$PActiveUser", userid.ToString());
+                }
+
+                if (queryText.Contains("return"))
+                    queryText = Tools.GetIfStateValue(queryText, userid, connection);
+
+                var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid).ResultTable;
+                return dt;
+            }
+            catch (Exception ex)
+            {
+                Tools.LogYaz(ex.Message, connection, userid);
+                return new DataTable();
+            }
+        }
+
+        public static string GetFlowQueryText(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid,int queryid,string text="")
+        {
+            try
+            {
+                var queryText = "";
+                switch (queryid)
+                {
+                    case 1: queryText = item.FieldQuery;
+                        break;
+                    case 2: queryText = item.FieldQuery2;
+                        break;
+                    case 3: queryText = item.FieldQuery3;
+                        break;
+                    case 4: queryText = text;
+                        break;
+                }
+
+                if (string.IsNullOrEmpty(queryText))
+                    return "";
+
+                if (queryText.Contains("$P"))
+                {
+                    foreach (DataColumn dc in master.Columns)
+                    {
+                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", master.Rows[0][dc.ColumnName].ToString());
+                        queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
+                    }
+
+                    if (detail.Rows.Count > 0)
+                    {
+                        foreach (DataColumn dc in detail.Columns)
+                        {
+                            queryText = queryText.Replace("$P" + dc.ColumnName + "$", detail.Rows[0][dc.ColumnName].ToString());
+                            queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
+                        }
+                    }
+                }
+
+                if (queryText.Contains("$PEntDb"))
+                {
+                    queryText = queryText.Replace("$PEntDb$", entdb);
+                    queryText = queryText.Replace("$PEntDb", entdb);
+                }
+
+                if (queryText.Contains("$PActiveUser"))
+                {
+                    queryText = queryText.Replace("$PActiveUser$", userid.ToString());
+                    queryText = queryText.Replace("$PActiveUser", userid.ToString());
+                }
+
+                if (queryText.Contains("return"))
+                    queryText = Tools.GetIfStateValue(queryText, userid, connection);
+
+               
+                return queryText;
+            }
+            catch (Exception ex)
+            {
+                Tools.LogYaz(ex.Message, connection, userid);
+                return item.FieldQuery;
+            }
+        }
+    }
+}

@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Tellera.Manager.Service.Models.Designer;
+using TELLERA.Repository.Classes;
+using TELLERA.Repository.DbMapping;
+using System.Data.SqlClient;
+using Tellera.Manager.Service.Models.Common;
+using System.Data;
+using Tellera.Manager.Service.Models;
+
+namespace Tellera.Manager.Service.ModelService
+{
+    public class ReportService
+    {
+
+        #region "Genel"
+
+        public static RecordResult ReportResult(string sql, bool onlyheader, string entdb, string connection, int userid, int type = 0)
+        {
+            RecordResult result = new RecordResult();
+            DataTable table = new DataTable("OctopusTable");
+            try
+            {
+                SqlConnection _conn = new SqlConnection(connection);
+                if (sql.Contains("$PEntDb"))
+                {
+                    sql = sql.Replace("$PEntDb$", entdb);
+                    sql = sql.Replace("$PEntDb", entdb);
+                }
+
+                if (onlyheader)
+                {
+                    string newsql = "SET FMTONLY ON; " + sql + " SET FMTONLY OFF;";
+                    sql = newsql;
+                }
+                sql = sql.Replace("\"", "");
+                using (SqlCommand _cmd = new SqlCommand(sql, _conn))
+                {
+                    _cmd.CommandTimeout = 0;
+                    _conn.Open();
+                    SqlDataReader _dr = _cmd.ExecuteReader();
+
+                    if (!_dr.HasRows) // İçi boş ise Empty Data hatası almamak için
+                    {          
+                        for (int i = 0; i < _dr.FieldCount; i++)
+                            table.Columns.Add(_dr.GetName(i), _dr.GetFieldType(i));
+                    }
+                    else
+                        table.Load(_dr); //DataTablo datası.
+
+                    if (!onlyheader && type == 0)
+                    {
+                        System.Collections.ArrayList list = new System.Collections.ArrayList();
+                        System.Collections.ArrayList indexList = new System.Collections.ArrayList();
+                        for (int i = 0; i < table.Columns.Count; i++)
+                        {
+                            if (table.Columns[i].DataType == typeof(System.Byte[]))
+                            {
+                                list.Add(table.Columns[i].ColumnName);
+                                indexList.Add(i);
+                            }
+                        }
+                        for (int i = 0; i < list.Count; i++)
+                            DatabaseService.ChangeColumnDataType(table, list[i].ToString(), Convert.ToInt32(indexList[i]), typeof(System.String));
+                    }
+                    _dr.Close();
+                    _conn.Close();
+                }
+            }
+            catch (Exception err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                result.Error = err.Message;
+            }
+            result.ResultTable = table;
+
+            return result;
+        }
+        public static string ReportResultBuilder(string sql, string entdb, string connection, int userid)
+        {
+            try
+            {
+                SqlConnection _conn = new SqlConnection(connection);
+                if (sql.Contains("$PEntDb"))
+                {
+                    sql = sql.Replace("$PEntDb$", entdb);
+                    sql = sql.Replace("$PEntDb", entdb);
+                }
+
+                sql = sql.Replace("\"", "");
+                using (SqlCommand _cmd = new SqlCommand(sql, _conn))
+                {
+                    _cmd.CommandTimeout = 0;
+                    _conn.Open();
+                    int say = _cmd.ExecuteNonQuery();
+                    _conn.Close();
+                    return "";
+                }
+            }
+            catch (SqlException err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                return err.Message;
+            }
+        }
+
+
+        #endregion
+
+        #region ReportService
+        public static DataTable GetFormReportsColumns(int ProjeID, string formname, int id, string entdb, string connection, int userid)
+        {
+            try
+            {
+                OctopusProject project = Tools.GetProjectID(ProjeID, false, 0, connection);
+                OctopusForms form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                string tablename = form.TableName;
+
+                string addstate = (id == 0) ? " where 1=0 " : " where UserTableID = " + id;
+                string sql = "select * from " + tablename + " WITH (NOLOCK) " + addstate;
+
+                DataTable dt = Tools.GetDataTableData(sql, entdb, userid, connection);
+                dt.TableName = tablename;
+
+                return dt;
+            }
+            catch (Exception err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                return new DataTable("new");
+            }
+        }
+
+        public static DataTable GetFormDetailReportsColumns(int ProjeID, string formname, int id, string entdb, string connection, int userid,
+            int masterid = 0, string groupcol = "", string groupdata = "")
+        {
+            try
+            {
+                OctopusProject project = Tools.GetProjectID(ProjeID, false, 0, connection);
+                OctopusForms form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                string tablename = form.TableName + "_DETAIL";
+                 if (!DbTools.TableControl(tablename, connection))
+                     return new DataTable("New");
+                string addstate = (id == 0) ? " where 1=0 " : " where MasterTableID = " + id;
+                if (masterid > 0)
+                {
+                    if (!string.IsNullOrEmpty(groupdata) && !string.IsNullOrEmpty(groupcol))
+                        addstate = "where MasterTableID =" + masterid + " and " + groupcol + "='" + groupdata.Replace("'", "''") + "'";
+                    else
+                        addstate = " where UserDetailTableID = " + id;
+                }
+                string sql = "select * from " + tablename + " WITH (NOLOCK) " + addstate + " ORDER BY LineNumber";
+
+                DataTable dt = Tools.GetDataTableData(sql, entdb, userid, connection);
+                dt.TableName = tablename;
+
+                return dt;
+            }
+            catch (Exception err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                return new DataTable("New");
+            }
+        }
+
+        public static IList<ReportFields> GetReportsUserColumns(int ProjeID, string formname, string connection, int userid)
+        {
+            try
+            {
+                Repository<ReportFields> repo = new Repository<Models.Designer.ReportFields>(connection);
+                IList<ReportFields> fieldslist = repo.GetAll("", "FieldProjectID = " + ProjeID + " and FieldFormID='" + (formname ?? "").Replace("'", "''") + "'").ResultList;
+
+                return fieldslist;
+            }
+            catch (Exception err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                return new List<ReportFields>();
+            }
+        }
+        public static DataSet GetReportsUserData(List<ReportFields> fields, Dictionary<string, string> datarow, List<string> cols, string entdb, string connection, int userid)
+        {
+            try
+            {
+                DataSet set = new DataSet();
+                foreach (var item in fields)
+                {
+                    string sql = item.FieldQuery;
+                    if (datarow != null && cols != null)
+                    {
+                        if (sql.Contains("$P"))
+                        {
+                            foreach (var key in cols)
+                            {
+                                string value = EscapeSqlLiteral(datarow[key]);
+                                sql = sql.Replace("$P" + key + "$", value);
+                                sql = sql.Replace("$P" + key, value);
+                            }
+                        }
+                    }
+                    if (sql.Contains("return"))
+                    {
+                        sql = Tools.GetIfStateValue(sql, userid, connection);
+                    }
+                    DataTable dt = Tools.GetDataTableData(sql, entdb, userid, connection);
+                    if (item.FiledType == 2) dt.TableName = item.FieldName + "_Table_" + item.FID;
+                    set.Tables.Add(dt);
+                }
+
+                return set;
+            }
+            catch (Exception err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                return new DataSet();
+            }
+        }
+        public static RecordResult GetQueryDataDataTable(int ProjeID, string formname, string query, Dictionary<string, string> formdata, bool onlyheader, int userid, string entdb, string connection)
+        {
+            RecordResult result = new RecordResult();
+            try
+            {
+                OctopusProject project = ProjeID > 0 ? Tools.GetProjectID(ProjeID, false, 0, connection) : new OctopusProject();
+                IEnumerable<OctopusItems> items = ProjeID > 0 ? project.Detail.Items.Where(p => p.FormID.Equals(formname)) : null;
+
+                string sql = query;
+                if (string.IsNullOrEmpty(sql))
+                {
+                    result.Error = "Empty Query";
+                    return result;
+                }
+                #region Query if P
+                if (sql.Contains("$P") && formdata != null)
+                {
+                    foreach (var s in formdata)
+                    {
+                        if (ProjeID > 0)
+                        {
+                            if (string.IsNullOrEmpty(s.Key)) continue;
+                            OctopusItems item = new OctopusItems();
+
+                            try
+                            {
+                                item = items.FirstOrDefault(p => p.FieldName.Equals(s.Key));
+                            }
+                            catch (Exception)
+                            {
+
+                                continue;
+                            }
+                            if (item != null)
+                            {
+                                string cellvalue = s.Value;
+                                if (item.FieldType == 6 || item.FieldType == 17)
+                                {
+                                    if (!string.IsNullOrEmpty(cellvalue)) cellvalue = Convert.ToDateTime(cellvalue).ToString("yyyyMMdd HH:mm:ss");
+                                }
+                                else if (item.FieldType == 4)
+                                {
+                                    if (!string.IsNullOrEmpty(cellvalue)) cellvalue = cellvalue.Contains("true").ToString();
+                                }
+                                else if (item.FieldType == 3)
+                                    if (!string.IsNullOrEmpty(cellvalue)) cellvalue = cellvalue.Replace(",", ".");
+                                cellvalue = EscapeSqlLiteral(cellvalue);
+                                sql = sql.Replace("$P" + item.FieldUserName + "$", cellvalue);
+                                sql = sql.Replace("$P" + item.FieldUserName, cellvalue);
+                            }
+                        }
+                        string rawvalue = EscapeSqlLiteral(s.Value);
+                        sql = sql.Replace("$P" + s.Key + "$", rawvalue);
+                        sql = sql.Replace("$P" + s.Key, rawvalue);
+                    }
+                }
+                #endregion
+
+                if (sql.Contains("$PActiveUser"))
+                {
+                    sql = sql.Replace("$PActiveUser$", userid.ToString());
+                    sql = sql.Replace("$PActiveUser", userid.ToString());
+                }
+                if (sql.Contains("return"))
+                {
+                    sql = Tools.GetIfStateValue(sql, userid, connection);
+                }
+                return ReportResult(sql, onlyheader, entdb, connection, userid);
+            }
+            catch (Exception err)
+            {
+                Tools.LogYaz(err.Message, connection, userid);
+                result.Error = err.Message;
+                return result;
+            }
+        } 
+
+        private static string EscapeSqlLiteral(string value)
+        {
+            if (value == null)
+                return null;
+            return value.Replace("'", "''");
+        }
+        #endregion
+    }
+
+}

@@ -1,0 +1,788 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using System.Web.Script.Serialization;
+using Tellera.Manager.Service.Base;
+using Tellera.Manager.Service.Models.Designer;
+using Tellera.Manager.Service.Models.Document;
+using Tellera.Manager.Service.Messages.Request;
+using Tellera.Manager.Service.Messages.Response;
+using Tellera.Manager.Service.ModelService;
+using Tellera.Manager.Service.Models;
+using System.Data;
+using System.Configuration;
+using System.Linq;
+using TELLERA.Repository.Classes;
+using System.ServiceModel.Activation;
+using Tellera.Manager.Service.Contracts;
+
+namespace Tellera.Manager.Service.Services
+{
+   [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
+    public class DesignerService : BaseService, IDesignerService
+    {
+        public DesignerResponse SaveProject(DesignerRequest request)
+        {
+            var response = new DesignerResponse() { Project = new OctopusProject(), OctopusProjectLists = new OctopusProjectList[0], MailLogses = new OctopusMailLogs[0] };
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            var _repository = new Repository<OctopusProject>(nameSpace, 0);
+            var project = request.Project;
+            var recordid = new OctopusProject();
+
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                _repository.dbprovider.ConTranOpen();
+
+                OctopusProjectDetail detail = new OctopusProjectDetail();
+
+                if (request.OnlyCount == false)
+                {
+                    detail = new OctopusProjectDetail { WorkFlow = new List<OctopusWorkFlow>(), WorkFlowConnects = new List<OctopusWorkFlowConnection>(), Forms = new List<OctopusForms>(), Tabs = new List<OctopusTabs>(), Items = new List<OctopusItems>(), Actions = new List<OctopusActions>(), GridColList = new List<TemplateDetailList>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(), IntegrationDbName = project.IntegrationDbName };
+                    detail.Forms.AddRange(project.Forms);
+                    detail.Tabs.AddRange(project.Tabs);
+                    detail.Items.AddRange(project.Items);
+                    detail.Actions.AddRange(project.Actions);
+                    detail.WorkFlow.AddRange(project.WorkFlow);
+                    detail.WorkFlowConnects.AddRange(project.WorkFlowConnects);
+                    detail.FormAuthoritys.AddRange(project.FormAuthoritys);
+                    detail.FormIndex.AddRange(project.FormIndex);
+
+                    foreach (var form in detail.Forms)
+                    {
+                        form.FormID = request.CustomerID;
+                    }
+
+                    if (project.ProjectID > 0)
+                    {
+                        if (project.GridColList.Count == 0)
+                        {
+                            request.projectid = project.ProjectID;
+                            var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                            if (updatedproject.Detail.GridColList.Count > 0)
+                                detail.GridColList.AddRange(updatedproject.Detail.GridColList);
+                        }
+                        else
+                        {
+                            detail.GridColList.AddRange(project.GridColList.Where(p => p.Remove.Equals(false)));
+                        }
+                    }
+                    else
+                    {
+                        detail.GridColList.AddRange(project.GridColList.Where(p => p.Remove.Equals(false)));
+                    }
+
+                    if (project.GridColList.Count > 0)
+                    {
+                        var collist = detail.GridColList.GroupBy(g => g.FieldID);
+                        foreach (var xg in collist)
+                        {
+                            var guntbl = detail.Items.FirstOrDefault(p => p.FieldName.Equals(xg.Key));
+                            if (guntbl == null)
+                            {
+                                detail.GridColList.RemoveAll(t => t.FieldID.Equals(xg.Key));
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    if (project.Detail.FormAuthoritys == null) project.Detail.FormAuthoritys = new List<OctopusFormAuthoritys>();
+                    detail = project.Detail;
+                }
+
+                var bf = new BinaryFormatter { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
+                byte[] data;
+                using (var ms = new MemoryStream())
+                {
+                    bf.Serialize(ms, detail);
+                    data = ms.ToArray();
+                }
+                var comdata = Tools.Compress(data);
+                project.ProjectData = comdata;
+                project.ProjectWorkFlow = Encoding.UTF8.GetBytes(project.ProjectWorkFlowHtml);
+
+                int result = 0;
+                if (project.ProjectID == 0)
+                {
+                    project.CreateDate = DateTime.Now;
+                    project.UpdateDate = DateTime.Now;
+                    project.CreateUser = request.UserId;
+                    project.UpdateUser = request.UserId;
+                    project.Versiyon = 0;
+                    var res = _repository.Save(project);
+                    if (res.HasError)
+                    {
+                        response.AddError(res.Error);
+                        _repository.dbprovider.ConTranRollBack();
+                        return response;
+                    }
+                    result = res.ResultInt;
+
+                    if (result > 0)
+                    {
+                        _repository.Update("UPDATE OCTOPOD_PROJECTS SET ProjectNumber = " + result + " where ProjectID = " + result);
+                    }
+
+                }
+                else
+                {
+                    project.UpdateDate = DateTime.Now;
+                    project.CreateUser = request.UserId;
+                    project.UpdateUser = request.UserId;
+
+                    recordid = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                    if (recordid != null)
+                    {
+                        var projectBck = new OctopusProjectBackup { ProjectIDOld = project.ProjectID, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, CreateUser = request.UserId, UpdateUser = request.UserId, Versiyon = 0, ProjectData = recordid.ProjectData, ProjectWorkFlow = recordid.ProjectWorkFlow, ProjectName = recordid.ProjectName };
+                        _repository.Save(projectBck);
+                    }
+                    
+
+                    var res = _repository.Update(project);
+                    if (res.HasError)
+                    {
+                        response.AddError(res.Error);
+                        _repository.dbprovider.ConTranRollBack();
+                        return response;
+                    }
+                    result = res.ResultInt;
+                    if (result > 0) result = project.ProjectID;
+
+                    int total;
+                    total = _repository.GetByInt("select COUNT(*) from OCTOPOD_PROJECTS_BACKUP WITH (NOLOCK) where ProjectIDOld = " + project.ProjectID, false, null).ResultInt;
+                    if (total > 20)
+                    {
+                        _repository.Delete("Delete from OCTOPOD_PROJECTS_BACKUP where ProjectIDOld = " + project.ProjectID + " and DATEDIFF(day,CreateDate,GETDATE())  >= 20 and  ProjectID Not In (select top 20 ProjectID from OCTOPOD_PROJECTS_BACKUP  where ProjectIDOld = " + project.ProjectID + " order by ProjectID desc)");
+                    }
+                }
+
+                if (result == 0)
+                {
+                    response.AddError("Kayıt İşlemi Yapılırken Hata Oluştu.");
+                    _repository.dbprovider.ConTranRollBack();
+                    return response;
+                }
+
+                //Form Tipi Kaydediyoruz.
+                foreach (var form in detail.Forms)
+                {
+                    var formtypeid = _repository.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + result + " and FormName = @FormName", false, new Dictionary<string, object> { { "@FormName", form.Name ?? string.Empty } }).ResultInt;
+                    var formtypename = string.IsNullOrEmpty(form.Help) ? form.DisplayName : form.Help;
+                    if (formtypeid == 0)
+                    {
+                        var atype = new OctopusFormTypes
+                        {
+                            CreateDate = DateTime.Now,
+                            CustomerID = request.CustomerID,
+                            ProjectID = result,
+                            FormName = form.Name,
+                            FormType = formtypename,
+                            UpdateDate = DateTime.Now,
+                            FormTableName = form.TableName
+                        };
+                        _repository.Save(atype);
+                    }
+                    else
+                    {
+                        _repository.Update("Update OCTOPOD_FORM_TYPES set FormType = @FormType , FormTableName = @FormTableName where FormTypeID = " + formtypeid, false, new Dictionary<string, object> { { "@FormType", formtypename ?? string.Empty }, { "@FormTableName", form.TableName ?? string.Empty } });
+                    }
+                }
+
+                if (project.SaveType == 1)
+                {
+                    foreach (var form in detail.Forms.Where(p => p.Visible && p.FormType.Equals(0)))
+                    {
+                        var atablename = form.TableName;
+                        var res = DatabaseService.CreateAndUpdateTable(atablename, detail.Items.Where(p => p.FormID.Equals(form.Name)).ToList(), detail.GridColList, _repository, nameSpace, request.UserId);
+                        if (res.HasError)
+                        {
+                            response.AddError(res.Error);
+                            _repository.dbprovider.ConTranRollBack();
+                            return response;
+                        }
+                        //Delete Indexes
+                        if (recordid.Detail != null)
+                        {
+                            var delindexes = recordid.Detail.FormIndex.Where(p => p.IndexFormID.Equals(form.Name));
+
+                            foreach (var delitem in delindexes)
+                            {
+                                var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id('" + form.TableName + "') AND NAME ='" + delitem.IndexID + "') DROP INDEX " + delitem.IndexID + " ON " + form.TableName + ";";
+                                var dresult = _repository.Save(dquery);
+                                if (dresult.HasError)
+                                {
+                                    response.AddError(dresult.Error);
+                                    _repository.dbprovider.ConTranRollBack();
+                                    return response;
+                                }
+                            }
+
+                        }
+
+                        //Insert Indexes
+                        if (detail.FormIndex != null)
+                        {
+                            var createindexes = detail.FormIndex.Where(p => p.IndexFormID.Equals(form.Name));
+
+                            if (createindexes.Any())
+                            {
+                                foreach (var item in createindexes.Where(p => p.IndexState.Equals(0)))
+                                {
+                                    var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id('" + form.TableName + "') AND NAME ='" + item.IndexID + "') DROP INDEX " + item.IndexID + " ON " + form.TableName + ";";
+                                    var query = "CREATE " + (item.IndexUnique ? "UNIQUE" : "") + " INDEX " + item.IndexID + " ON " + form.TableName + " (" + item.IndexColumns + ")";
+                                    query = dquery + " " + query;
+                                    var cresult = _repository.Save(query);
+                                    if (cresult.HasError)
+                                    {
+                                        response.AddError(cresult.Error);
+                                        _repository.dbprovider.ConTranRollBack();
+                                        return response;
+                                    }
+                                }
+                            }
+
+                        }
+
+                    }
+                }
+
+                response.Id = result;
+
+                _repository.dbprovider.ConTranCommit();
+
+            }
+            catch (Exception ex)
+            {
+                _repository.dbprovider.ConTranRollBack();
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse SaveCustomerProject(DesignerRequest request)
+        {
+            var response = new DesignerResponse() { Project = new OctopusProject(), OctopusProjectLists = new OctopusProjectList[0], MailLogses = new OctopusMailLogs[0] };
+            string nameSpace = System.Configuration.ConfigurationManager.AppSettings["connection"];
+            var _repository = new Repository<OctopusCustomersProjectBackup>(nameSpace, 0);
+            var project = request.Project;
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                _repository.dbprovider.ConTranOpen();
+
+                OctopusProjectDetail detail = new OctopusProjectDetail();
+
+                if (request.OnlyCount == false)
+                {
+                    detail = new OctopusProjectDetail { WorkFlow = new List<OctopusWorkFlow>(), WorkFlowConnects = new List<OctopusWorkFlowConnection>(), Forms = new List<OctopusForms>(), Tabs = new List<OctopusTabs>(), Items = new List<OctopusItems>(), Actions = new List<OctopusActions>(), GridColList = new List<TemplateDetailList>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), IntegrationDbName = project.IntegrationDbName };
+                    detail.Forms.AddRange(project.Forms);
+                    detail.Tabs.AddRange(project.Tabs);
+                    detail.Items.AddRange(project.Items);
+                    detail.Actions.AddRange(project.Actions);
+                    detail.WorkFlow.AddRange(project.WorkFlow);
+                    detail.WorkFlowConnects.AddRange(project.WorkFlowConnects);
+                    detail.FormAuthoritys.AddRange(project.FormAuthoritys);
+                    foreach (var form in detail.Forms)
+                    {
+                         form.FormID = request.CustomerID;
+                    }
+                    if (project.ProjectID > 0)
+                    {
+                        if (project.GridColList.Count == 0)
+                        {
+                            request.projectid = project.ProjectID;
+                             var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                             if (updatedproject.Detail.GridColList.Count > 0)
+                                 detail.GridColList.AddRange(updatedproject.Detail.GridColList);
+                        }
+                        else
+                        {
+                            detail.GridColList.AddRange(project.GridColList.Where(p => p.Remove.Equals(false)));
+                        }
+                    }
+                    else
+                    {
+                        detail.GridColList.AddRange(project.GridColList.Where(p => p.Remove.Equals(false)));
+                    }
+
+                    if (project.GridColList.Count > 0)
+                    {
+                        var collist = detail.GridColList.GroupBy(g => g.FieldID);
+                        foreach (var xg in collist)
+                        {
+                            var guntbl = detail.Items.FirstOrDefault(p => p.FieldName.Equals(xg.Key));
+                            if (guntbl == null)
+                            {
+                                detail.GridColList.RemoveAll(t => t.FieldID.Equals(xg.Key));
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    if (project.Detail.FormAuthoritys == null) project.Detail.FormAuthoritys = new List<OctopusFormAuthoritys>();
+                    detail = project.Detail;
+                }
+
+                var bf = new BinaryFormatter { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
+                byte[] data;
+                using (var ms = new MemoryStream())
+                {
+                    bf.Serialize(ms, detail);
+                    data = ms.ToArray();
+                }
+                var comdata = Tools.Compress(data);
+
+                var recordid = _repository.GetById("", "CustomerID = " + request.recordid + " and ProjectIDOld = " + project.ProjectID, 0, false, null).ResultT;
+
+                if (recordid == null)
+                {
+                    recordid = new OctopusCustomersProjectBackup();
+                }
+
+                recordid.ProjectData = comdata;
+                recordid.ProjectWorkFlow = Encoding.UTF8.GetBytes(project.ProjectWorkFlowHtml);
+                recordid.ProjectID = recordid.ProjectID;
+
+                int result = 0;
+                if (recordid.ProjectID == 0)
+                {
+                    recordid.CustomerID = request.recordid;
+                    recordid.ProjectIDOld = project.ProjectID;
+                    recordid.ProjectName = project.ProjectName;
+                    recordid.CreateDate = DateTime.Now;
+                    recordid.UpdateDate = DateTime.Now;
+                    recordid.CreateUser = request.UserId;
+                    recordid.UpdateUser = request.UserId;
+                    var res = _repository.Save(recordid);
+                    if (res.HasError)
+                    {
+                        response.AddError(res.Error);
+                        _repository.dbprovider.ConTranRollBack();
+                        return response;
+                    }
+                    result = res.ResultInt;
+                }
+                else
+                {
+                    recordid.UpdateDate = DateTime.Now;
+                    recordid.CreateUser = request.UserId;
+                    recordid.UpdateUser = request.UserId;
+                    var res = _repository.Update(recordid);
+                    if (res.HasError)
+                    {
+                        response.AddError(res.Error);
+                        _repository.dbprovider.ConTranRollBack();
+                        return response;
+                    }
+                    result = res.ResultInt;
+                    if (result > 0) result = recordid.ProjectID;
+                }
+
+                if (result == 0)
+                {
+                    response.AddError("Kayıt İşlemi Yapılırken Hata Oluştu.");
+                    _repository.dbprovider.ConTranRollBack();
+                    return response;
+                }
+
+                response.Id = result;
+
+                _repository.dbprovider.ConTranCommit();
+            }
+            catch (Exception ex)
+            {
+                _repository.dbprovider.ConTranRollBack();
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetProjectList(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusProjectList>(nameSpace, 0);
+                var query = "select ProjectID,ProjectNumber,ProjectName,CreateDate,CreateUser,UpdateDate,UpdateUser,Active,'' as CreateUserName,'' as UpdateUserName from OCTOPOD_PROJECTS  WITH (NOLOCK)";
+                response.OctopusProjectLists = _repository.GetAll(query).ResultList;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetProjectUpdateDate(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusProjectList>(nameSpace, 0);
+                var query = "select UpdateDate from OCTOPOD_PROJECTS WITH (NOLOCK) where ProjectID = " + request.projectid;
+                response.DataTableMobile = _repository.GetByString(query, true, null).ResultStr;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetProjectID(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var record = Tools.GetProjectID(request.projectid, request.OnlyCount, request.UserId, nameSpace);
+
+                if (!string.IsNullOrEmpty(request.formname))
+                {
+                    record.Form = record.Detail.Forms.FirstOrDefault(p => p.Name.Equals(request.formname));
+                    record.Items = new List<OctopusItems>();
+                    record.Items.AddRange(record.Detail.Items.Where(p => p.FormID.Equals(request.formname)));
+                    record.Actions = new List<OctopusActions>();
+                    record.Actions.AddRange(record.Detail.Actions.Where(p => p.FormID.Equals(request.formname)));
+                    record.Tabs = new List<OctopusTabs>();
+                    record.Tabs.AddRange(record.Detail.Tabs.Where(p => p.FormID.Equals(request.formname)));
+                    record.FormAuthoritys = new List<OctopusFormAuthoritys>();
+                    record.FormAuthoritys.AddRange(record.Detail.FormAuthoritys.Where(p => p.FormID.Equals(request.formname)));
+                    record.GridColList = new List<TemplateDetailList>();
+                    record.GridColList.AddRange(record.Detail.GridColList.Where(p => p.FieldID.Contains(request.formname)));
+                    record.FormIndex = new List<OctopusFormIndex>();
+                    if (record.Detail.FormIndex != null) record.FormIndex.AddRange(record.Detail.FormIndex.Where(p => p.IndexFormID.Equals(request.formname)));
+                }
+
+                response.Project = record;
+                response.Project.ProjectData = null;
+                response.Project.ProjectWorkFlow = null;
+
+                if (request.OpenForm)
+                {
+                    WriteLog("Open Form :" + request.projectid + "_" + request.formname, nameSpace, request.CustomerID, request.UserId);
+                }
+
+                if (request.LoginType == LoginType.ClientMobil)
+                {
+                    response.Project.ProjectWorkFlowHtml = null;
+                    response.Project.Detail = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetProjectCount(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                response.Id = _repository.GetByInt("select COUNT(*) from OCTOPOD_PROJECTS WITH (NOLOCK)", true).ResultInt;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse RemoveProject(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                response.Id = _repository.Delete("Delete From OCTOPOD_PROJECTS where ProjectID = " + request.projectid, true).ResultInt;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse CopyProject(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                var record = _repository.GetById("", "ProjectID = " + request.projectid, 0, true, null).ResultT;
+
+                if (record.ProjectID > 0)
+                {
+                    record.ProjectName += "_Copy";
+                    record.ProjectID = 0;
+                }
+
+                response.Id = _repository.Save(record, true).ResultInt;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetWorkFlowActionList(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var query = "select FlowID,FlowProses,FlowUserID,FlowDateTime,FlowEndDateTime,FlowState,FlowItemName,isnull(UserFullName,'Sistem') as UserName,FlowUserDescription,FlowItemText from OCTOPOD_WORK_FLOWS WITH (NOLOCK) LEFT OUTER JOIN OCTOPOD_CLIENT_USERS WITH (NOLOCK) on UserID = FlowUserID where FlowProjectID = " + request.projectid + " and FlowFormName = @FormName and FlowDocumentID = " + request.recordid + " order by FlowID";
+
+                var _repository = new Repository<OctopusWorkFlowList>(nameSpace, 0);
+                response.WorkFlowLists = _repository.GetAll(query, "", "", "", new Dictionary<string, object> { { "@FormName", request.formname ?? string.Empty } }).ResultList;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse SendEmail(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var record = Tools.GetProjectID(request.projectid, false, request.UserId, nameSpace);
+                var command = record.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
+
+                var maillogs = new List<OctopusMailLogs>();
+
+                if (!string.IsNullOrEmpty(command.ActionFormElemName2) && request.griddata != null)
+                {
+                    var jsSerializer = new JavaScriptSerializer();
+                    var jarray = jsSerializer.Deserialize<List<object>>(request.griddata);
+
+                    for (int i = 0; i < jarray.Count; i++)
+                    {
+                        var jobject = (IEnumerable<KeyValuePair<string, object>>)jarray[i];
+                        string mastertbl = "0";
+                        string formtypeid = "0";
+
+                        foreach (KeyValuePair<string, object> kvp in jobject)
+                        {
+                            if (kvp.Key == "FormTypeID") formtypeid = kvp.Value.ToString();
+                            if (kvp.Key == "UserTableID") mastertbl = kvp.Value.ToString();
+                        }
+
+                        if (Convert.ToInt32(mastertbl) > 0 && Convert.ToInt32(formtypeid) > 0)
+                        {
+                            var ClientHost = request.ClientHost;
+
+                            var _repfrmtype = new Repository<OctopusFormTypes>(nameSpace, 0);
+                            var result1 = _repfrmtype.GetById("", "FormTypeID = " + Convert.ToInt32(formtypeid), 0, true, null);
+                            var frmrecord = result1.ResultT;
+                            if (frmrecord.FormTypeID > 0)
+                            {
+                                var mresponse = MailService.SendEmail(request.actionid, Convert.ToInt32(mastertbl), request.projectid, frmrecord.FormName, null, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, nameSpace, 0, false, "", command.ActionOpeningSave);
+                                maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = Convert.ToInt32(mastertbl), DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
+                                if (!string.IsNullOrEmpty(mresponse.Error))
+                                {
+                                    response.AddError(mresponse.Error);
+                                    return response;
+                                }
+                            }
+                        }
+                    }
+                    MailService.SaveLog(maillogs, nameSpace, request.UserId);
+                }
+                else
+                {
+                    var ClientHost = request.ClientHost;
+
+                    var mresponse = MailService.SendEmail(request.actionid, request.Id, request.projectid, request.formname, request.griddata, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, nameSpace, 0, false, "", command.ActionOpeningSave);
+                    maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = request.Id, DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
+                    MailService.SaveLog(maillogs, nameSpace, request.UserId);
+
+                    if (!string.IsNullOrEmpty(mresponse.Error))
+                    {
+                        response.AddError(mresponse.Error);
+                        return response;
+                    }
+                }
+
+                response.Id = 1; //Mail Gönderildi Masaj olarak kullanıyor..
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetMailLogs(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusMailLogs>(nameSpace, 0);
+                response.MailLogses = _repository.GetAll("", "ProjectID = " + request.projectid + " and FormName = @FormName and MasterID = " + request.Id, "", "", new Dictionary<string, object> { { "@FormName", request.formname ?? string.Empty } }).ResultList;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse DeleteMailLog(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusMailLogs>(nameSpace, 0);
+                int parsedId;
+                var safeIds = string.Join(",", (request.ids ?? string.Empty).Split(',').Select(i => i.Trim()).Where(i => int.TryParse(i, out parsedId)));
+                response.Id = _repository.Delete("Delete OCTOPOD_MAIL_LOGS where LID in (" + safeIds + ")", true).ResultInt;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse ChangeProject(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+
+                var _repository = new Repository<OctopusMailLogs>(nameSpace, 0);
+                var query = "update OCTOPOD_PROJECTS set ProjectData = (select top 1 ProjectData from OCTOPOD_PROJECTS_BACKUP BP WITH (NOLOCK) where BP.ProjectID = " + request.projectid + ") , ProjectWorkFlow = (select top 1 ProjectWorkFlow from OCTOPOD_PROJECTS_BACKUP BP WITH (NOLOCK) where BP.ProjectID = " + request.projectid + ")  where ProjectID = " + request.Id;
+                response.Id = _repository.Save(query, true).ResultInt;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        public DesignerResponse GetProjectIDofNumber(DesignerRequest request)
+        {
+            var response = new DesignerResponse();
+            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+
+            try
+            {
+                SetContextUser(request, nameSpace);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                response.Id = _repository.GetByInt("select ProjectID from OCTOPOD_PROJECTS WITH (NOLOCK) where ProjectNumber = @ProjectNumber", true, new Dictionary<string, object> { { "@ProjectNumber", request.formname ?? string.Empty } }).ResultInt;
+            }
+            catch (Exception ex)
+            {
+                response.AddError(ex);
+                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+            }
+
+            return response;
+        }
+
+        private sealed class PreMergeToMergedDeserializationBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                typeName = typeName.Replace("Tellera.Octopus", "Tellera.Manager.Service");
+                assemblyName = assemblyName.Replace("Tellera.Octopus", "Tellera.Manager.Service");
+                return Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+            }
+        }
+    }
+}

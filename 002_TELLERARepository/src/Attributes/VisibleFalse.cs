@@ -1,0 +1,9 @@
+using System;
+
+namespace TELLERA.Repository.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class VisibleFalse : Attribute
+    {
+    }
+}

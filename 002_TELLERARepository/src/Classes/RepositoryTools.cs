@@ -1,0 +1,6 @@
+namespace TELLERA.Repository.Classes
+{
+    public class RepositoryTools
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using System.Reflection;
+
+namespace TELLERA.Repository.DbMapping
+{
+    public class DbMapping<T>
+    {
+        public IList<MapList> liste = new List<MapList>();
+
+        public DbMapping<T> AdDbMap<TProperty>(Expression<Func<T, TProperty>> propertyname, MapList mp)
+        {
+            var xx = GetPropertyInfo(propertyname);
+            mp.ColumnName = xx.Name;
+            liste.Add(mp);
+            return this;
+        }
+
+        private PropertyInfo GetPropertyInfo<TProperty>(Expression<Func<T, TProperty>> propertyLambda)
+        {
+            var exp = propertyLambda.Body as MemberExpression;
+
+            var pri = exp.Member as PropertyInfo;
+            return pri;
+        }
+    }
+}

@@ -4,7 +4,7 @@ using System.Web;
 
 using System.Web.Security;
 using System.Configuration;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using TELLERA.Repository.Classes;
 
 using Tellera.Manager.Service.Models.Designer;

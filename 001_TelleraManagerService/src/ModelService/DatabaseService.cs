@@ -1,4 +1,5 @@
 using System;
+using TableColumnList = Tellera.Manager.Service.Models.Designer.TableColumnList;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -972,8 +973,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (!FieldTypeControl(item.FieldType))
                             continue;
                         sql.Append(item.FieldUserName + ",");
-                        string value = form.ContainsKey(item.FieldName) ? form[item.FieldName] : GetDbDefaultValue(item.FieldType);
-                        addquery.Append(ConvertToDbValue(value, item.FieldType, lang) + ",");
+                        addquery.Append((form.ContainsKey(item.FieldName) ? ConvertToDbValue(form[item.FieldName], item.FieldType, lang) : GetDbDefaultValue(item.FieldType)) + ",");
                         fieldnames.Add(item.FieldUserName);
                     }
                     sql.Append("CreateDate,");
@@ -1261,8 +1261,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (!FieldTypeControl(item.FieldType))
                             continue;
                         sql.Append(item.FieldUserName + ",");
-                        string value = form.ContainsKey(item.FieldName) ? form[item.FieldName] : GetDbDefaultValue(item.FieldType);
-                        addquery.Append(ConvertToDbValue(value, item.FieldType, lang) + ",");
+                        addquery.Append((form.ContainsKey(item.FieldName) ? ConvertToDbValue(form[item.FieldName], item.FieldType, lang) : GetDbDefaultValue(item.FieldType)) + ",");
                         fieldnames.Add(item.FieldUserName);
                     }
                     foreach (var r in gridfield)

@@ -301,7 +301,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        public static DataTable GetFlowQueryTable(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid)
+        public static DataTable GetFlowQueryTable(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid = 0)
         {
             try
             {

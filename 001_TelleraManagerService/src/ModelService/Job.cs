@@ -66,10 +66,8 @@ namespace Tellera.Manager.Service.ModelService
             CheckInfoTable(con);
             var rpt = new Repository<OctopusWorkFlows>(con);
             // The candidates are pending rows (FlowState = 0) with no user assigned (FlowUserID =
-            // 0) whose document has no 'a25' row. The subquery's OR is not bracketed, so any row
-            // with FlowItemText 'Add Custom User' makes the count non-zero and excludes every
-            // candidate.
-            var sql = "FlowProses in ('a23','a24') and FlowUserID = 0 and FlowState = 0 and (select COUNT(*) from OCTOPOD_WORK_FLOWS FL WITH (NOLOCK) where FlowProses = 'a25' and FL.FlowProjectID = FS.FlowProjectID and FL.FlowFormName = FS.FlowFormName and FL.FlowDocumentID = FS.FlowDocumentID or FlowItemText = 'Add Custom User') = 0";
+            // 0) whose document has no 'a25' or 'Add Custom User' row.
+            var sql = "FlowProses in ('a23','a24') and FlowUserID = 0 and FlowState = 0 and (select COUNT(*) from OCTOPOD_WORK_FLOWS FL WITH (NOLOCK) where (FlowProses = 'a25' or FlowItemText = 'Add Custom User') and FL.FlowProjectID = FS.FlowProjectID and FL.FlowFormName = FS.FlowFormName and FL.FlowDocumentID = FS.FlowDocumentID) = 0";
             var workflows = rpt.GetAll("", sql, "", "FS", null).ResultList;
             var grlist = workflows.GroupBy(g => g.FlowProjectID);
             foreach (var p in grlist)
@@ -87,7 +85,7 @@ namespace Tellera.Manager.Service.ModelService
                     // The newest information row for this step gives the time of the last
                     // reminder. InfoID > 0 means a row was found; otherwise the step's own
                     // FlowDateTime is the start point.
-                    var inf = repinfo.GetById("", "InfoProsesID=" + l.FlowID + " and InfoProsesType = 0 order by InfoID desc").ResultT;
+                    var inf = repinfo.GetById("", "InfoProsesID=" + l.FlowID + " and InfoProsesType = 0 order by InfoID desc", 1).ResultT;
                     var infdate = l.FlowDateTime;
                     if (inf.InfoID > 0) infdate = inf.InfoDateTime;
                     // FieldFontSize is read as a delay in minutes. With 60 and a last reminder at
@@ -343,11 +341,12 @@ namespace Tellera.Manager.Service.ModelService
                     // The first time an assistant is seen, its time is stored and it runs at once.
                     // After that it is skipped while the stored time plus WorkingInterval minutes
                     // is still ahead; for example, stored 10:00 with interval 30 skips until
-                    // 10:30.
+                    // 10:30, when it runs and its time is stored again.
                     if (lasttime.AddMinutes(assist.WorkingInterval) > DateTime.Now)
                     {
                         continue;
                     }
+                    AssistantList[assist.AssistantID] = DateTime.Now;
                 }
                 else
                 {
@@ -390,7 +389,7 @@ namespace Tellera.Manager.Service.ModelService
                             var mailcc = MailService.SetStringDataQuery(assist.MailCc, dSet, 0, "", connection, "", null, null, i);
                             var mailbcc = MailService.SetStringDataQuery(assist.MailBcc, dSet, 0, "", connection, "", null, null, i);
                             var mailcontent = MailService.SetStringDataQuery(assist.MailContent, dSet, 0, "", connection, "", null, null, i);
-                            AssistantSendMail(null, subject, mailto, mailcc, mailbcc, mailcontent, "", dSet, connection, projectid, formname, tableid);
+                            AssistantSendMail(null, subject, mailto, mailcc, mailbcc, mailcontent, "", dSet, connection, projectid, formname, tableid, i);
                         }
                     }
 
@@ -476,14 +475,15 @@ namespace Tellera.Manager.Service.ModelService
                             query = query + "'0',";
                             query = query + "'" + project.ProjectID + "',";
                             query = query + "'" + form.FormFormType + "',";
-                            query = query + "'" + SqlText(subject) + "',";
-                            query = query + "'" + SqlText(mailfrom) + "',";
-                            query = query + "'" + SqlText(tos) + "',";
-                            query = query + "'" + SqlText(ccs) + "',";
-                            query = query + "'" + SqlText(bccs) + "',";
+                            if (!string.IsNullOrEmpty(assistant.MailSubject)) query = query + "'" + SqlText(subject) + "',";
+                            if (!string.IsNullOrEmpty(assistant.MailFrom)) query = query + "'" + SqlText(mailfrom) + "',";
+                            if (!string.IsNullOrEmpty(assistant.MailTo)) query = query + "'" + SqlText(tos) + "',";
+                            if (!string.IsNullOrEmpty(assistant.MailCc)) query = query + "'" + SqlText(ccs) + "',";
+                            if (!string.IsNullOrEmpty(assistant.MailBcc)) query = query + "'" + SqlText(bccs) + "',";
+                            if (!string.IsNullOrEmpty(assistant.MailContent)) query = query + "'" + SqlText(htmldata) + "',";
                             // SCOPE_IDENTITY returns the new row's key. It becomes the record ID
                             // for attachments, the start flow and the form actions.
-                            query = query + "'" + SqlText(htmldata) + "') SELECT SCOPE_IDENTITY()";
+                            query = query.Remove(query.Length - 1, 1) + ") SELECT SCOPE_IDENTITY()";
                             var result = rptform.Save(query, false);
                             if (!result.HasError)
                             {
@@ -503,10 +503,6 @@ namespace Tellera.Manager.Service.ModelService
                                         }
                                     }
                                 }
-                                // The message is marked for deletion only after the INSERT
-                                // succeeded. A message whose insert failed stays in the mailbox
-                                // and is read again on the next run.
-                                client.DeleteMessage(i);
 
                                 OctopusWorkFlow startflow = null;
                                 if (project.Detail.WorkFlow != null)
@@ -517,10 +513,8 @@ namespace Tellera.Manager.Service.ModelService
                                 {
                                     var workflow = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldType.Equals("a1"));
                                     // If starting the flow fails, everything for this message is
-                                    // rolled back. The method then returns, so the remaining
-                                    // messages wait for the next run, and the message already
-                                    // marked for deletion is still removed if the session is
-                                    // closed normally.
+                                    // rolled back. The method then returns, so this and the
+                                    // remaining messages wait for the next run.
                                     if (!Tools.SaveFlow(rptform, workflow, 1, project, form.Name, result.ResultInt, "done", 1,
                                         "", 0, project.IntegrationDbName, "", connection, 1))
                                     {
@@ -530,8 +524,11 @@ namespace Tellera.Manager.Service.ModelService
                                     }
                                 }
                                 // The commit comes after the start flow, so a record is never kept
-                                // without its flow start.
+                                // without its flow start. The message is marked for deletion only
+                                // after the commit; one whose save failed stays in the mailbox and
+                                // is read again on the next run.
                                 rptform.dbprovider.ConTranCommit();
+                                client.DeleteMessage(i);
                                 if (assistant.SaveAfterRunAction)
                                 {
                                     // The keys are the column names configured on the assistant.
@@ -574,7 +571,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        private void AssistantSendMail(OctopodAssistant assistant, string subject, string to, string cc, string bcc, string content, string htmlfile, DataSet data, string connection, int projectid = 0, string formname = "", int recordid = 0)
+        private void AssistantSendMail(OctopodAssistant assistant, string subject, string to, string cc, string bcc, string content, string htmlfile, DataSet data, string connection, int projectid = 0, string formname = "", int recordid = 0, int rowindex = 0)
 
         {
             try
@@ -609,7 +606,7 @@ namespace Tellera.Manager.Service.ModelService
                     using (var sr = File.OpenText(url))
                     {
                         var s = sr.ReadToEnd();
-                        s= MailService.SetStringDataQuery(s, data, 0, "", connection,"tr-TR");
+                        s= MailService.SetStringDataQuery(s, data, 0, "", connection,"tr-TR", null, null, rowindex);
                         s = s.Replace("$POctopodContent$", content);
                         mailMessage.Body = s;
                     }

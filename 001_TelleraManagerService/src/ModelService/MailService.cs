@@ -58,11 +58,11 @@ namespace Tellera.Manager.Service.ModelService
 
                     reportts.LoadLayout(reportpath);
 
-                    if (!string.IsNullOrEmpty(reportts.Tag.ToString()))
+                    if (!string.IsNullOrEmpty(reportts.Tag?.ToString()))
                     {
                         var rdetail = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(reportts.Tag));
 
-                        if (rdetail.ActionQuery != "")
+                        if (rdetail != null && rdetail.ActionQuery != "")
                         {
 
                             if (formdata != null)
@@ -143,7 +143,7 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         var d5 = action.ActionQuery5.Split('\n').Select(s => s.Trim()).ToArray();
 
-                        if (d5.Length >= 2)
+                        if (d5.Length >= 3)
                         {
                             mailfrom = d5[0];
                             mailHost = d5[1];
@@ -276,7 +276,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                if (action.ActionQuery.ToLower().Contains("select"))
+                if ((action.ActionQuery ?? "").ToLower().Contains("select"))
                 {
 
                     var dh = Tools.GetDataTableData(action.ActionQuery, entdb, userid, connection);
@@ -329,7 +329,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                if (action.ActionQuery2.ToLower().Contains("select"))
+                if ((action.ActionQuery2 ?? "").ToLower().Contains("select"))
                 {
 
                     var dh = Tools.GetDataTableData(action.ActionQuery2, entdb, userid, connection);
@@ -769,7 +769,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-        public static string SetStringDataQuery(string query,DataSet data,int userid,string entdb,string connection,string lang, Dictionary<string, string> formlist = null,
+        public static string SetStringDataQuery(string query,DataSet data,int userid,string entdb,string connection,string lang = "", Dictionary<string, string> formlist = null,
             IEnumerable<OctopusItems> field = null,int rowindex = 0)
         {
             try

@@ -5,7 +5,6 @@ using Tellera.Manager.Service.Models.Designer;
 using TELLERA.Repository.Classes;
 using TELLERA.Repository.DbMapping;
 using System.Data.SqlClient;
-using Tellera.Manager.Service.Models.Common;
 using System.Data;
 using Tellera.Manager.Service.Models;
 
@@ -16,7 +15,7 @@ namespace Tellera.Manager.Service.ModelService
 
         #region "Genel"
 
-        public static RecordResult ReportResult(string sql, bool onlyheader, string entdb, string connection, int userid, int type = 0)
+        public static RecordResult ReportResult(string sql, bool onlyheader, string entdb, string connection, int userid = 0, int type = 0)
         {
             RecordResult result = new RecordResult();
             DataTable table = new DataTable("OctopusTable");

@@ -1,7 +1,5 @@
 using TELLERA.Repository.Classes;
-using TELLERA.Repository.CoreModels;
 using Tellera.Manager.Service.Models.Designer;
-using Tellera.Manager.Service.Models.Multitenancy;
 using ErpEntegration;
 using ErpEntegration.Mikro.v14;
 using ErpEntegration.Mikro.v15;
@@ -16,10 +14,7 @@ using System.Web;
 using System.Web.Http;
 using DevExpress.XtraReports.UI;
 using System.Data.SqlClient;
-using Tellera.Manager.Service.Models.Common;
-using Tellera.Manager.Service.Models.Designer.WorkFlow;
 using System.Net.Mail;
-using TELLERA.Repository.Update;
 
 namespace Tellera.Manager.Service.ModelService
 {
@@ -100,7 +95,7 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         IEntDataSet mt = ent.FindDataSet(intGround.Key);
                         DataTable dt = new DataTable("new");
-                        var frm = proje.Detail.Forms.FirstOrDefault(s => s.ID == formname);
+                        var frm = proje.Detail.Forms.FirstOrDefault(s => s.Name == formname);
                         if (integration.IntegrationDataSourceID == 0)
                         {
                             if (mt.Name == "Main") dtSqlMain = GetUserFormDataListDataTable(frm.TableName, Convert.ToInt32(string.IsNullOrEmpty(masterid) ? "0" : masterid), "", saveuserid, connection);

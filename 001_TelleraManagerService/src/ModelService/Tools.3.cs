@@ -19,8 +19,7 @@ namespace Tellera.Manager.Service.ModelService
                 OctopusWorkFlow flow = new OctopusWorkFlow();
                 if (update)
                 {
-                    UpdateFlow(rpt, firstflow.FieldType, userid, project, formname, masterid, updatestate, description, flowid, entdb, lang, connection, useridlog);
-                    return true;
+                    return UpdateFlow(rpt, firstflow.FieldType, userid, project, formname, masterid, updatestate, description, flowid, entdb, lang, connection, useridlog);
                 }
                 else
                 {
@@ -53,8 +52,8 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         case "a1":
                             // app.post child -> app.get child onay işlemi verilmiş ise
-                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                            if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                            if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                             if (flow != null)
                                 if (!SaveFlow(rpt, flow, userid, project, formname, masterid, state, 1, "", flid.ResultInt, entdb,
@@ -65,8 +64,8 @@ namespace Tellera.Manager.Service.ModelService
                         case "a7":
                             if (state == "done")
                             {
-                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                                if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                                if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                                 if (flow != null)
                                     if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt, entdb,
@@ -92,7 +91,7 @@ namespace Tellera.Manager.Service.ModelService
                                 foreach (var f in firstflow.Detail.Where(w => w.ItemID == d.Key))
                                 {
                                     var item = project.Detail.Items.FirstOrDefault(w =>
-                                        w.FieldId == f.ItemID && w.FormName == formname);
+                                        w.FieldName == f.ItemID && w.FormID == formname);
 
                                     var detval = FormServices.GetFlowTableValue(project, formdata, detaildata, f, item, entdb,
                                         connection, useridlog);
@@ -120,8 +119,8 @@ namespace Tellera.Manager.Service.ModelService
 
                                 if (GetIfStateValueFlow(flowcondition) == 1)
                                 {
-                                    flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                                    if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                    flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                                    if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                                     if (flow != null)
                                         if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt,
                                             entdb, lang, connection, useridlog))
@@ -131,8 +130,8 @@ namespace Tellera.Manager.Service.ModelService
                             }
                             // eğer hiç bir true olmaz ise default flowya yönlenecek
 
-                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                            if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                            if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                             if (flow != null)
                                 if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt,
@@ -140,8 +139,8 @@ namespace Tellera.Manager.Service.ModelService
                                     return false;
                             break;
                         case "a13":
-                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                            if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                            if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                             if (flow != null)
                                 if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt,
                                     entdb, lang, connection, useridlog))
@@ -152,8 +151,8 @@ namespace Tellera.Manager.Service.ModelService
                             {
                                 // şart döngüsü ve task gönderimi ve var ise devam akışı
                                 var flowemails = "";
-                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                                 var formdata23 = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
                                     useridlog, connection);
                                 var detaildata23 = GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid,
@@ -308,9 +307,9 @@ namespace Tellera.Manager.Service.ModelService
                             else if (state != "adduser")
                             {
                                 // add user her add user için -> geldiği devam akışı
-                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
+                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                                 if (flowcon != null)
-                                    flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                    flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                                 if (flow != null)
                                     if (!SaveFlow(rpt, flow, userid, project, formname, masterid, null, 1, "",
@@ -325,9 +324,9 @@ namespace Tellera.Manager.Service.ModelService
                                 null, connection, form.FormReportQuery, entdb, lang);
                             if (!ires1.HasError)
                             {
-                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
+                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                                 if (flowcon != null)
-                                    flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                    flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                                 if (flow != null)
                                     if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt,
@@ -338,9 +337,9 @@ namespace Tellera.Manager.Service.ModelService
                             break;
                         case "a17":
                             FormServices.SendEmail(firstflow, project, formname, masterid, entdb, connection, useridlog);
-                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
+                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                             if (flowcon != null)
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                             if (flow != null)
                                 if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt,
@@ -348,9 +347,9 @@ namespace Tellera.Manager.Service.ModelService
                                     return false;
                             break;
                         case "a15":
-                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
+                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                             if (flowcon != null)
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                             if (flow != null)
                                 if (!SaveFlow(rpt, flow, userid, project, formname, masterid, null, 1, "", flid.ResultInt,
@@ -362,8 +361,8 @@ namespace Tellera.Manager.Service.ModelService
                             {
                                 // şart döngüsü ve task gönderimi ve var ise devam akışı
                                 var flowemails = "";
-                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
+                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                                 var smail = HttpUtility.HtmlDecode(firstflow.FieldEmail);
                                 var mformdata = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
                                     useridlog, connection);
@@ -466,9 +465,9 @@ namespace Tellera.Manager.Service.ModelService
                             else if (state != "adduser")
                             {
                                 // add user her add user için -> geldiği devam akışı
-                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
+                                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                                 if (flowcon != null)
-                                    flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                    flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                                 if (flow != null)
                                     if (!SaveFlow(rpt, flow, userid, project, formname, masterid, null, 1, "",
@@ -508,9 +507,9 @@ namespace Tellera.Manager.Service.ModelService
                             var fupduser26 = FormServices.GetFlowQueryTable(fdata26, detaildata26, firstflow, entdb, connection,
                                 useridlog);
 
-                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldId);
+                            flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                             if (flowcon != null)
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldId == flowcon.Target);
+                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
 
                             if (flow != null)
                                 if (!SaveFlow(rpt, flow, 0, project, formname, masterid, null, 1, "", flid.ResultInt,

@@ -9,17 +9,13 @@ using System.Web.Script.Serialization;
 using System.Web.Http;
 using System.CodeDom.Compiler;
 using System.Reflection;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using TELLERA.Repository.Classes;
 using Microsoft.CSharp;
 
 using Tellera.Manager.Service.Models.Designer;
 using Tellera.Manager.Service.Models.Document;
-using Tellera.Manager.Service.Models.Workflow;
-using Tellera.Manager.Service.Models.SystemModels;
 using Tellera.Manager.Service.Models;
-using IntegrationDB.DTO.Interfaces;
-using IntegrationDB.DTO.Objects.TransferDtos;
 using DevExpress.XtraReports.UI;
 using System.Data;
 using System.Data.SqlClient;
@@ -103,8 +99,8 @@ namespace Tellera.Manager.Service.ModelService
                 string check = "";
                 if (proses == "a23" || proses == "a24")
                 {
-                    firstflow = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldProses == CommonConstants.WORK_FLOW_STATE_first);
-                    flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.FlowFrom == firstflow.FieldKey && p.UserName.Length > 0 && p.Forms.Contains("^" + formname + "^"));
+                    firstflow = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldType == CommonConstants.WORK_FLOW_STATE_first);
+                    flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.Source == firstflow.FieldName && p.UserName.Length > 0 && p.Forms.Contains("^" + formname + "^"));
 
                     var flowFlows = rpt.GetAll("", "FlowID > " + sonflowid + @" and FlowItemName = '" + flowItemNameSql + @"' and FlowUserID > 0 and FlowProjectID = " + updateflow.FlowProjectID + @" and FlowDocumentID = " + updateflow.FlowDocumentID + @" and  FlowFormName = '" + flowFormNameSql + "' order by FlowID").ResultList;
                     check = @"if ( ";
@@ -143,8 +139,8 @@ namespace Tellera.Manager.Service.ModelService
                         }
                     }
 
-                    flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.FlowFrom == updateflow.FlowItemName && p.ConditionResult == flowresults && p.Forms.Contains("^" + formname + "^"));
-                    targetstate = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldKey == flowcon.FlowTo);
+                    flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.Source == updateflow.FlowItemName && p.ResultType == flowresults && p.Forms.Contains("^" + formname + "^"));
+                    targetstate = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldName == flowcon.Target);
                     if (targetstate != null)
                     {
                         if (!SaveFlow(rpt, targetstate, 0, project, formname, masterid, null, 1, "", flowid, entdb, lang, connection, useridlog))
@@ -190,7 +186,6 @@ namespace Tellera.Manager.Service.ModelService
 
                 var provider = new CSharpCodeProvider();
                 var param = new CompilerParameters { GenerateInMemory = false };
-                var results = provider.CompileAssemblyFromSource(param, code);
                 param.ReferencedAssemblies.Add("System.dll");
                 var newresults = provider.CompileAssemblyFromSource(param, code);
                 if (newresults.Errors.HasErrors)
@@ -205,7 +200,7 @@ namespace Tellera.Manager.Service.ModelService
                 }
                 else
                 {
-                    var assembly = results.CompiledAssembly;
+                    var assembly = newresults.CompiledAssembly;
                     var program = assembly.CreateInstance("Octopus.OctopusClass");
                     return program.GetType().InvokeMember("OctopusResult", BindingFlags.InvokeMethod, null, program, null).ToString();
                 }
@@ -235,7 +230,7 @@ namespace Tellera.Manager.Service.ModelService
             return f;
         }
 
-        public static OctopusIntegration GetIntegrationID(string formname, int Id, int userid, int projectid, string connection, string reportquery)
+        public static OctopusIntegration GetIntegrationID(string formname, int Id, int userid, int projectid, string connection, string reportquery = "")
         {
             try
             {
@@ -319,7 +314,7 @@ namespace Tellera.Manager.Service.ModelService
             if (griddata.Length > 2)
             {
                 dynamic data = serializer.Deserialize(griddata, typeof(object));
-                var detailitems = project.Detail.Items.Where(p => p.FormName == formname);
+                var detailitems = project.Detail.Items.Where(p => p.FormID == formname);
 
                 var temp = form;
                 var rowid = 0;
@@ -368,7 +363,7 @@ namespace Tellera.Manager.Service.ModelService
                     if (string.IsNullOrEmpty(rowUserTableID)) continue;
 
                     detailitem = detailitems.Where(p => p.FieldType.Equals((int)FormItemType.MasterDetail)).FirstOrDefault();
-                    var savequery = DatabaseService.GetNewFormQueryMasterDetail(detailitems, project.Detail.GridColList.Where(p => p.FormName == formname), temp, tablename, Convert.ToInt32(rowUserTableID), userid, projeid, formtype, rowid, connection, lang, entdb, savedate);
+                    var savequery = DatabaseService.GetNewFormQueryMasterDetail(detailitems, project.Detail.GridColList.Where(p => p.FieldID == detailitem.FieldName), temp, tablename, Convert.ToInt32(rowUserTableID), userid, projeid, formtype, rowid, connection, lang, entdb, savedate);
 
                     if (String.IsNullOrEmpty(savequery))
                         continue;

@@ -1,5 +1,5 @@
 using TELLERA.Repository.Classes;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using TELLERA.Repository.DbMapping;
 using Tellera.Manager.Service.Models.Designer;
 using System;

@@ -11,7 +11,7 @@ using Tellera.Manager.Service.Base;
 using System.Collections;
 using Tellera.Manager.Service.Models.Designer;
 using System.Web.Script.Serialization;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using Tellera.Manager.Service.Models.Document;
 
 namespace Tellera.Manager.Service.ModelService
@@ -25,10 +25,10 @@ namespace Tellera.Manager.Service.ModelService
             try
             {
                 OctopusProject project = GetProjectID(forminfo.ExtraProjectID, true, forminfo.UserID, forminfo.Connection);
-                List<OctopusItems> items = project.Detail.Items.Where(p => p.FieldType.Equals("23") == false && p.FieldType != "29" && p.FieldType != "50").ToList();                
+                List<OctopusItems> items = project.Detail.Items.Where(p => p.FormID == forminfo.ExtraFormName && p.FieldType != 23 && p.FieldType != 29 && p.FieldType != 50).ToList();                
 
                 OctopusForms form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(forminfo.ExtraFormName));
-                form.FormFormType = rpt.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + form.Name.Replace("'", "''") + "'").ResultInt;
+                form.FormFormType = rpt.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + form.Name.Replace("'", "''") + "'", false).ResultInt;
                 var ids = "0";
                 var saveid = "0";
 
@@ -44,7 +44,7 @@ namespace Tellera.Manager.Service.ModelService
 
                     string userTableId;
 
-                    int tableExists = rpt.GetByInt("select case when OBJECT_ID(N'" + (forminfo.ExtraTableName ?? "").Replace("'", "''") + "') is null then 0 else 1 end").ResultInt;
+                    int tableExists = rpt.GetByInt("select case when OBJECT_ID(N'" + (forminfo.ExtraTableName ?? "").Replace("'", "''") + "') is null then 0 else 1 end", false).ResultInt;
                     if (tableExists != 1)
                     {
                         returndata.AddError(form.DisplayName + " Formu Kayıt Edilirken Hata Oluştu.");
@@ -68,7 +68,7 @@ namespace Tellera.Manager.Service.ModelService
 
                     if (Convert.ToInt32(userTableId) > 0 && !gridMaster)
                     {
-                        var updatedate = rpt.GetByString("Select UpdateDate from " + forminfo.ExtraTableName + " WITH (NOLOCK) where UserTableID = " + Convert.ToInt32(userTableId)).ResultStr;
+                        var updatedate = rpt.GetByString("Select UpdateDate from " + forminfo.ExtraTableName + " WITH (NOLOCK) where UserTableID = " + Convert.ToInt32(userTableId), false).ResultStr;
                         var javaupdatedate = forminfo.FormData["UpdateDate"];
 
                         if (javaupdatedate == "")
@@ -159,7 +159,7 @@ namespace Tellera.Manager.Service.ModelService
                             }
 
                             OctopusItems detailitem = items.FirstOrDefault(p => p.FieldType.Equals(8));
-                            var query = DatabaseService.GetNewFormQueryDetail(project.Detail.GridColList.Where(p => p.FieldName != "AssignUser" || project.ProjectID != 1 || saveuserid == 1), rowdata, forminfo.ExtraTableName, Convert.ToInt32(userTableId), Convert.ToInt32(ids), count, forminfo.Connection, forminfo.lang, saveuserid, forminfo.EntDb, userTableId);
+                            var query = DatabaseService.GetNewFormQueryDetail(project.Detail.GridColList.Where(p => p.FieldID == detailitem.FieldName && (p.ColumnName != "AssignUser" || project.ProjectID != 1 || saveuserid == 1)), rowdata, forminfo.ExtraTableName, Convert.ToInt32(userTableId), Convert.ToInt32(ids), count, forminfo.Connection, forminfo.lang, saveuserid, forminfo.EntDb, userTableId);
 
                             if (string.IsNullOrEmpty(query))
                                 continue;
@@ -180,7 +180,7 @@ namespace Tellera.Manager.Service.ModelService
 
                         if (count == 0)
                         {
-                            OctopusActions newformaction = project.Detail.Actions.FirstOrDefault(p => string.IsNullOrEmpty(p.ActionConditionalRun.Trim()) && p.ActionType != "2" && p.ActionType != "3");
+                            OctopusActions newformaction = project.Detail.Actions.FirstOrDefault(p => p.FormID == form.Name && string.IsNullOrEmpty(p.ActionConditionalRun.Trim()) && p.ActionType != "2" && p.ActionType != "3");
 
                             if (newformaction != null)
                             {
@@ -193,7 +193,7 @@ namespace Tellera.Manager.Service.ModelService
 
                     else
                     {
-                        OctopusActions newformaction = project.Detail.Actions.FirstOrDefault(p => string.IsNullOrEmpty(p.ActionConditionalRun.Trim()) && p.ActionType != "2" && p.ActionType != "3");
+                        OctopusActions newformaction = project.Detail.Actions.FirstOrDefault(p => p.FormID == form.Name && string.IsNullOrEmpty(p.ActionConditionalRun.Trim()) && p.ActionType != "2" && p.ActionType != "3");
                         if (newformaction != null)
                         {
                             returndata.AddError(newformaction.ActionListHeader);
@@ -249,7 +249,7 @@ namespace Tellera.Manager.Service.ModelService
                             if (!string.IsNullOrEmpty(fileField.FieldEditFormName))
                             {
                                 fileForm = fileField.FieldEditFormName;
-                                int fileFormType = rpt.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + fileField.FieldEditFormName.Replace("'", "''") + "'").ResultInt;
+                                int fileFormType = rpt.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + fileField.FieldEditFormName.Replace("'", "''") + "'", false).ResultInt;
                                 fileFormTypeId = fileFormType;
                             }
                         }
@@ -309,7 +309,7 @@ namespace Tellera.Manager.Service.ModelService
                         }
                     }
 
-                    var actions = project.Detail.Actions.Where(p => !string.IsNullOrEmpty(p.ActionConditionalRun.Trim()));
+                    var actions = project.Detail.Actions.Where(p => p.FormID == form.Name && !string.IsNullOrEmpty(p.ActionConditionalRun.Trim()));
                     foreach (var action in actions)
                     {                        
                         var idkey = "UserDetailTableID";
@@ -451,7 +451,7 @@ namespace Tellera.Manager.Service.ModelService
                             if (!string.IsNullOrEmpty(oa.ActionExtraFormTypeField))
                                 formData.FormData[oa.ActionExtraFormTypeField] = form.FormFormType.ToString();
 
-                            var extraResult = SaveForm(formData, extraFormData, rpt, saveuserid);
+                            var extraResult = SaveForm(formData, null, rpt, saveuserid);
                             if (extraResult.Id == 0)
                             {
                                 foreach (var responseMm in extraResult.MessageList)

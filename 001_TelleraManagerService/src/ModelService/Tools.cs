@@ -196,13 +196,13 @@ namespace Tellera.Manager.Service.ModelService
                     if (item.ContainerWidth < gridwidth)
                         item.ContainerWidth = gridwidth + 100;
 
-                    Tellera.Manager.Service.Models.Designer.OctopusItems formofa = detail.Items.Where(x => x.FormID == item.ID).FirstOrDefault() ?? new Tellera.Manager.Service.Models.Designer.OctopusItems();
+                    Tellera.Manager.Service.Models.Designer.OctopusItems formofa = detail.Items.Where(x => x.FormID == item.Name).FirstOrDefault() ?? new Tellera.Manager.Service.Models.Designer.OctopusItems();
                     item.FormMasterGrid = formofa.GridMaster;
 
 
                     if (isk)
                     {
-                        IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusItems> grid = detail.Items.Where(x => x.FormID == item.ID && x.FieldType == 8);
+                        IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusItems> grid = detail.Items.Where(x => x.FormID == item.Name && x.FieldType == 8);
                         foreach (Tellera.Manager.Service.Models.Designer.OctopusItems row in grid)
                         {
                             if (row.FieldType == 8)
@@ -258,13 +258,13 @@ namespace Tellera.Manager.Service.ModelService
 
                 foreach (Tellera.Manager.Service.Models.Designer.OctopusItems item in detail.Items)
                 {
-                    Tellera.Manager.Service.Models.Designer.OctopusActions act = detail.Actions.Where(x => x.FieldName == item.FieldName).FirstOrDefault();
+                    Tellera.Manager.Service.Models.Designer.OctopusActions act = detail.Actions.Where(x => x.ItemName == item.FieldName).FirstOrDefault();
                     item.HaveAction = (act != null);
 
-                    Tellera.Manager.Service.Models.Designer.OctopusActions actenter = detail.Actions.Where(x => x.FieldName == item.FieldName && x.ButtonShortCutKey == "Enter").FirstOrDefault();
+                    Tellera.Manager.Service.Models.Designer.OctopusActions actenter = detail.Actions.Where(x => x.ItemName == item.FieldName && x.ButtonShortCutKey == "Enter").FirstOrDefault();
                     item.HaveActionEnter = (actenter != null);
 
-                    Tellera.Manager.Service.Models.Designer.OctopusActions actf10 = detail.Actions.Where(x => x.FieldName == item.FieldName && x.ButtonShortCutKey == "F10").FirstOrDefault();
+                    Tellera.Manager.Service.Models.Designer.OctopusActions actf10 = detail.Actions.Where(x => x.ItemName == item.FieldName && x.ButtonShortCutKey == "F10").FirstOrDefault();
                     item.HaveActionF10 = (actf10 != null);
 
                     string teta = item.FieldDefaultValue ?? "";
@@ -322,16 +322,16 @@ namespace Tellera.Manager.Service.ModelService
 
         public static void UpdateItemAuthority(Tellera.Manager.Service.Models.Designer.OctopusProjectDetail detail, string formname, int userid)
         {
-            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems item in detail.Items.Where(x => x.FormName == formname))
+            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems item in detail.Items.Where(x => x.FormID == formname))
             {
                 item.FieldReadOnly = true;
             }
 
-            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems item in detail.Items.Where(x => x.FormName == formname))
+            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems item in detail.Items.Where(x => x.FormID == formname))
             {
                 if (item.FieldReadOnly && detail.FormAuthoritys != null)
                 {
-                    IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys> items = detail.FormAuthoritys.Where(x => x.FormName == item.FormName && x.FieldName == item.FieldName);
+                    IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys> items = detail.FormAuthoritys.Where(x => x.FormID == item.FormID && x.AuthorityItems == item.FieldName);
                     if (items.Any())
                     {
                         foreach (Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys row in items)
@@ -358,7 +358,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (!item.FieldReadOnly)
                         {
                             double groupmaxtop = item.FieldTop + item.FieldHeight;
-                            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormName == formname))
+                            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormID == formname))
                             {
                                 if (itg.FieldLeft > item.FieldLeft && itg.FieldTop < groupmaxtop && itg.FieldTop > item.FieldTop)
                                 {
@@ -371,7 +371,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (item.FieldRight > 0)
                         {
                             double groupmaxtop = item.FieldTop + item.FieldHeight;
-                            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormName == formname))
+                            foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormID == formname))
                             {
                                 if (itg.FieldLeft > item.FieldLeft && itg.FieldTop < groupmaxtop && itg.FieldTop > item.FieldTop)
                                 {
@@ -384,13 +384,13 @@ namespace Tellera.Manager.Service.ModelService
 
                 }
 
-                Tellera.Manager.Service.Models.Designer.OctopusActions act = detail.Actions.Where(x => x.FormName == item.FormName && x.FieldName == item.FieldName && x.ButtonShortCutKey == (item.AutoNumberPrefix ?? "") && (x.SerialNoSerialNumber ?? "") == (item.SerialNoSerialNumber ?? "") && (x.SerialNoColumnName ?? "") == (item.SerialNoColumnName ?? "") && (x.SerialNoColumnType ?? "") == (item.SerialNoColumnType ?? "") && (x.SerialNoCalc ?? "") == (item.SerialNoCalc ?? "")).FirstOrDefault();
+                Tellera.Manager.Service.Models.Designer.OctopusActions act = detail.Actions.Where(x => x.FormID == item.FormID && x.ItemName == item.FieldName && x.ButtonShortCutKey == (item.AutoNumberPrefix ?? "") && (x.SerialNoSerialNumber ?? "") == (item.SerialNoSerialNumber ?? "") && (x.SerialNoColumnName ?? "") == (item.SerialNoColumnName ?? "") && (x.SerialNoColumnType ?? "") == (item.SerialNoColumnType ?? "") && (x.SerialNoCalc ?? "") == (item.SerialNoCalc ?? "")).FirstOrDefault();
                 if (item.FieldReadOnly)
                     item.FieldReadOnly = (act == null);
 
                 if (item.FieldVisible && detail.FormAuthoritys != null)
                 {
-                    IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys> items = detail.FormAuthoritys.Where(x => x.FormName == item.FormName && x.FieldName == item.FieldName);
+                    IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys> items = detail.FormAuthoritys.Where(x => x.FormID == item.FormID && x.AuthorityItems == item.FieldName);
                     if (items.Any())
                     {
                         foreach (Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys row in items)
@@ -415,7 +415,7 @@ namespace Tellera.Manager.Service.ModelService
                     if (item.FieldVisible == false && item.FieldType == 21)
                     {
                         double groupmaxtop = item.FieldTop + item.FieldHeight;
-                        foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormName == formname))
+                        foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormID == formname))
                         {
                             if (itg.FieldLeft > item.FieldLeft && itg.FieldTop < groupmaxtop && itg.FieldTop > item.FieldTop)
                             {
@@ -425,7 +425,7 @@ namespace Tellera.Manager.Service.ModelService
                         }
 
 
-                        foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormName == formname && x.FieldTop > item.FieldTop))
+                        foreach (Tellera.Manager.Service.Models.Designer.OctopusItems itg in detail.Items.Where(x => x.FormID == formname && x.FieldTop > item.FieldTop))
                         {
                             itg.FieldTop = itg.FieldTop - item.FieldHeight;
                         }

@@ -42,6 +42,8 @@ namespace Tellera.Manager.Service.Models
         public string EntDb { get; set; }
         [DataMember]
         public string ActionID { get; set; }
+        [DataMember]
+        public bool ExtraIsActive { get; set; }
 
 
     }

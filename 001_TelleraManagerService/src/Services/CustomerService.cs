@@ -82,7 +82,7 @@ namespace Tellera.Manager.Service.Services
                     {
                         var cdbname = "TELLERA_OCTOPOD_" + item.CustomerConnectUrl;
 
-                        if (!DbTools.DbControl(item.CustomerConnectUrl,connstr))
+                        if (!DbTools.DbControl(cdbname,connstr))
                         {
                             //Database yokşa oluştur ve table ları yarat
                             DbTools.ControlAndCreateDb(cdbname,
@@ -217,7 +217,7 @@ namespace Tellera.Manager.Service.Services
                 var sqlquery = @"select isnull(MAX(CustomerID),0) from OCTOPOD_CUSTOMERS WITH (NOLOCK) where CustomerID < " + request.Id;
                 if (request.Type == 1)
                     sqlquery = @"select isnull(MIN(CustomerID),0) from OCTOPOD_CUSTOMERS WITH (NOLOCK) where CustomerID > " + request.Id;
-                response.Item = mOctopusCustomers.GetByInt(sqlquery, true);
+                response.Item = mOctopusCustomers.GetByInt(sqlquery, true).ResultInt;
             }
             catch (Exception ex)
             {
@@ -339,7 +339,7 @@ namespace Tellera.Manager.Service.Services
                 var sqlquery = @"select isnull(MAX(AssistantID),0) from OCTOPOD_ASSISTANT WITH (NOLOCK) where AssistantID < " + request.Id;
                 if (request.Type == 1)
                     sqlquery = @"select isnull(MIN(AssistantID),0) from OCTOPOD_ASSISTANT WITH (NOLOCK) where AssistantID > " + request.Id;
-                response.Item = mOctopusCustomers.GetByInt(sqlquery, true);
+                response.Item = mOctopusCustomers.GetByInt(sqlquery, true).ResultInt;
             }
             catch (Exception ex)
             {

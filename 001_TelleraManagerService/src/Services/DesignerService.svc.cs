@@ -209,7 +209,7 @@ namespace Tellera.Manager.Service.Services
                             return response;
                         }
                         //Delete Indexes
-                        if (recordid.Detail != null)
+                        if (recordid.Detail != null && recordid.Detail.FormIndex != null)
                         {
                             var delindexes = recordid.Detail.FormIndex.Where(p => p.IndexFormID.Equals(form.Name));
 

@@ -18,16 +18,15 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Net;
 using SharpCompress.Common;
-using SharpCompress.Reader;
+using SharpCompress.Readers;
 using Tellera.Manager.Service.Base;
 using Tellera.Manager.Service.Contracts;
 using Tellera.Manager.Service.Messages.Request;
 using Tellera.Manager.Service.Messages.Response;
 using Tellera.Manager.Service.ModelService;
-using Tellera.Manager.Service.Models.Base;
 using Tellera.Manager.Service.Models.Designer;
 using TELLERA.Repository.Classes;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using Tellera.Manager.Service.Models;
 
 #endregion using
@@ -166,7 +165,7 @@ namespace Tellera.Manager.Service.Services
                         string text = dt.Columns[i].ColumnName;
                         object value = new object();
                         value = dt.Rows.Count > 0 ? dt.Rows[0][i] : "";
-                        if (dt.Columns[i].DataType == typeof(Byte[]))
+                        if (dt.Columns[i].DataType == typeof(Byte[]) && value is byte[])
                         {
                             value = Encoding.UTF8.GetString((byte[])value);
                         }
@@ -527,7 +526,7 @@ namespace Tellera.Manager.Service.Services
                 var rep = new Repository<UploadFileList>(conn, ProviderType.SqlServer);
                 string where = "Delete from OCTOPOD_FILES Where FileID = " + request.Id;
 
-                Model.HasResult = rep.Delete(where, true).ResultInt > 0;
+                if (rep.Delete(where, true).ResultInt > 0) Model.Item = request.Id;
             }
             catch (Exception ex)
             {
@@ -572,7 +571,7 @@ namespace Tellera.Manager.Service.Services
                     url = service + fileName;
                     try
                     {
-                        fileName = HttpContext.Current.Server.MapPath(".") + "\\" + fileName;
+                        fileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + fileName;
                         Client.DownloadFile(url, fileName);
                     }
                     catch (WebException e)
@@ -580,7 +579,7 @@ namespace Tellera.Manager.Service.Services
                         Tools.LogYaz(e.Message, connection, userid);
                         return 0;
                     }
-                    string appRoot = HttpContext.Current.Server.MapPath(".");
+                    string appRoot = AppDomain.CurrentDomain.BaseDirectory;
                     string path = appRoot + "\\" + item;
 
 
@@ -592,7 +591,7 @@ namespace Tellera.Manager.Service.Services
                             if (!reader.Entry.IsDirectory)
                             {
                                 string up = item == "client.rar" ? ConfigurationManager.AppSettings["ClientPath"] : ConfigurationManager.AppSettings["ServicePath"];
-                                reader.WriteEntryToDirectory(up, ExtractOptions.ExtractFullPath | ExtractOptions.Overwrite);
+                                reader.WriteEntryToDirectory(up, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                             }
                         }
                     }
@@ -681,7 +680,7 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, conn);
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 Model.SelectItemList = new List<SelectListItemTellera>();
-                string path = HttpContext.Current.Server.MapPath("~/Addition/");
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Addition");
 
 
 
@@ -787,7 +786,7 @@ namespace Tellera.Manager.Service.Services
 
                 try
                 {
-                    object obj = Activator.CreateInstance(type);
+                    object obj = method.IsStatic ? null : Activator.CreateInstance(type);
                     var result = method.Invoke(obj, parametersArray) as Dictionary<string, object>;
 
                     if (!String.IsNullOrEmpty(result["Error"].ToString()))
@@ -811,7 +810,7 @@ namespace Tellera.Manager.Service.Services
         }
         private static string GetAdditionAssemblyPath(string file)
         {
-            string root = Path.GetFullPath(HttpContext.Current.Server.MapPath("~/Addition/"));
+            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Addition"));
             if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 root += Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(file);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ServiceModel.Activation;
 using TELLERA.Repository.Classes;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using Tellera.Manager.Service.Base;
 using Tellera.Manager.Service.Contracts;
 using Tellera.Manager.Service.Messages.Request;
@@ -688,7 +688,7 @@ namespace Tellera.Manager.Service.Services
                         {"@GroupName" , request.Name} , {"@UsersID" , request.dbname} ,{"@GroupID" , request.documentid},
                     };
 
-                    var result = _sqlChat.Update("UPDATE OCTOPOD_CHAT_GROUPS set GroupName = @GroupName , UsersID = @UsersID where GroupID = @GroupID", false, _mparams);
+                    var result = _sqlChat.Update("UPDATE OCTOPOD_MANAGER_CHAT_GROUPS set GroupName = @GroupName , UsersID = @UsersID where GroupID = @GroupID", false, _mparams);
 
                     if (result.HasError)
                     {

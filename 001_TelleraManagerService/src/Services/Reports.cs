@@ -9,7 +9,7 @@ using Tellera.Manager.Service.Messages.Response;
 using Tellera.Manager.Service.ModelService;
 using TELLERA.Repository.Classes;
 using Newtonsoft.Json;
-using TELLERA.Repository.Classes.DbProvider;
+using static TELLERA.Repository.Classes.DbProvider;
 using System.Data;
 using Tellera.Manager.Service.Models;
 using Tellera.Manager.Service.Models.Designer;
@@ -18,6 +18,7 @@ using System.IO;
 using System.Web.Hosting;
 using System.Web.Script.Serialization;
 using System.Reflection;
+using HataGunluguRpt = Tellera.Manager.Service.Models.Designer.HataGunluguRpt;
 using Newtonsoft.Json.Converters;
 
 
@@ -480,7 +481,7 @@ namespace Tellera.Manager.Service.Services
                 foreach (var field in result.Where(p => p.FiledType.Equals(request.type)))
                 {
                     var fieldquery = field.FieldQuery;
-                    if (fieldquery.Contains("return"))
+                    if (fieldquery != null && fieldquery.Contains("return"))
                     {
                         fieldquery = Tools.GetIfStateValue(fieldquery, request.UserId, database);
                     }
@@ -913,7 +914,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, database, request.CustomerID, request.UserId);
 
                 var result = new List<FileList>();
-                var filePath = HostingEnvironment.MapPath("~/Uploads/ReportFiles/" + request.Id);
+                var filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Uploads", "ReportFiles", request.Id.ToString());
                 if (Directory.Exists(filePath))
                 {
                     var fileList = Directory.GetFiles(filePath);

@@ -15,7 +15,6 @@ using OpenPop.Mime;
 using Tellera.Manager.Service.ModelService;
 using Tellera.Manager.Service.Models.Designer;
 using System.Runtime.Serialization.Formatters.Binary;
-using Hierarchy = Tellera.Manager.Service.Models.Designer.Hierarchy;
 
 namespace Tellera.Manager.Service.Services
 {
@@ -280,7 +279,7 @@ namespace Tellera.Manager.Service.Services
             if (request.CustomerID > 0)
             {
                 var tmpcus = Tools.GetCustomerID(request.CustomerID, request.UserId);
-                if (tmpcus.CustomerType == 0 && !string.IsNullOrEmpty(tmpcus.CustomerConnectUrl)) tmpdbname = tmpcus.CustomerConnectUrl;
+                if (tmpcus.CustomerConnectType == 0 && !string.IsNullOrEmpty(tmpcus.CustomerConnectUrl)) tmpdbname = tmpcus.CustomerConnectUrl;
                 request.CustomerID = tmpcus.CustomerID;
                 request.CustomerType = tmpcus.CustomerConnectType;
                 request.CustomerUrl = tmpcus.CustomerConnectUrl;
@@ -964,6 +963,7 @@ namespace Tellera.Manager.Service.Services
                     Tools.LogYaz(result.Exception.Message, connStr, request.UserId);
                     response.AddError(result.Exception);
                     response.OctopusIntegrationDetails = new List<OctopusIntegrationDetail>();
+                    return response;
                 }
                 var docs = service.GetEntObj(request.documentid);
                 foreach (var dataSet in docs.GetDataSetList())
@@ -1494,7 +1494,7 @@ namespace Tellera.Manager.Service.Services
                         return response;
                     }
                 }
-                if (request.documentid > 0 && tmpview.GroupID > 0)
+                if (request.documentid > 0)
                 {
                     var tmpparam = new Dictionary<string, object>
                     {
@@ -1790,7 +1790,7 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
-                var tmpfile = HttpContext.Current.Server.MapPath("/TEST");
+                var tmpfile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEST");
                 if (!Directory.Exists(tmpfile))
                     Directory.CreateDirectory(tmpfile);
 

@@ -17,7 +17,10 @@ namespace TELLERA.Repository.Classes
         public enum ProviderType
         {
             SqlClient,
-            SqlClientCe
+            SqlClientCe,
+            SqlServer = SqlClient,
+            MsSql = SqlClient,
+            MsSqlProvider = SqlClient
         }
 
         public readonly IDbConnection dbConnection;
@@ -94,9 +97,11 @@ namespace TELLERA.Repository.Classes
                     foreach (KeyValuePair<string, object> p in paramlist)
                     {
                         var param = new SqlParameter { ParameterName = p.Key, Value = p.Value };
-                        // A parameter whose name is already on the shared command keeps its
-                        // earlier value; the new value is ignored.
-                        if (!dbCommand.Parameters.Contains(p.Key))
+                        // A parameter whose name is already on the shared command takes the
+                        // new value.
+                        if (dbCommand.Parameters.Contains(p.Key))
+                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
+                        else
                             dbCommand.Parameters.Add(param);
                     }
                 }
@@ -145,7 +150,9 @@ namespace TELLERA.Repository.Classes
                     foreach (KeyValuePair<string, object> p in paramlist)
                     {
                         var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (!dbCommand.Parameters.Contains(p.Key))
+                        if (dbCommand.Parameters.Contains(p.Key))
+                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
+                        else
                             dbCommand.Parameters.Add(param);
                     }
                 }
@@ -206,7 +213,9 @@ namespace TELLERA.Repository.Classes
                     foreach (KeyValuePair<string, object> p in paramlist)
                     {
                         var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (!dbCommand.Parameters.Contains(p.Key))
+                        if (dbCommand.Parameters.Contains(p.Key))
+                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
+                        else
                             dbCommand.Parameters.Add(param);
                     }
                 }
@@ -268,7 +277,9 @@ namespace TELLERA.Repository.Classes
                     foreach (KeyValuePair<string, object> p in paramlist)
                     {
                         var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (!dbCommand.Parameters.Contains(p.Key))
+                        if (dbCommand.Parameters.Contains(p.Key))
+                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
+                        else
                             dbCommand.Parameters.Add(param);
                     }
                 }
@@ -332,7 +343,9 @@ namespace TELLERA.Repository.Classes
                     foreach (KeyValuePair<string, object> p in paramlist)
                     {
                         var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (!dbCommand.Parameters.Contains(p.Key))
+                        if (dbCommand.Parameters.Contains(p.Key))
+                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
+                        else
                             dbCommand.Parameters.Add(param);
                     }
                 }

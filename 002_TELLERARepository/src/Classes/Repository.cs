@@ -62,7 +62,7 @@ namespace TELLERA.Repository.Classes
                 {
                     sqlTextInsert.Append(property.Name + ",");
                     var value = property.GetValue(entity, null);
-                    sbColumnsValues.Append(ConvertToDbValue(value) + ",");
+                    sbColumnsValues.Append(ConvertToDbValue(value, property.PropertyType) + ",");
                 }
 
                 sqlTextInsert = sqlTextInsert.Remove(sqlTextInsert.Length - 1, 1);
@@ -79,6 +79,17 @@ namespace TELLERA.Repository.Classes
                 return gln;
             }
         }
+
+        /// <summary>
+        /// The one-argument Save, Update and Delete join the transaction that ConTranOpen holds,
+        /// and run in their own when none is open.
+        /// </summary>
+        public Result<int> Save(object entity) => Save(entity, dbprovider.dbTransaction == null);
+        public Result<int> Save(string query) => Save(query, dbprovider.dbTransaction == null);
+        public Result<int> Update(object entity) => Update(entity, dbprovider.dbTransaction == null);
+        public Result<int> Update(string query) => Update(query, dbprovider.dbTransaction == null);
+        public Result<int> Delete(object entity) => Delete(entity, dbprovider.dbTransaction == null);
+        public Result<int> Delete(string query) => Delete(query, dbprovider.dbTransaction == null);
 
         public Result<int> Save(string query, bool TransactionState)
         {
@@ -122,7 +133,7 @@ namespace TELLERA.Repository.Classes
                     }
                     else
                     {
-                        sqlTextUpdate.Append(property.Name + " = " + ConvertToDbValue(property.GetValue(entity, null)) + ",");
+                        sqlTextUpdate.Append(property.Name + " = " + ConvertToDbValue(property.GetValue(entity, null), property.PropertyType) + ",");
                     }
                 }
 
@@ -191,7 +202,7 @@ namespace TELLERA.Repository.Classes
 
         #region Get
 
-        public Result<T> GetAll(string query, string criters, string dbname = "", string alias = "", Dictionary<string, object> paramlist = null)
+        public Result<T> GetAll(string query, string criters = "", string dbname = "", string alias = "", Dictionary<string, object> paramlist = null)
         {
             var gln = new Result<T>()
             {
@@ -511,11 +522,11 @@ namespace TELLERA.Repository.Classes
         /// <summary>
         /// insert into Tablo(Degis) values(Deger)
         /// </summary>
-        private string ConvertToDbValue(object value)
+        private string ConvertToDbValue(object value, Type type = null)
         {
             try
             {
-                if (value == null) return "''";
+                if (value == null) return type == typeof(byte[]) ? "NULL" : "''";
 
                 switch (value.GetType().ToString())
                 {

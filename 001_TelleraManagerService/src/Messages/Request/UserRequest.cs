@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using Tellera.Manager.Service.Base;
-using Tellera.Manager.Service.Messages.Common;
 using Tellera.Manager.Service.Models.Designer;
-using Tellera.Manager.Service.Models.Memberships;
-using Tellera.Manager.Service.Models.Policy;
 
 namespace Tellera.Manager.Service.Messages.Request
 {

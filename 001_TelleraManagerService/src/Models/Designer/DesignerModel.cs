@@ -331,6 +331,13 @@ namespace Tellera.Manager.Service.Models.Designer
         public string ResultType { get; set; }
         [DataMember]
         public string Color { get; set; }
+        [DataMember]
+        public string UserName { get; set; }
+        /// <summary>
+        /// The forms this link applies to, each written as ^FormName^.
+        /// </summary>
+        [DataMember]
+        public string Forms { get; set; }
     }
 
     /// <summary>

@@ -1,11 +1,6 @@
-using TELLERA.Emr;
-using TELLERA.Lang;
-using TELLERA.Manager;
-using TELLERA.Radius;
 using TELLERA.Repository;
 using TELLERA.Repository.Attributes;
 using TELLERA.Repository.DbMapping;
-using TELLERA.SistemAyar;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -112,5 +112,15 @@ namespace Tellera.Manager.Service.Models.Designer
         public  string ActionColor { get; set; }
         [DataMember]
         public  string ActionFontStyle { get; set; }
+        [DataMember]
+        public string ButtonShortCutKey { get; set; }
+        [DataMember]
+        public string SerialNoSerialNumber { get; set; }
+        [DataMember]
+        public string SerialNoColumnName { get; set; }
+        [DataMember]
+        public string SerialNoColumnType { get; set; }
+        [DataMember]
+        public string SerialNoCalc { get; set; }
     }
 }

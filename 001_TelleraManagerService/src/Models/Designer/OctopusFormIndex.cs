@@ -1,8 +1,5 @@
-using TELLERA.Manager;
-using TELLERA.Radius;
 using TELLERA.Repository;
 using TELLERA.Repository.Attributes;
-using TELLERA.SistemAyar;
 using System;
 using System.Runtime.Serialization;
 

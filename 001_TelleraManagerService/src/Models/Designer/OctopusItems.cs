@@ -705,5 +705,50 @@ namespace Tellera.Manager.Service.Models.Designer
             get { return _FieldCustomCss; }
             set { _FieldCustomCss = value; }
         }
+
+        string _AutoNumberPrefix;
+        [DataMember]
+
+        public string AutoNumberPrefix
+        {
+            get { return _AutoNumberPrefix; }
+            set { _AutoNumberPrefix = value; }
+        }
+
+        string _SerialNoSerialNumber;
+        [DataMember]
+
+        public string SerialNoSerialNumber
+        {
+            get { return _SerialNoSerialNumber; }
+            set { _SerialNoSerialNumber = value; }
+        }
+
+        string _SerialNoColumnName;
+        [DataMember]
+
+        public string SerialNoColumnName
+        {
+            get { return _SerialNoColumnName; }
+            set { _SerialNoColumnName = value; }
+        }
+
+        string _SerialNoColumnType;
+        [DataMember]
+
+        public string SerialNoColumnType
+        {
+            get { return _SerialNoColumnType; }
+            set { _SerialNoColumnType = value; }
+        }
+
+        string _SerialNoCalc;
+        [DataMember]
+
+        public string SerialNoCalc
+        {
+            get { return _SerialNoCalc; }
+            set { _SerialNoCalc = value; }
+        }
     }
 }

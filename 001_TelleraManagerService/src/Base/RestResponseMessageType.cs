@@ -1,0 +1,9 @@
+namespace Tellera.Manager.Service.Base
+{
+    public enum RestResponseMessageType
+    {
+        Info,
+        Error,
+        UserOnline
+    }
+}

@@ -72,6 +72,7 @@ namespace System.Data.SqlClient
             if (Tx != null) throw new InvalidOperationException("SqlConnection does not support parallel transactions.");
             return Tx = new SqlTransaction(this);
         }
+        public new SqlTransaction BeginTransaction(IsolationLevel isolationLevel) => (SqlTransaction)BeginDbTransaction(isolationLevel);
         protected override DbCommand CreateDbCommand() => new SqlCommand { Connection = this };
         protected override void Dispose(bool disposing) { if (disposing && state == ConnectionState.Open) Close(); base.Dispose(disposing); }
     }

@@ -73,7 +73,6 @@ namespace System.Data.SqlClient
                 if (conn != null) return conn;
                 conn = new SqliteConnection("Data Source=" + File + ";Version=3");
                 conn.Open();
-                attached.Clear();
                 NonQuery("PRAGMA busy_timeout = 10000");
                 return conn;
             }
@@ -139,7 +138,7 @@ namespace System.Data.SqlClient
                 c.CommandText = sql;
                 foreach (var p in ps)
                 {
-                    var name = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
+                    var name = (p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName).ToLowerInvariant();
                     if (sql.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0) c.Parameters.Add(new SqliteParameter(name, ToDb(p.Value)));
                 }
                 Result res = null;
@@ -165,7 +164,7 @@ namespace System.Data.SqlClient
             switch (v)
             {
                 case null: return DBNull.Value;
-                case DateTime d: return d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
+                case DateTime d: return d.ToString(d.Millisecond == 0 ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd HH:mm:ss.fff", Inv); // as the rewritten literals
                 case bool x: return x ? 1 : 0;
                 case decimal m: return (double)m;
                 case Guid g: return g.ToString();
@@ -178,7 +177,12 @@ namespace System.Data.SqlClient
         {
             int n = r.FieldCount;
             var res = new Result { Names = new string[n], Types = new Type[n] };
-            for (int i = 0; i < n; i++) { res.Names[i] = r.GetName(i); res.Types[i] = TypeOf(r.GetDataTypeName(i)); }
+            for (int i = 0; i < n; i++)
+            {
+                var name = r.GetName(i); // SQLite names an expression by its text, SQL Server leaves it unnamed
+                res.Names[i] = name.Contains("(") || name.Length == 0 || char.IsDigit(name[0]) || name[0] == '\'' ? "" : name;
+                res.Types[i] = TypeOf(r.GetDataTypeName(i));
+            }
             while (rows && r.Read())
             {
                 var a = new object[n];
@@ -219,12 +223,14 @@ namespace System.Data.SqlClient
 
         static Type Infer(List<object> vs)
         {
+            if (vs.Count > 0 && vs.All(v => v is string x && IsoDate.IsMatch(x))) return typeof(DateTime); // e.g. GETDATE()
             if (vs.Count == 0 || vs.Any(v => v is string)) return typeof(string);
             if (vs.Any(v => v is byte[])) return typeof(byte[]);
             if (vs.Any(v => v is double)) return typeof(double);
             return vs.All(v => Convert.ToInt64(v) >= int.MinValue && Convert.ToInt64(v) <= int.MaxValue) ? typeof(int) : typeof(long);
         }
 
+        static readonly Text.RegularExpressions.Regex IsoDate = new Text.RegularExpressions.Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d(\.\d+)?$");
         static readonly string[] DateFormats = { "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyy-MM-dd", "yyyyMMdd HH:mm:ss.FFF", "yyyyMMdd" };
         static object Conv(object v, Type t)
         {
@@ -245,7 +251,7 @@ namespace System.Data.SqlClient
                 if (!double.TryParse(s, NumberStyles.Float, Inv, out var x)) x = 0;
                 v = x;
             }
-            return Convert.ChangeType(v is double && t != typeof(double) && t != typeof(float) && t != typeof(decimal) ? Math.Round((double)v) : v, t, Inv);
+            return Convert.ChangeType(v is double && t != typeof(double) && t != typeof(float) && t != typeof(decimal) ? Math.Truncate((double)v) : v, t, Inv);
         }
 
         // Server administration: CREATE DATABASE, BACKUP and RESTORE work on the files of the folder.
@@ -284,6 +290,7 @@ namespace System.Data.SqlClient
             {
                 db.conn?.Dispose();
                 db.conn = null;
+                db.attached.Clear();
                 IO.File.Copy(from, target, true);
             }
         }

@@ -79,7 +79,7 @@ namespace System.Data.SqlClient
                 {
                     while (i < n && (char.IsLetterOrDigit(s[i]) || "_@#$".IndexOf(s[i]) >= 0)) i++;
                     var w = s.Substring(st, i - st);
-                    l.Add(w[0] == '#' ? new Tok(1, w) : new Tok(0, w));
+                    l.Add(w[0] == '#' ? new Tok(1, w) : new Tok(0, w[0] == '@' ? w.ToLowerInvariant() : w)); // @names match case-insensitively
                 }
                 else
                 {
@@ -191,6 +191,13 @@ namespace System.Data.SqlClient
             var a1 = At(l, 1);
             if (W(h, "DELETE") && !W(a1, "FROM")) l.Insert(1, new Tok(0, "FROM"));
             if (W(h, "INSERT") && !W(a1, "INTO")) l.Insert(1, new Tok(0, "INTO"));
+            if (W(h, "INSERT") && W(At(l, 3), "VALUES") && l[2].K < 2)
+            {
+                // SQL Server leaves the IDENTITY column out of a VALUES list without column names.
+                var cols = Query("PRAGMA table_info(" + l[2] + ")", new List<SqlParameter>(), b, false).Rows;
+                if (cols.Any(c => Convert.ToInt32(c[5]) == 1 && Eq((string)c[2], "INTEGER")))
+                    l.Insert(3, new Tok(5, "(" + string.Join(", ", cols.Where(c => Convert.ToInt32(c[5]) != 1).Select(c => Q((string)c[1]))) + ")"));
+            }
             if (W(h, "CREATE") && W(a1, "TABLE")) return CreateTable(l);
             if (W(h, "ALTER") && W(a1, "TABLE") && W(At(l, 3), "ADD"))
                 return Commas(l, 4, l.Count).Where(c => c.Count > 0 && !W(c[0], "CONSTRAINT"))

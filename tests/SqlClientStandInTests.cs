@@ -1,0 +1,139 @@
+// Tests of the SqlClient stand-in (stubs/SqlClient: System.Data.SqlClient over SQLite, for this
+// project's runs on machines without SQL Server), reached only through the data layer's own classes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TELLERA.Repository.Attributes;
+using TELLERA.Repository.Classes;
+using TELLERA.Repository.DbMapping;
+using Xunit;
+
+namespace Tellera.Manager.Service.Tests.StandInSchemaA
+{
+    [TableProperty(Name = "STANDIN_ITEMS", IsDbCreate = true)]
+    public class StandInItem
+    {
+        [PrimaryKey] public int ItemID { get; set; }
+        public string Name { get; set; }
+        public DateTime CreateDate { get; set; }
+        public bool Active { get; set; }
+        public double Price { get; set; }
+        public byte[] Data { get; set; }
+
+        static IList<MapList> DbMap()
+        {
+            var db = new DbMapping<StandInItem>();
+            db.AdDbMap(p => p.ItemID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AdDbMap(p => p.Name, new MapList { Length = 100 });
+            db.AdDbMap(p => p.Data, new MapList { Length = -1 });
+            return db.liste;
+        }
+    }
+}
+
+namespace Tellera.Manager.Service.Tests.StandInSchemaB
+{
+    /// <summary>The same table with one more column, as after a model change.</summary>
+    [TableProperty(Name = "STANDIN_ITEMS", IsDbCreate = true)]
+    public class StandInItem : StandInSchemaA.StandInItem
+    {
+        public string Note { get; set; }
+
+        static IList<MapList> DbMap()
+        {
+            var db = new DbMapping<StandInItem>();
+            db.AdDbMap(p => p.ItemID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AdDbMap(p => p.Note, new MapList { Length = 200 });
+            return db.liste;
+        }
+    }
+}
+
+namespace Tellera.Manager.Service.Tests
+{
+    using Item = StandInSchemaA.StandInItem;
+
+    public class SqlClientStandInTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "standin_" + Guid.NewGuid().ToString("N"));
+        readonly string db = "TELLERA_STANDIN";
+        string Conn(string catalog) => "Data Source=" + dir + ";Initial Catalog=" + catalog + ";User ID=sa;Password=x";
+
+        public SqlClientStandInTests()
+        {
+            Assert.True(DbTools.ControlAndCreateDb(db, GetType().Assembly, "Tests.StandInSchemaA", Conn("master")));
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void ControlAndCreateDb_CreatesDatabaseAndTables_ThenAddsMissingColumn()
+        {
+            Assert.True(File.Exists(Path.Combine(dir, db + ".db")));
+            Assert.True(DbTools.TableControl("STANDIN_ITEMS", Conn(db)));
+            Assert.True(new Repository<Item>(Conn(db)).Save(new Item { Name = "old" }, true).ResultInt > 0);
+
+            Assert.True(DbTools.ControlAndCreateDb(db, GetType().Assembly, "Tests.StandInSchemaB", Conn(db)));
+
+            var columns = DbTools.TabloAlanListesi("STANDIN_ITEMS", Conn(db));
+            Assert.Contains(columns, c => c.COLUMN_NAME == "Note" && c.DATA_TYPE == "nvarchar");
+            Assert.Contains(columns, c => c.COLUMN_NAME == "ItemID" && c.DATA_TYPE == "int");
+            var rows = new Repository<StandInSchemaB.StandInItem>(Conn(db)).GetAll();
+            Assert.Null(rows.Error);
+            Assert.Equal("", rows.ResultList.Single().Note);
+        }
+
+        [Fact]
+        public void Save_AnswersNewId_AndValuesReadBackTyped()
+        {
+            var repo = new Repository<Item>(Conn(db));
+            var item = new Item { Name = "It'em", CreateDate = new DateTime(2024, 5, 6, 7, 8, 9), Active = true, Price = 1.5, Data = new byte[] { 1, 2, 3 } };
+            Assert.Equal(1, repo.Save(item, true).ResultInt);
+            Assert.Equal(2, repo.Save(new Item { Name = "second" }, true).ResultInt);
+
+            var read = repo.GetById("", "ItemID = 1").ResultT;
+            Assert.Equal("It'em", read.Name);
+            Assert.Equal(item.CreateDate, read.CreateDate);
+            Assert.True(read.Active);
+            Assert.Equal(1.5, read.Price);
+            Assert.Equal(item.Data, read.Data);
+            Assert.Equal(1, repo.GetByInt("select count(*) from STANDIN_ITEMS WITH (NOLOCK) where Name like 'IT%'").ResultInt);
+        }
+
+        [Fact]
+        public void RowInsertedInTransaction_IsSeenByAnotherConnection_AndGoneAfterRollback()
+        {
+            var provider = new DbProvider(DbProvider.ProviderType.SqlClient, Conn(db));
+            var other = new Repository<Item>(Conn(db));
+            const string count = "select count(*) from STANDIN_ITEMS WITH (NOLOCK) where Name = 'in tx'";
+
+            provider.ConTranOpen();
+            Assert.Equal(1, provider.RunExecuteNonQuery("insert into STANDIN_ITEMS (Name, CreateDate) values (N'in tx', '20240101 00:00:00')", false).ResultInt);
+            Assert.Equal(1, other.GetByInt(count).ResultInt);
+            provider.ConTranRollBack();
+
+            Assert.Equal(0, other.GetByInt(count).ResultInt);
+        }
+
+        [Fact]
+        public void DbProvider_BindsParameters_WithOrWithoutAt()
+        {
+            var repo = new Repository<Item>(Conn(db));
+            repo.Save(new Item { Name = "alpha", Price = 2 }, true);
+            repo.Save(new Item { Name = "beta", Price = 3 }, true);
+
+            var byAt = repo.GetAll("", "Name = @Name", paramlist: new Dictionary<string, object> { { "@Name", "beta" } });
+            Assert.Equal(3, byAt.ResultList.Single().Price);
+            var provider = new DbProvider(DbProvider.ProviderType.SqlClient, Conn(db));
+            var bare = provider.RunExecuteScalar("select ItemID from STANDIN_ITEMS where Name = @Name", true, true, new Dictionary<string, object> { { "Name", "alpha" } });
+            Assert.Equal(1, bare.ResultInt);
+            var updated = repo.Update("update STANDIN_ITEMS set Price = @p where ItemID = @id", true, new Dictionary<string, object> { { "@p", 9.5 }, { "@id", "2" } });
+            Assert.Equal(1, updated.ResultInt);
+            Assert.Equal(9.5, repo.GetByDouble("select Price from STANDIN_ITEMS where ItemID = 2").ResultDouble);
+        }
+    }
+}

@@ -10,6 +10,7 @@ namespace Tellera.Manager.Service.Tests
         [Fact]
         public void FirstManagerIsCreatedAndSignsIn()
         {
+            TestEnvironment.Start();
             var service = new ManagerUserService();
             var user = service.GetUserID(new ManagerUserRequest { UserName = "admin", lang = "en-US" });
             Assert.False(user.HasError, user.MessageList == null ? "" : string.Join(";", user.MessageList.ConvertAll(m => m.Message)));

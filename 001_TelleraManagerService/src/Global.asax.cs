@@ -18,7 +18,7 @@ namespace Tellera.Manager.Service
 
             // Creates TELLERA_OCTOPOD and its modeled tables; the script adds the tables no model creates.
             Tools.GetUserDbControl("");
-            var script = File.ReadAllText(Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "Schema.sql"));
+            var script = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Schema.sql"));
             using (var cnn = new SqlConnection(connection))
             using (var cmd = new SqlCommand(script, cnn))
             {

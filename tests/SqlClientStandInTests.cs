@@ -120,6 +120,24 @@ namespace Tellera.Manager.Service.Tests
         }
 
         [Fact]
+        public void OneArgumentWrites_JoinTheOpenTransaction_ElseRunInTheirOwn()
+        {
+            var repo = new Repository<Item>(Conn(db));
+            var id = repo.Save(new Item { Name = "own" }).ResultInt;
+            Assert.True(id > 0);
+
+            repo.dbprovider.ConTranOpen();
+            repo.Update(new Item { ItemID = id, Name = "renamed" });
+            repo.Save("insert into STANDIN_ITEMS (Name) values ('joined')");
+            repo.dbprovider.ConTranRollBack();
+            Assert.Equal("own", repo.GetById("", "ItemID = " + id).ResultT.Name);
+            Assert.Equal(0, repo.GetByInt("select count(*) from STANDIN_ITEMS where Name = 'joined'").ResultInt);
+
+            Assert.Equal(1, repo.Delete(new Item { ItemID = id }).ResultInt);
+            Assert.Empty(new Repository<string>(Conn(db)).GetAllSimple("select Name from STANDIN_ITEMS").ResultList);
+        }
+
+        [Fact]
         public void DbProvider_BindsParameters_WithOrWithoutAt()
         {
             var repo = new Repository<Item>(Conn(db));
@@ -131,6 +149,9 @@ namespace Tellera.Manager.Service.Tests
             var provider = new DbProvider(DbProvider.ProviderType.SqlClient, Conn(db));
             var bare = provider.RunExecuteScalar("select ItemID from STANDIN_ITEMS where Name = @Name", true, true, new Dictionary<string, object> { { "Name", "alpha" } });
             Assert.Equal(1, bare.ResultInt);
+            // The shared command takes a repeated parameter's new value.
+            var again = provider.RunExecuteScalar("select ItemID from STANDIN_ITEMS where Name = @Name", true, true, new Dictionary<string, object> { { "Name", "beta" } });
+            Assert.Equal(2, again.ResultInt);
             var updated = repo.Update("update STANDIN_ITEMS set Price = @p where ItemID = @id", true, new Dictionary<string, object> { { "@p", 9.5 }, { "@id", "2" } });
             Assert.Equal(1, updated.ResultInt);
             Assert.Equal(9.5, repo.GetByDouble("select Price from STANDIN_ITEMS where ItemID = 2").ResultDouble);

@@ -73,7 +73,7 @@ namespace Tellera.Manager.Service.Services
                 if (customerid > 0)
                 {
                     var cinfo = Tools.GetCustomerID(customerid, 0);
-                    if (cinfo.CustomerType == 0 && !string.IsNullOrEmpty(cinfo.CustomerConnectUrl))
+                    if (cinfo.CustomerConnectType == 0 && !string.IsNullOrEmpty(cinfo.CustomerConnectUrl))
                     {
                         var connb = new SqlConnectionStringBuilder(connstr);
                         var cdbname = "TELLERA_OCTOPOD_" + cinfo.CustomerConnectUrl;

@@ -657,7 +657,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, database, request.CustomerID, request.UserId);
                 var repository = new Repository<ReportFields>(database, ProviderType.SqlServer);
                 var result = repository.Delete("Delete From OCTOPOD_REPORTS_FIELDS where FID = " + request.Id);
-                response.HasResult = result.ResultInt > 0;
+                response.Item = result.ResultInt > 0 ? (object)true : null;
 
 
             }

@@ -25,6 +25,9 @@ namespace Tellera.Manager.Service.Tests
                 if (started) return;
                 var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestData");
                 if (Directory.Exists(data)) Directory.Delete(data, true);
+                // Mono's HttpUtility otherwise reads its encoder from the web configuration, which
+                // then replaces this test host's appSettings for the rest of the run.
+                System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
                 typeof(Global).GetMethod("Application_Start", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(new Global(), new object[] { null, EventArgs.Empty });
                 started = true;

@@ -365,7 +365,7 @@ namespace Tellera.Manager.Service.ModelService
                     if (!string.IsNullOrEmpty(action.ActionQuery2))
                         mailislist += ";";
 
-                    var adlist = action.ActionQuery2.Split(';');
+                    var adlist = (action.ActionQuery2 ?? "").Split(';');
                     mailislist += action.ActionQuery2;
                     foreach (var ad in adlist)
                     {

@@ -648,7 +648,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 Model.SelectItemList = new List<SelectListItemTellera>();
                 string path = ConfigurationManager.AppSettings["ClientPath"];
-                string path2 = Path.Combine(path, "Uploads", "ReportFiles", request.projectid.ToString());
+                string path2 = path + "\\Uploads\\ReportFiles\\" + request.projectid;
 
 
 

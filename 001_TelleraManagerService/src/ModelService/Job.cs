@@ -72,11 +72,11 @@ namespace Tellera.Manager.Service.ModelService
             var grlist = workflows.GroupBy(g => g.FlowProjectID);
             foreach (var p in grlist)
             {
-                // The project is loaded once per project group, and its workflow steps are matched
-                // by FlowItemName.
-                var project = Tools.GetProjectID(p.Key, false, 0, con);
                 foreach (var l in workflows.Where(w => w.FlowProjectID.Equals(p.Key)))
                 {
+                    // The project is loaded for each row, since a reminder fills its step's texts in
+                    // place; the workflow steps are matched by FlowItemName.
+                    var project = Tools.GetProjectID(p.Key, false, 0, con);
                     var flow = project.Detail.WorkFlow.FirstOrDefault(f => f.FieldName.Equals(l.FlowItemName));
                     if (flow == null) continue;
                     if (flow.FieldFontSize <= 0) continue;
@@ -175,8 +175,9 @@ namespace Tellera.Manager.Service.ModelService
             // reminder recipients.
             var flowconsub =
                 "FlowProses in ('a23','a24') and FlowUserID > 0 and FlowState = 0 and FlowDocumentID = " + l.FlowDocumentID +
+                " and FlowProjectID = @FlowProjectID and FlowFormName = @FlowFormName" +
                 " and (select COUNT(*) from OCTOPOD_WORK_FLOWS FL WITH (NOLOCK) where FlowProses = 'a25' and FL.FlowProjectID = FS.FlowProjectID and FL.FlowFormName = FS.FlowFormName and FL.FlowDocumentID = FS.FlowDocumentID ) = 0";
-            var flows = rptwork.GetAll("", flowconsub, "", "FS", null).ResultList;
+            var flows = rptwork.GetAll("", flowconsub, "", "FS", new Dictionary<string, object> { { "@FlowProjectID", l.FlowProjectID }, { "@FlowFormName", l.FlowFormName } }).ResultList;
             foreach (var fl in flows)
             {
                 var users = Tools.GetUserID(fl.FlowUserID, con);

@@ -725,7 +725,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(report.DisplayName))
                 {
-                    report.DisplayName = SetStringDataQuery(report.DisplayName, reportDataSet, userid, entdb, connection, "");
+                    report.DisplayName = SetStringDataQuery(report.DisplayName, (DataSet)ds.DataSource, userid, entdb, connection, "");
                 }
 
                 ms.Seek(0, SeekOrigin.Begin);

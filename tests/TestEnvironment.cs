@@ -7,6 +7,9 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 
+// The test classes share one database folder and the mail ports: they run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tellera.Manager.Service.Tests
 {
     /// <summary>

@@ -92,19 +92,7 @@ namespace TELLERA.Repository.Classes
                 dbCommand.CommandText = query.ToString();
 
                 dbCommand.CommandTimeout = 0;
-                if (paramlist != null)
-                {
-                    foreach (KeyValuePair<string, object> p in paramlist)
-                    {
-                        var param = new SqlParameter { ParameterName = p.Key, Value = p.Value };
-                        // A parameter whose name is already on the shared command takes the
-                        // new value.
-                        if (dbCommand.Parameters.Contains(p.Key))
-                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
-                        else
-                            dbCommand.Parameters.Add(param);
-                    }
-                }
+                SetParameters(paramlist);
 
                 // Any exception is swallowed without logging; the returned result then has no
                 // Reader.
@@ -145,17 +133,7 @@ namespace TELLERA.Repository.Classes
 
                 dbCommand.CommandText = query.ToString();
                 dbCommand.CommandTimeout = 0;
-                if (paramlist != null)
-                {
-                    foreach (KeyValuePair<string, object> p in paramlist)
-                    {
-                        var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (dbCommand.Parameters.Contains(p.Key))
-                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
-                        else
-                            dbCommand.Parameters.Add(param);
-                    }
-                }
+                SetParameters(paramlist);
                 var cnt = dbCommand.ExecuteNonQuery();
 
                 if (state)
@@ -208,17 +186,7 @@ namespace TELLERA.Repository.Classes
                 }
 
                 dbCommand.CommandText = query.ToString();
-                if (paramlist != null)
-                {
-                    foreach (KeyValuePair<string, object> p in paramlist)
-                    {
-                        var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (dbCommand.Parameters.Contains(p.Key))
-                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
-                        else
-                            dbCommand.Parameters.Add(param);
-                    }
-                }
+                SetParameters(paramlist);
                 if (dbTransaction != null) dbCommand.Transaction = dbTransaction;
 
                 var cnt = 0;
@@ -272,17 +240,7 @@ namespace TELLERA.Repository.Classes
 
                 dbCommand.CommandTimeout = 0;
 
-                if (paramlist != null)
-                {
-                    foreach (KeyValuePair<string, object> p in paramlist)
-                    {
-                        var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (dbCommand.Parameters.Contains(p.Key))
-                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
-                        else
-                            dbCommand.Parameters.Add(param);
-                    }
-                }
+                SetParameters(paramlist);
                 if (dbTransaction != null)
                 {
                     dbCommand.Transaction = dbTransaction;
@@ -338,17 +296,7 @@ namespace TELLERA.Repository.Classes
 
                 dbCommand.CommandTimeout = 0;
 
-                if (paramlist != null)
-                {
-                    foreach (KeyValuePair<string, object> p in paramlist)
-                    {
-                        var param = new SqlParameter {ParameterName = p.Key, Value = p.Value};
-                        if (dbCommand.Parameters.Contains(p.Key))
-                            ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
-                        else
-                            dbCommand.Parameters.Add(param);
-                    }
-                }
+                SetParameters(paramlist);
                 var cnt = dbCommand.ExecuteScalar();
                 if (state)
                 {
@@ -373,6 +321,21 @@ namespace TELLERA.Repository.Classes
                 result.Error = ex.Message;
 
                 return result;
+            }
+        }
+
+        /// <summary>
+        /// Puts the parameters on the shared command; a name already there takes the new value.
+        /// </summary>
+        private void SetParameters(Dictionary<string, object> paramlist)
+        {
+            if (paramlist == null) return;
+            foreach (KeyValuePair<string, object> p in paramlist)
+            {
+                if (dbCommand.Parameters.Contains(p.Key))
+                    ((IDataParameter)dbCommand.Parameters[p.Key]).Value = p.Value;
+                else
+                    dbCommand.Parameters.Add(new SqlParameter { ParameterName = p.Key, Value = p.Value });
             }
         }
 

@@ -10,6 +10,7 @@ using Tellera.Manager.Service.Models.Designer;
 using Tellera.Manager.Service.ModelService;
 using Tellera.Manager.Service.Services;
 using Xunit;
+using static Tellera.Manager.Service.Tests.TestEnvironment;
 
 namespace Tellera.Manager.Service.Tests
 {
@@ -52,7 +53,7 @@ namespace Tellera.Manager.Service.Tests
 
         private static void Ok(BaseResponse r)
         {
-            Assert.False(r.HasError, r.MessageList == null ? "" : string.Join(";", r.MessageList.ConvertAll(m => m.Message)));
+            Assert.False(r.HasError, Errors(r));
         }
 
         private static bool Says(BaseResponse r, string message)

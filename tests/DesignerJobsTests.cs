@@ -10,6 +10,7 @@ using Tellera.Manager.Service.Models.Document;
 using Tellera.Manager.Service.Services;
 using TELLERA.Repository.Classes;
 using Xunit;
+using static Tellera.Manager.Service.Tests.TestEnvironment;
 
 namespace Tellera.Manager.Service.Tests
 {
@@ -26,22 +27,12 @@ namespace Tellera.Manager.Service.Tests
             TestEnvironment.Start();
             lock (gate)
             {
-                if (ticket == null)
-                {
-                    var users = new UserService();
-                    var byName = new UserRequest { Name = "designer6", lang = "en-US" };
-                    if (users.GetUserID(byName).Users.UserID == 0)
-                        new Repository<OctopusClientUsers>(Conn).Save(new OctopusClientUsers { UserName = "designer6", UserFullName = "Designer Six", UserActive = true, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, UserMenu = new byte[0], UserImage = new byte[0] }, true);
-                    userId = users.GetUserID(byName).Users.UserID;
-                    ticket = users.Login(new UserRequest { UserId = userId, Type = 1, lang = "en-US" }).AuthTicket;
-                }
+                if (ticket == null) (userId, ticket) = SignInClient("designer6");
             }
             var request = new DesignerRequest { AuthTicket = ticket, UserId = userId, lang = "en-US" };
             set?.Invoke(request);
             return request;
         }
-
-        private static string Errors(Base.BaseResponse r) => r.MessageList == null ? "" : string.Join(";", r.MessageList.ConvertAll(m => m.Message));
 
         // Two forms: A (title, amount, a grid of two columns, an index, a mail action) and B (a note).
         private static OctopusProject Project(string key)
@@ -193,7 +184,7 @@ namespace Tellera.Manager.Service.Tests
         {
             var request = Request(r => { r.projectid = 9606; r.formname = "WfA"; r.recordid = 7; });
             new Repository<OctopusWorkFlows>(Conn).Save(new OctopusWorkFlows { FlowProjectID = 9606, FlowFormName = "WfA", FlowDocumentID = 7, FlowUserID = userId, FlowProses = "1", FlowItemName = "step1", FlowDateTime = DateTime.Now, FlowEndDateTime = DateTime.Now }, true);
-            Assert.Equal("Designer Six", new DesignerService().GetWorkFlowActionList(request).WorkFlowLists.Single().UserName);
+            Assert.Equal("designer6", new DesignerService().GetWorkFlowActionList(request).WorkFlowLists.Single().UserName);
         }
 
         [Fact]

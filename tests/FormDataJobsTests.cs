@@ -17,6 +17,7 @@ using Tellera.Manager.Service.Models.Document;
 using Tellera.Manager.Service.Services;
 using TELLERA.Repository.Classes;
 using Xunit;
+using static Tellera.Manager.Service.Tests.TestEnvironment;
 
 namespace Tellera.Manager.Service.Tests
 {
@@ -35,12 +36,7 @@ namespace Tellera.Manager.Service.Tests
             {
                 if (projectId > 0) return;
                 TestEnvironment.Start();
-                var managers = new ManagerUserService();
-                var admin = managers.GetUserID(new ManagerUserRequest { UserName = "admin", lang = "en-US" }).Users.UserID;
-                for (int i = 0; i < 5 && userId == 0; i++) // other classes may sign the admin in meanwhile
-                    userId = new UserService().SaveUsers(new UserRequest { AuthTicket = managers.Login(new ManagerUserRequest { UserId = admin, Type = 1, lang = "en-US" }).AuthTicket,
-                        LoginType = LoginType.Manager, lang = "en-US", Users = new OctopusClientUsers { UserName = "formjobs", UserFullName = "Form Jobs", UserActive = true, UserMenuStr = "", UserImageBase64 = "" } }).Id;
-                ticket = new UserService().Login(new UserRequest { UserId = userId, Type = 1, lang = "en-US" }).AuthTicket;
+                (userId, ticket) = SignInClient("formjobs");
 
                 var project = new OctopusProject
                 {
@@ -82,7 +78,6 @@ namespace Tellera.Manager.Service.Tests
             }
         }
 
-        private static string Errors(Base.BaseResponse r) => string.Join(";", r.MessageList.ConvertAll(m => m.Message));
 
         private static OctopusItems Item(string form, string name, string column, int type) =>
             new OctopusItems { FormID = form, FieldName = name, FieldUserName = column, FieldType = type, FieldTableWidth = type == 2 ? 50 : 0, FieldFormat = type == 3 ? "n0" : null };
@@ -175,7 +170,7 @@ namespace Tellera.Manager.Service.Tests
             var second = SaveOrder("Read Co 2");
             var forms = new FormsService();
             var list = forms.GetUserFormDataList(Request(id: first)).SelectItemList;
-            Assert.Equal("Read Co/Form Jobs", list.First(s => s.Text == "Customer").Value + "/" + list.First(s => s.Text == "CreateUserName").Value);
+            Assert.Equal("Read Co/formjobs", list.First(s => s.Text == "Customer").Value + "/" + list.First(s => s.Text == "CreateUserName").Value);
             Assert.Equal(2, forms.GetUserFormDetailList(Request(query: first.ToString())).DataTable.Rows.Count);
 
             Assert.Equal(first, forms.PreviousNextDocument(Request(id: second, query: "Customer like 'Read Co%'")).Id);

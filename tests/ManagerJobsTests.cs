@@ -11,6 +11,7 @@ using Tellera.Manager.Service.Messages.Response;
 using Tellera.Manager.Service.Models.Designer;
 using Tellera.Manager.Service.Services;
 using Xunit;
+using static Tellera.Manager.Service.Tests.TestEnvironment;
 
 namespace Tellera.Manager.Service.Tests
 {
@@ -26,7 +27,6 @@ namespace Tellera.Manager.Service.Tests
 
         private static string Unique() => Guid.NewGuid().ToString("N").Substring(0, 10);
 
-        private static string Errors(BaseResponse r) => string.Join(";", r.MessageList.Select(m => m.Message));
 
         private Tuple<int, string> SignIn()
         {

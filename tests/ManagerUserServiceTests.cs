@@ -13,7 +13,7 @@ namespace Tellera.Manager.Service.Tests
             TestEnvironment.Start();
             var service = new ManagerUserService();
             var user = service.GetUserID(new ManagerUserRequest { UserName = "admin", lang = "en-US" });
-            Assert.False(user.HasError, user.MessageList == null ? "" : string.Join(";", user.MessageList.ConvertAll(m => m.Message)));
+            Assert.False(user.HasError, TestEnvironment.Errors(user));
             Assert.True(user.Users.UserID > 0);
 
             var login = service.Login(new ManagerUserRequest { UserId = user.Users.UserID, Type = 1, lang = "en-US" });

@@ -10,6 +10,7 @@ using Tellera.Manager.Service.ModelService;
 using Tellera.Manager.Service.Services;
 using TELLERA.Repository.Classes;
 using Xunit;
+using static Tellera.Manager.Service.Tests.TestEnvironment;
 
 namespace Tellera.Manager.Service.Tests
 {
@@ -22,23 +23,14 @@ namespace Tellera.Manager.Service.Tests
     {
         private static string Main => System.Configuration.ConfigurationManager.AppSettings["connection"];
 
-        private static int NewClient(string name, string connection = null)
-        {
-            TestEnvironment.Start();
-            var u = new OctopusClientUsers { UserName = name, UserFullName = name, UserPassword = "pw", UserActive = true, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, UserLastEntrDate = DateTime.Now, UserMenu = new byte[0], UserImage = new byte[0] };
-            return new Repository<OctopusClientUsers>(connection ?? Main).Save(u).ResultInt;
-        }
-
         private static ReportRequest SignIn(string name)
         {
-            var id = NewClient(name);
-            var login = new UserService().Login(new UserRequest { UserId = id, Type = 1, lang = "en-US" });
-            Assert.False(string.IsNullOrEmpty(login.AuthTicket));
-            return new ReportRequest { UserId = id, AuthTicket = login.AuthTicket, lang = "en-US" };
+            var (id, ticket) = SignInClient(name);
+            Assert.False(string.IsNullOrEmpty(ticket));
+            return new ReportRequest { UserId = id, AuthTicket = ticket, lang = "en-US" };
         }
 
-        private static void Ok(BaseResponse r) =>
-            Assert.False(r.HasError, string.Join(";", r.MessageList.ConvertAll(m => m.Message)));
+        private static void Ok(BaseResponse r) => Assert.False(r.HasError, Errors(r));
 
         // The report builder's path: a statement run with ReportUser, answering nothing.
         private static void Run(Reports s, ReportRequest r, string sql)

@@ -6,6 +6,10 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Tellera.Manager.Service.Messages.Request;
+using Tellera.Manager.Service.Models.Designer;
+using Tellera.Manager.Service.Services;
+using TELLERA.Repository.Classes;
 
 // The test classes share one database folder and the mail ports: they run one after another.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -35,6 +39,24 @@ namespace Tellera.Manager.Service.Tests
                     .Invoke(new Global(), new object[] { null, EventArgs.Empty });
                 started = true;
             }
+        }
+
+        /// <summary>A response's messages, for an assertion's text.</summary>
+        public static string Errors(Base.BaseResponse r) => r.MessageList == null ? "" : string.Join(";", r.MessageList.ConvertAll(m => m.Message));
+
+        /// <summary>A new active client user of the given database (the main one by default).</summary>
+        public static int NewClient(string name, string connection = null)
+        {
+            Start();
+            var u = new OctopusClientUsers { UserName = name, UserFullName = name, UserPassword = "pw", UserActive = true, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, UserLastEntrDate = DateTime.Now, UserMenu = new byte[0], UserImage = new byte[0] };
+            return new Repository<OctopusClientUsers>(connection ?? System.Configuration.ConfigurationManager.AppSettings["connection"]).Save(u).ResultInt;
+        }
+
+        /// <summary>A new client user of the main database, signed in as the client application does.</summary>
+        public static (int Id, string Ticket) SignInClient(string name)
+        {
+            var id = NewClient(name);
+            return (id, new UserService().Login(new UserRequest { UserId = id, Type = 1, lang = "en-US" }).AuthTicket);
         }
     }
 

@@ -111,6 +111,20 @@ namespace Tellera.Manager.Service.Tests
         }
 
         [Fact]
+        public void AFailedSaveLeavesLaterSavesToReachTheDatabaseFile()
+        {
+            Assert.True(service.SaveUsers(Req(r => r.Users = new OctopusClientUsers { UserName = "h7nomenu", UserFullName = "h7nomenu" })).HasError);
+            var id = NewUser("h7aftererror", false);
+            using (var file = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestData", Db + ".db")))
+            {
+                file.Open();
+                var command = file.CreateCommand();
+                command.CommandText = "select UserName from OCTOPOD_CLIENT_USERS where UserID = " + id;
+                Assert.Equal("h7aftererror", command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void PendingTasksOfAUserAreListedWithTheirFormNames()
         {
             var detail = new OctopusProjectDetail { Forms = new List<OctopusForms> { new OctopusForms { Name = "H7FORM", Help = "Form Seven" } }, Items = new List<OctopusItems>(), Actions = new List<OctopusActions>(), WorkFlow = new List<OctopusWorkFlow>() };

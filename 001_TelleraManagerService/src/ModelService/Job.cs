@@ -401,6 +401,7 @@ namespace Tellera.Manager.Service.ModelService
 
         public void AssintantMailListening(OctopodAssistant assistant, string connection)
         {
+            var rptform = new Repository<OctopusWorkFlows>(connection);
             try
             {
                 using (var client = new Pop3Client())
@@ -449,7 +450,6 @@ namespace Tellera.Manager.Service.ModelService
                         var project = Tools.GetProjectID(assistant.ProjectID, false, 0, connection);
 
                         var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(assistant.FormName));
-                        var rptform = new Repository<OctopusWorkFlows>(connection);
                         // One transaction covers the insert, the attachment rows and the start
                         // flow for a single message. The rollback below undoes all of them
                         // together.
@@ -566,6 +566,7 @@ namespace Tellera.Manager.Service.ModelService
             }
             catch (Exception ex)
             {
+                rptform.dbprovider.ConTranRollBack();
                 var errorContent = GetErrorContent(assistant, ex.Message);
                 AssistantSendMail(assistant, "Octopod Assistant Error", assistant.ErrorEmail, "", "", errorContent, "", null, connection);
                 Tools.LogYazJob(ex.Message, connection);

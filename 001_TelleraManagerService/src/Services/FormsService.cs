@@ -281,6 +281,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception ex)
             {
+                rep.dbprovider.ConTranRollBack();
                 Model.AddError(ex);
                 Tools.LogYaz(ex.Message, conn, request.UserId);
             }
@@ -409,6 +410,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception ex)
             {
+                rep.dbprovider.ConTranRollBack();
                 Model.AddError(ex);
                 Tools.LogYaz(ex.Message, conn, request.UserId);
             }

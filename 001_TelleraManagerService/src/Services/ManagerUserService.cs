@@ -545,6 +545,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception e)
             {
+                _sqlChat.dbprovider.ConTranRollBack();
                 response.AddError(e);
                 Tools.LogYaz(e.Message, conStr, request.UserId);
             }
@@ -729,6 +730,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception e)
             {
+                _sqlChat.dbprovider.ConTranRollBack();
                 response.AddError(e);
                 Tools.LogYaz(e.Message, conStr, request.UserId);
             }

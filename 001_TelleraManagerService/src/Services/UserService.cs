@@ -161,6 +161,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }
@@ -569,6 +570,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }
@@ -755,6 +757,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }
@@ -1273,6 +1276,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }
@@ -1372,6 +1376,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }
@@ -1539,6 +1544,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }
@@ -1673,6 +1679,7 @@ namespace Tellera.Manager.Service.Services
             }
             catch (Exception exc)
             {
+                repository.dbprovider.ConTranRollBack();
                 response.AddError(exc);
                 Tools.LogYaz(exc.Message, connStr, request.UserId);
             }

@@ -57,7 +57,7 @@ namespace Tellera.Manager.Service.Tests
                             ActionQuery = "buyer@example.com", ActionQuery2 = "", ActionQuery3 = "Order saved", ActionQuery5 = "octopod@localhost\n127.0.0.1\n\nOctopod\noctopod@localhost\n0\n2534" },
                         new OctopusActions { ActionID = "actErp", FormID = "FrmOrder", Action = "", ActionType = "40", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Erp Co' then 1 else 0 end" },
                     },
-                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a2", FieldName = "wEnd" } },
+                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" } },
                     WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd" } },
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };

@@ -55,6 +55,8 @@ namespace Tellera.Manager.Service.Tests
             r.formdata = new Dictionary<string, string> { { "Name", "rpt9_query" }, { "Note", "it's" } };
             x = s.GetQueryDataDataTable(r); Ok(x);
             Assert.Equal("it's", x.DataTable.Rows[0]["Note"]);
+            r.formdata["Note"] = "returned goods";
+            Assert.Equal("returned goods", s.GetQueryDataDataTable(r).DataTable.Rows[0]["Note"]);
             x = s.GetQueryDataSelectList(r); Ok(x);
             Assert.Contains(x.SelectListItemEmses, i => i.Text == "UserName" && i.Value == "rpt9_query");
 
@@ -118,6 +120,8 @@ namespace Tellera.Manager.Service.Tests
             r.datarow = new Dictionary<string, string> { { "Customer", "Acme" } };
             x = s.GetReportsUserData(r); Ok(x);
             Assert.Equal("Acme", x.DataSet.Tables[0].Rows[0][0]);
+            field.FieldQuery = "select '$PCustomer' as Customer"; r.datarow["Customer"] = "returned goods";
+            Assert.Equal("returned goods", s.GetReportsUserData(r).DataSet.Tables[0].Rows[0][0]);
         }
 
         [Fact]
@@ -135,7 +139,8 @@ namespace Tellera.Manager.Service.Tests
             Assert.Equal(fid, s.ReportFieldControl(r).ReportField.FID);
 
             r.ReportFields.FID = fid; r.ReportFields.FieldName = "Sum";
-            Ok(s.SaveAndUpdateData(r));
+            x = s.SaveAndUpdateData(r); Ok(x);
+            Assert.Equal(fid, x.Id);
             Assert.Equal("Sum", s.ReportFieldID(r).ReportField.FieldName);
 
             x = s.ReportFieldRemove(r); Ok(x);

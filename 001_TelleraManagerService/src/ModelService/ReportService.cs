@@ -198,7 +198,7 @@ namespace Tellera.Manager.Service.ModelService
                             }
                         }
                     }
-                    if (sql.Contains("return"))
+                    if (item.FieldQuery.Contains("return"))
                     {
                         sql = Tools.GetIfStateValue(sql, userid, connection);
                     }
@@ -278,7 +278,7 @@ namespace Tellera.Manager.Service.ModelService
                     sql = sql.Replace("$PActiveUser$", userid.ToString());
                     sql = sql.Replace("$PActiveUser", userid.ToString());
                 }
-                if (sql.Contains("return"))
+                if (query.Contains("return"))
                 {
                     sql = Tools.GetIfStateValue(sql, userid, connection);
                 }

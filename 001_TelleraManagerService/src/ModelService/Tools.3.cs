@@ -16,7 +16,7 @@ namespace Tellera.Manager.Service.ModelService
         {
             try
             {
-                OctopusWorkFlow flow = new OctopusWorkFlow();
+                OctopusWorkFlow flow = null;
                 if (update)
                 {
                     return UpdateFlow(rpt, firstflow.FieldType, userid, project, formname, masterid, updatestate, description, flowid, entdb, lang, connection, useridlog);

@@ -970,7 +970,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, database, request.CustomerID, request.UserId);
                 repository.dbprovider.ConTranOpen();
                 var id = DatabaseService.GetIdentityValue(request.ReportFields);
-                var result = 0;
+                var result = id;
                 if (id == 0)
                 {
                     result = repository.Save(request.ReportFields).ResultInt;

@@ -281,9 +281,10 @@ namespace Tellera.Manager.Service.Tests
                     // SharpCompress can't write a .rar; ReaderFactory knows an archive by its content, so zips are served under those names.
                     for (var context = listener.GetContext(); ; context = listener.GetContext())
                     {
-                        using (var writer = WriterFactory.Open(context.Response.OutputStream, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate)))
+                        var zip = new MemoryStream();
+                        using (var writer = WriterFactory.Open(zip, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate) { LeaveStreamOpen = true }))
                             writer.Write("bin/version.txt", new MemoryStream(Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath)));
-                        context.Response.Close();
+                        context.Response.Close(zip.ToArray(), false);
                     }
                 }
                 catch (Exception) { } // closed

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Transactions;
 using TELLERA.Repository.Attributes;
 using TELLERA.Repository.Classes;
 using TELLERA.Repository.DbMapping;
@@ -93,16 +95,27 @@ namespace Tellera.Manager.Service.Tests
                 CustomerName = "Customer " + url, CustomerConnectUrl = url, CustomerSqlUserName = "u" + url, CustomerSqlUserPsw = "pw",
                 CustomerAuthoritySet = new OctopusCustomerAuthority()
             };
-            var id = Ok(customers.SaveCustomers(As(new CustomerRequest { Customer = customer }, me))).Id;
-
-            // Every table the models create is in the customer's new database.
-            var db = "data source=TestData;database=TELLERA_OCTOPOD_" + url;
             var tables = typeof(OctopusCustomers).Assembly.GetTypes()
                 .Where(t => (t.Namespace ?? "").Contains("Tellera.Manager.Service.Models.Designer"))
                 .SelectMany(t => t.GetCustomAttributes(typeof(TableProperty), true).Cast<TableProperty>())
                 .Where(a => a.IsDbCreate).Select(a => a.Name).Distinct().ToList();
             Assert.NotEmpty(tables);
-            Assert.All(tables, t => Assert.True(DbTools.TableControl(t, db), t));
+            int id;
+            // Mono's WCF listener leaves an uncompleted transaction on the request thread.
+            using (new TransactionScope())
+            {
+                id = Ok(customers.SaveCustomers(As(new CustomerRequest { Customer = customer }, me))).Id;
+                // Every table the models create is in the customer's new database file.
+                using (var file = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestData", "TELLERA_OCTOPOD_" + url + ".db") + ";Enlist=N"))
+                {
+                    file.Open();
+                    var command = file.CreateCommand();
+                    command.CommandText = "select name from sqlite_master where type = 'table'";
+                    var inFile = new List<string>();
+                    using (var reader = command.ExecuteReader()) while (reader.Read()) inFile.Add(reader.GetString(0));
+                    Assert.All(tables, t => Assert.Contains(t, inFile, StringComparer.OrdinalIgnoreCase));
+                }
+            }
 
             Assert.Contains(Ok(customers.GetCustomers(As(new CustomerRequest(), me))).CustomerList, c => c.CustomerID == id && c.CustomerAuthoritySet != null);
             var saved = Ok(customers.GetCustomerID(As(new CustomerRequest { CustomerID = id }, me))).Customers;

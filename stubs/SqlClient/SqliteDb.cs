@@ -71,7 +71,8 @@ namespace System.Data.SqlClient
             get
             {
                 if (conn != null) return conn;
-                conn = new SqliteConnection("Data Source=" + File + ";Version=3");
+                // Enlist=N: the shared connection keeps its own transactions and joins no caller's ambient one.
+                conn = new SqliteConnection("Data Source=" + File + ";Version=3;Enlist=N");
                 conn.Open();
                 NonQuery("PRAGMA busy_timeout = 10000");
                 return conn;

@@ -58,15 +58,15 @@ namespace Tellera.Manager.Service.Tests
             {
                 var mailer = MakeAssistant(null, 1, x =>
                 {
-                    x.SqlQuery2 = "select 'r1@example.com' as Addr, 'One' as Nm union all select 'r2@example.com', 'Two'";
+                    x.SqlQuery2 = "select 'r1@example.com' as Addr, 'One' as Nm union all select 'r2@example.com', 'Two returned'";
                     x.MailTo = "$PAddr"; x.MailCc = x.MailBcc = ""; x.MailSubject = x.AssistantName + " $PNm"; x.MailContent = "Dear $PNm";
                 });
                 var query = MakeAssistant(null, 2, x => x.WorkingInterval = 60);
                 Exec("update OCTOPOD_ASSISTANT set SqlQuery3 = 'update OCTOPOD_ASSISTANT set WorkingInterval = WorkingInterval + 1 where AssistantID = " +
                      query.AssistantID + "' where AssistantID = " + query.AssistantID);
                 Run(2, mailer, query); // the second run is within both intervals
-                Assert.Equal(new[] { "r1@example.com One", "r2@example.com Two" }, Sent(sink, mailer.AssistantName).Select(Parse)
-                    .Select(m => m.To.Mailboxes.Single().Address + " " + m.Subject.Split(' ')[1]).OrderBy(s => s));
+                Assert.Equal(new[] { "r1@example.com One", "r2@example.com Two returned" }, Sent(sink, mailer.AssistantName).Select(Parse)
+                    .Select(m => m.To.Mailboxes.Single().Address + " " + m.Subject.Substring(mailer.AssistantName.Length + 1)).OrderBy(s => s));
                 Assert.Equal(61, Count("select WorkingInterval from OCTOPOD_ASSISTANT where AssistantID = " + query.AssistantID));
             }
         }
@@ -92,7 +92,7 @@ namespace Tellera.Manager.Service.Tests
             var approver = MakeUser(); var extra = MakeUser();
             var step = Step(Unique("Remind"), 2, "select " + extra.UserID);
             var p = MakeProject("Flow", step);
-            var doc = Doc(p, "Order 12");
+            var doc = Doc(p, "Order 12 returned");
             var pending = AddFlow(p, doc, step.FieldName, 0);
             AddFlow(p, doc, step.FieldName, approver.UserID);
             // One reminder went out two days ago, so the next is due; the cap is two.
@@ -106,7 +106,7 @@ namespace Tellera.Manager.Service.Tests
                 Tick(job);
                 var mail = Parse(Sent(sink, step.FieldName).Single());
                 Assert.Equal(approver.UserEmail, mail.To.Mailboxes.Single().Address);
-                Assert.Contains("Please approve Order 12", mail.HtmlBody);
+                Assert.Contains("Please approve Order 12 returned", mail.HtmlBody);
                 Assert.Equal(2, Count(infos));
 
                 Tick(job); // the newest reminder is not a minute old yet

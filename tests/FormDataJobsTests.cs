@@ -62,6 +62,7 @@ namespace Tellera.Manager.Service.Tests
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };
                 project.Items.Last().GridMaster = true;
+                project.GridColList.Single(c => c.ColumnName == "Item").ColumnFilterValue = "select case when '$PItem' = '' then 0 else 1 end";
                 var saved = new DesignerService().SaveProject(new DesignerRequest { AuthTicket = ticket, UserId = userId, lang = "en-US", Project = project });
                 Assert.True(saved.Id > 0, Errors(saved));
 
@@ -119,10 +120,10 @@ namespace Tellera.Manager.Service.Tests
             Assert.Equal(order["FormTypeID"], note["FormKey"]);
 
             var prices = Request("FrmPrices", "FJ_PRICE");
-            prices.formdata = Data("Spring", "[{\"UserTableID\":\"0\",\"Item\":\"Bolt\",\"Price\":\"1.5\"},{\"UserTableID\":\"0\",\"Item\":\"Nut\",\"Price\":\"0.25\"}]");
+            prices.formdata = Data("Spring", "[{\"UserTableID\":\"0\",\"Item\":\"Bolt\",\"Price\":\"1.5\"},{\"UserTableID\":\"0\",\"Item\":\"Nut returned\",\"Price\":\"0.25\"}]");
             var res = new FormsService().SaveAndUpdateDataNewForm(prices);
             var rows = Rows("FJ_PRICE", "ListName = 'Spring'").AsEnumerable();
-            Assert.Equal(new[] { "Bolt:1.5", "Nut:0.25" }, rows.Select(r => r["Item"] + ":" + r["Price"]));
+            Assert.Equal(new[] { "Bolt:1.5", "Nut returned:0.25" }, rows.Select(r => r["Item"] + ":" + r["Price"]));
             Assert.True(res.Id == rows.Max(r => (int)r["UserTableID"]), Errors(res));
         }
 

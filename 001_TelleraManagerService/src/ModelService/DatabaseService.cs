@@ -1168,6 +1168,7 @@ namespace Tellera.Manager.Service.ModelService
         }
         public static string SetFilterStringDataQuery(string query, IEnumerable<TemplateDetailList> field, Dictionary<string, string> form, int userid , string entdb, string connection, string lang)
         {
+            var writtenQuery = query;
             try
             {
                 if (query.Contains("$P"))
@@ -1194,7 +1195,7 @@ namespace Tellera.Manager.Service.ModelService
                     query = query.Replace($@"$PActiveLang$", EscapeSqlLiteral(lang));
                     query = query.Replace($@"$PActiveLang", EscapeSqlLiteral(lang));
                 }
-                if (query.Contains("return"))
+                if (writtenQuery.Contains("return"))
                 {
                     query = Tools.GetIfStateValue(query, userid, connection);
                 }

@@ -108,7 +108,7 @@ namespace Tellera.Manager.Service.ModelService
                         }
                     }
 
-                    if (mailBody.Contains("return"))
+                    if (firstflow.FieldEmail.Contains("return"))
                         mailBody = Tools.GetIfStateValue(mailBody, userid, connection);
                 }
 
@@ -152,7 +152,7 @@ namespace Tellera.Manager.Service.ModelService
                             }
                         }
 
-                        if (mailSubject.Contains("return"))
+                        if (firstflow.FieldQuery2.Contains("return"))
                             mailSubject = Tools.GetIfStateValue(mailSubject, userid, connection);
                     }
                 }
@@ -283,7 +283,7 @@ namespace Tellera.Manager.Service.ModelService
                         }
                     }
 
-                    if (queryText.Contains("return"))
+                    if (qitem.FieldQuery.Contains("return"))
                         queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
                     var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid).ResultTable;
@@ -338,7 +338,7 @@ namespace Tellera.Manager.Service.ModelService
                     queryText = queryText.Replace("$PActiveUser", userid.ToString());
                 }
 
-                if (queryText.Contains("return"))
+                if (item.FieldQuery.Contains("return"))
                     queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
                 var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid).ResultTable;
@@ -370,6 +370,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (string.IsNullOrEmpty(queryText))
                     return "";
+                var writtenQuery = queryText;
 
                 if (queryText.Contains("$P"))
                 {
@@ -401,7 +402,7 @@ namespace Tellera.Manager.Service.ModelService
                     queryText = queryText.Replace("$PActiveUser", userid.ToString());
                 }
 
-                if (queryText.Contains("return"))
+                if (writtenQuery.Contains("return"))
                     queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
                

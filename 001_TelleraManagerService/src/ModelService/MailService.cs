@@ -772,6 +772,7 @@ namespace Tellera.Manager.Service.ModelService
         public static string SetStringDataQuery(string query,DataSet data,int userid,string entdb,string connection,string lang = "", Dictionary<string, string> formlist = null,
             IEnumerable<OctopusItems> field = null,int rowindex = 0)
         {
+            var writtenQuery = query;
             try
             {
 
@@ -889,7 +890,7 @@ namespace Tellera.Manager.Service.ModelService
                     query = query.Replace("$PActiveLang", lang);
                 }
 
-                if(query.Contains("return"))
+                if(writtenQuery.Contains("return"))
                 {
                     query = Tools.GetIfStateValue(query, userid, connection);
                 }
@@ -906,6 +907,7 @@ namespace Tellera.Manager.Service.ModelService
 
         public static string SetStringDataQueryGrid(string query, dynamic data, string connection, string entdb, int userid)
         {
+            var writtenQuery = query;
             try
             {
                 if (query.Contains("$PEntDb"))
@@ -930,7 +932,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 }
 
-                if (query.Contains("return"))
+                if (writtenQuery.Contains("return"))
                 {
                     query = Tools.GetIfStateValue(query, userid, connection);
                 }

@@ -115,13 +115,7 @@ namespace Tellera.Manager.Service.Tests
         {
             Assert.True(service.SaveUsers(Req(r => r.Users = new OctopusClientUsers { UserName = "h7nomenu", UserFullName = "h7nomenu" })).HasError);
             var id = NewUser("h7aftererror", false);
-            using (var file = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestData", Db + ".db")))
-            {
-                file.Open();
-                var command = file.CreateCommand();
-                command.CommandText = "select UserName from OCTOPOD_CLIENT_USERS where UserID = " + id;
-                Assert.Equal("h7aftererror", command.ExecuteScalar());
-            }
+            Assert.Equal("h7aftererror", Assert.Single(FromFile(Db, "select UserName from OCTOPOD_CLIENT_USERS where UserID = " + id)));
         }
 
         [Fact]

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.IO;
 using System.Linq;
 using System.Transactions;
 using TELLERA.Repository.Attributes;
 using TELLERA.Repository.Classes;
-using TELLERA.Repository.DbMapping;
 using Tellera.Manager.Service.Base;
 using Tellera.Manager.Service.Messages.Request;
 using Tellera.Manager.Service.Messages.Response;
@@ -106,15 +104,8 @@ namespace Tellera.Manager.Service.Tests
             {
                 id = Ok(customers.SaveCustomers(As(new CustomerRequest { Customer = customer }, me))).Id;
                 // Every table the models create is in the customer's new database file.
-                using (var file = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestData", "TELLERA_OCTOPOD_" + url + ".db") + ";Enlist=N"))
-                {
-                    file.Open();
-                    var command = file.CreateCommand();
-                    command.CommandText = "select name from sqlite_master where type = 'table'";
-                    var inFile = new List<string>();
-                    using (var reader = command.ExecuteReader()) while (reader.Read()) inFile.Add(reader.GetString(0));
-                    Assert.All(tables, t => Assert.Contains(t, inFile, StringComparer.OrdinalIgnoreCase));
-                }
+                var inFile = FromFile("TELLERA_OCTOPOD_" + url, "select name from sqlite_master where type = 'table'").Cast<string>();
+                Assert.All(tables, t => Assert.Contains(t, inFile, StringComparer.OrdinalIgnoreCase));
             }
 
             Assert.Contains(Ok(customers.GetCustomers(As(new CustomerRequest(), me))).CustomerList, c => c.CustomerID == id && c.CustomerAuthoritySet != null);

@@ -52,6 +52,20 @@ namespace Tellera.Manager.Service.Tests
             return new Repository<OctopusClientUsers>(connection ?? System.Configuration.ConfigurationManager.AppSettings["connection"]).Save(u).ResultInt;
         }
 
+        /// <summary>The first column of a query's rows, read from a test database's SQLite file by a connection of its own.</summary>
+        public static List<object> FromFile(string database, string sql)
+        {
+            using (var file = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestData", database + ".db") + ";Enlist=N"))
+            {
+                file.Open();
+                var command = file.CreateCommand();
+                command.CommandText = sql;
+                var values = new List<object>();
+                using (var reader = command.ExecuteReader()) while (reader.Read()) values.Add(reader.GetValue(0));
+                return values;
+            }
+        }
+
         /// <summary>A new client user of the main database, signed in as the client application does.</summary>
         public static (int Id, string Ticket) SignInClient(string name)
         {

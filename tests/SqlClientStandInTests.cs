@@ -2,8 +2,10 @@
 // project's runs on machines without SQL Server), reached only through the data layer's own classes.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using TELLERA.Repository.Attributes;
 using TELLERA.Repository.Classes;
 using TELLERA.Repository.DbMapping;
@@ -39,6 +41,7 @@ namespace Tellera.Manager.Service.Tests.StandInSchemaB
     public class StandInItem : StandInSchemaA.StandInItem
     {
         public string Note { get; set; }
+        public DateTime NoteDate { get; set; }
 
         static IList<MapList> DbMap()
         {
@@ -53,6 +56,16 @@ namespace Tellera.Manager.Service.Tests.StandInSchemaB
 namespace Tellera.Manager.Service.Tests
 {
     using Item = StandInSchemaA.StandInItem;
+
+    /// <summary>The items table seen through a model with a decimal price.</summary>
+    [TableProperty(Name = "STANDIN_ITEMS")]
+    public class StandInPricedItem
+    {
+        [PrimaryKey] public int ItemID { get; set; }
+        public string Name { get; set; }
+        public DateTime CreateDate { get; set; }
+        public decimal Price { get; set; }
+    }
 
     public class SqlClientStandInTests : IDisposable
     {
@@ -70,6 +83,14 @@ namespace Tellera.Manager.Service.Tests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
+        /// <summary>Runs a step under Finnish culture: comma decimals, and '.' between hours and minutes.</summary>
+        static void InFinnish(Action step)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+            try { step(); } finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         [Fact]
         public void ControlAndCreateDb_CreatesDatabaseAndTables_ThenAddsMissingColumn()
         {
@@ -77,7 +98,9 @@ namespace Tellera.Manager.Service.Tests
             Assert.True(DbTools.TableControl("STANDIN_ITEMS", Conn(db)));
             Assert.True(new Repository<Item>(Conn(db)).Save(new Item { Name = "old" }, true).ResultInt > 0);
 
-            Assert.True(DbTools.ControlAndCreateDb(db, GetType().Assembly, "Tests.StandInSchemaB", Conn(db)));
+            InFinnish(() => Assert.True(DbTools.ControlAndCreateDb(db, GetType().Assembly, "Tests.StandInSchemaB", Conn(db))));
+            // Through a connection to another database the columns are read from the target one.
+            Assert.True(DbTools.ControlAndCreateDb(db, GetType().Assembly, "Tests.StandInSchemaB", Conn("master")));
 
             var columns = DbTools.TabloAlanListesi("STANDIN_ITEMS", Conn(db));
             Assert.Contains(columns, c => c.COLUMN_NAME == "Note" && c.DATA_TYPE == "nvarchar");
@@ -85,6 +108,7 @@ namespace Tellera.Manager.Service.Tests
             var rows = new Repository<StandInSchemaB.StandInItem>(Conn(db)).GetAll();
             Assert.Null(rows.Error);
             Assert.Equal("", rows.ResultList.Single().Note);
+            Assert.Equal(new DateTime(1899, 12, 30), rows.ResultList.Single().NoteDate);
         }
 
         [Fact]
@@ -102,6 +126,18 @@ namespace Tellera.Manager.Service.Tests
             Assert.Equal(1.5, read.Price);
             Assert.Equal(item.Data, read.Data);
             Assert.Equal(1, repo.GetByInt("select count(*) from STANDIN_ITEMS WITH (NOLOCK) where Name like 'IT%'").ResultInt);
+
+            InFinnish(() => Assert.Equal(3, new Repository<StandInPricedItem>(Conn(db)).Save(new StandInPricedItem { Name = "priced", CreateDate = item.CreateDate, Price = 2.5m }, true).ResultInt));
+            var priced = repo.GetById("", "ItemID = 3").ResultT;
+            Assert.Equal(2.5, priced.Price);
+            Assert.Equal(item.CreateDate, priced.CreateDate);
+
+            // A failed read answers its reason; a sum over no rows is 0.
+            Assert.Contains("NO_SUCH_TABLE", repo.GetAll("select Name from NO_SUCH_TABLE").Error);
+            Assert.True(new DbProvider(DbProvider.ProviderType.SqlClient, Conn("NO_SUCH_DB")).RunGetReader("select 1", true).HasError);
+            var none = repo.GetByDouble("select sum(Price) from STANDIN_ITEMS where ItemID = 0");
+            Assert.Null(none.Error);
+            Assert.Equal(0, none.ResultDouble);
         }
 
         [Fact]
@@ -110,12 +146,26 @@ namespace Tellera.Manager.Service.Tests
             var provider = new DbProvider(DbProvider.ProviderType.SqlClient, Conn(db));
             var other = new Repository<Item>(Conn(db));
             const string count = "select count(*) from STANDIN_ITEMS WITH (NOLOCK) where Name = 'in tx'";
+            const string insert = "insert into STANDIN_ITEMS (Name, CreateDate) values (N'in tx', '20240101 00:00:00')";
 
             provider.ConTranOpen();
-            Assert.Equal(1, provider.RunExecuteNonQuery("insert into STANDIN_ITEMS (Name, CreateDate) values (N'in tx', '20240101 00:00:00')", false).ResultInt);
+            Assert.Equal(1, provider.RunExecuteNonQuery(insert, false).ResultInt);
             Assert.Equal(1, other.GetByInt(count).ResultInt);
             provider.ConTranRollBack();
 
+            Assert.Equal(0, other.GetByInt(count).ResultInt);
+
+            // A transaction that cannot begin, or a commit that fails, is reported.
+            provider.ConTranOpen();
+            Assert.ThrowsAny<InvalidOperationException>(() => provider.ConTranOpen());
+            provider.ConTranOpen();
+            provider.RunExecuteNonQuery(insert, false);
+            Assert.True(provider.RunExecuteScalar(count, true).HasError);
+            Assert.Equal(0, other.GetByInt(count).ResultInt);
+            provider.ConTranOpen();
+            provider.RunExecuteNonQuery(insert, false);
+            provider.myConnectionState(false); // the connection is lost, and its transaction with it
+            Assert.ThrowsAny<InvalidOperationException>(() => provider.ConTranCommit());
             Assert.Equal(0, other.GetByInt(count).ResultInt);
         }
 

@@ -82,9 +82,12 @@ namespace TELLERA.Repository.Classes
                 // needs it; the caller must close it.
                 if (state)
                 {
-                    // Returns null here rather than a result object, unlike the other Run methods.
+                    // Without a connection the result carries an Error and no Reader.
                     if (!myConnectionState(true))
-                        return null;
+                    {
+                        result.Error = "The connection could not be opened.";
+                        return result;
+                    }
                 }
                 if (dbTransaction != null) dbCommand.Transaction = dbTransaction;
 
@@ -94,17 +97,17 @@ namespace TELLERA.Repository.Classes
                 dbCommand.CommandTimeout = 0;
                 SetParameters(paramlist);
 
-                // Any exception is swallowed without logging; the returned result then has no
-                // Reader.
+                // A failure is logged and returned in Error; the result then has no Reader.
                 result.Reader = dbCommand.ExecuteReader();
 
                 Cursor.Current = Cursors.Default;
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Cursor.Current = Cursors.Default;
-
+                LogYaz.Yaz(ex.Message, dbConnection.ConnectionString);
+                result.Error = ex.Message;
                 return result;
             }
         }
@@ -248,9 +251,9 @@ namespace TELLERA.Repository.Classes
  
                 var cnt = 0d;
 
-                // Null gives 0, but DBNull throws InvalidCastException and ends up as a result of
-                // 0 with Error set.
-                cnt = Convert.ToDouble(dbCommand.ExecuteScalar());
+                // DBNull and null both give 0.
+                var obj = dbCommand.ExecuteScalar();
+                cnt = obj == DBNull.Value ? 0 : Convert.ToDouble(obj);
 
                 if (state)
                 {
@@ -283,8 +286,7 @@ namespace TELLERA.Repository.Classes
             {
                 Cursor.Current = Cursors.WaitCursor;
 
-                // Nothing here assigns dbTransaction, so the command uses whatever Transaction it
-                // still holds.
+                // No transaction is begun here; an existing one is attached below.
                 if (state)
                 {
                     if (!myConnectionState(true))
@@ -297,6 +299,7 @@ namespace TELLERA.Repository.Classes
                 dbCommand.CommandTimeout = 0;
 
                 SetParameters(paramlist);
+                if (dbTransaction != null) dbCommand.Transaction = dbTransaction;
                 var cnt = dbCommand.ExecuteScalar();
                 if (state)
                 {
@@ -371,7 +374,7 @@ namespace TELLERA.Repository.Classes
 
         /// <summary>
         /// Start of a multi-statement unit: call this, run the Run methods with state false, then
-        /// call ConTranCommit or ConTranRollBack.
+        /// call ConTranCommit or ConTranRollBack. Throws when the transaction cannot begin.
         /// </summary>
         public void ConTranOpen()
         {
@@ -391,16 +394,18 @@ namespace TELLERA.Repository.Classes
             {
                 LogYaz.Yaz(ex.Message, dbConnection.ConnectionString);
                 RollBackTransaction();
+                throw;
             }
         }
 
+        /// <summary>
+        /// Throws when the commit fails, after rolling back.
+        /// </summary>
         public void ConTranCommit()
         {
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                // If the commit fails it is logged inside CommitTransaction and does not reach the
-                // catch below.
                 CommitTransaction();
 
                 myConnectionState(false);
@@ -410,6 +415,7 @@ namespace TELLERA.Repository.Classes
             {
                 LogYaz.Yaz(ex.Message, dbConnection.ConnectionString);
                 RollBackTransaction();
+                throw;
             }
         }
 
@@ -430,8 +436,8 @@ namespace TELLERA.Repository.Classes
         }
 
         /// <summary>
-        /// If BeginTransaction fails the error is logged and dbTransaction keeps its previous
-        /// value.
+        /// If BeginTransaction fails the error is logged and thrown; dbTransaction keeps its
+        /// previous value.
         /// </summary>
         private void BeginTransaction()
         {
@@ -445,12 +451,13 @@ namespace TELLERA.Repository.Classes
             catch (Exception ex)
             {
                 LogYaz.Yaz(ex.Message, dbConnection.ConnectionString);
+                throw;
             }
         }
 
         /// <summary>
         /// Does nothing when there is no transaction; after a commit the field is cleared, so a
-        /// later commit is also a no-op.
+        /// later commit is also a no-op. A failed commit is logged and thrown.
         /// </summary>
         private void CommitTransaction()
         {
@@ -466,6 +473,7 @@ namespace TELLERA.Repository.Classes
             catch (Exception ex)
             {
                 LogYaz.Yaz(ex.Message, dbConnection.ConnectionString);
+                throw;
             }
         }
 

@@ -404,6 +404,7 @@ namespace TELLERA.Repository.Classes
             {
                 ResultT = default(T)
             };
+            Result<int> r = null;
             try
             {
                 var verilertipmodel = (T)Activator.CreateInstance(typeof(T));
@@ -432,7 +433,7 @@ namespace TELLERA.Repository.Classes
                     sqltex = "Select " + ((Top != 0) ? " Top " + Top + " " : "") + sbColumns + " from " + tableName + " WITH (NOLOCK) " + (criters.Trim().Length > 0 ? " where " + criters : "");
                 }
 
-                var r = dbprovider.RunGetReader(sqltex, TransactionState, paramlist);
+                r = dbprovider.RunGetReader(sqltex, TransactionState, paramlist);
                 if (r.HasError)
                 {
                     gln.Error = r.Error;
@@ -466,6 +467,7 @@ namespace TELLERA.Repository.Classes
             }
             catch (Exception ex)
             {
+                r?.Reader?.Close();
                 LogYaz.Yaz(ex.Message, dbprovider.dbConnection.ConnectionString);
                 gln.Error = ex.Message;
                 return gln;
@@ -535,7 +537,7 @@ namespace TELLERA.Repository.Classes
 
                     case "System.DateTime":
                         var dateTime = "'";
-                        dateTime += Convert.ToDateTime(Convert.ToDateTime(value) <= new DateTime(1899, 12, 30) ? new DateTime(1899, 12, 30) : Convert.ToDateTime(value)).ToString("yyyyMMdd HH:mm:ss");
+                        dateTime += Convert.ToDateTime(Convert.ToDateTime(value) <= new DateTime(1899, 12, 30) ? new DateTime(1899, 12, 30) : Convert.ToDateTime(value)).ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
                         dateTime += "'";
                         return dateTime;
 
@@ -549,7 +551,7 @@ namespace TELLERA.Repository.Classes
                         return "0x" + BitConverter.ToString((byte[])value).Replace("-", "");
 
                     default:
-                        return value.ToString();
+                        return Convert.ToString(value, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)

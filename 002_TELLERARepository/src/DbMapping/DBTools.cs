@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -55,8 +56,8 @@ namespace TELLERA.Repository.DbMapping
                         else
                         {
                             // Passing true makes missing columns get added rather than only
-                            // detected.
-                            if (!TableColumnControl(type, true, "", connection))
+                            // detected. The columns are read and added in dbname itself.
+                            if (!TableColumnControl(type, true, "", new SqlConnectionStringBuilder(connection) { InitialCatalog = dbname }.ConnectionString))
                                 return false;
                         }
                     }
@@ -393,7 +394,8 @@ namespace TELLERA.Repository.DbMapping
         }
         /// <summary>
         /// Sends a single ALTER TABLE ... ADD with every missing column, then fills the new columns
-        /// in existing rows.
+        /// in existing rows. A NOT NULL column takes its fill value as DEFAULT, so that it can be
+        /// added to a table that already holds rows.
         /// </summary>
         private static bool TableColumnCreate(Type type, IList<AlterColums> clist, string connectionstring)
         {
@@ -405,7 +407,7 @@ namespace TELLERA.Repository.DbMapping
                 cmd.Append("ALTER TABLE " + clist[0].TableName + " " + clist[0].Islem + " ");
                 foreach (AlterColums item in clist)
                 {
-                    cmd.Append(item.ColumnName + " " + item.ColumnType + ",");
+                    cmd.Append(item.ColumnName + " " + item.ColumnType + (item.ColumnType.EndsWith(" NOT NULL") && !item.ColumnType.Contains("IDENTITY") ? " DEFAULT " + ConvertToDbValue(item.Type) : "") + ",");
                 }
                 Repository<DefaultClass> repository = new Repository<DefaultClass>(connectionstring, DbProvider.ProviderType.SqlClient);
                 cmd = cmd.Remove(cmd.Length - 1, 1);
@@ -472,7 +474,7 @@ namespace TELLERA.Repository.DbMapping
                     case "System.DateTime":
                         // Written as yyyyMMdd HH:mm:ss, which SQL Server reads regardless of
                         // language settings: 18991230 00:00:00.
-                        return "'" + new DateTime(1899, 12, 30).ToString("yyyyMMdd HH:mm:ss") + "'";
+                        return "'" + new DateTime(1899, 12, 30).ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
                     case "System.Boolean":
                         return "0";
                     case "System.Int32":

@@ -39,7 +39,7 @@ namespace Tellera.Manager.Service.Tests
             using (var box = new Pop3Box("pw", Mail("MAILER-DAEMON@localhost", "Undelivered"),
                        Mail("ann@example.com", "Offer 7", "note.txt", "text/html", "<html><body><p>Hello</p></body></html>")))
             {
-                Run(1, MakeAssistant(p, 0, a => { a.MailPassword = "pw"; a.MailCc = ""; a.SaveAfterRunAction = true; }));
+                Run(1, MakeAssistant(p, 0, a => { a.MailPassword = "pw"; a.MailCc = a.MailBcc = ""; a.SaveAfterRunAction = true; }));
                 Assert.Empty(box.Messages); // the bounce is dropped, the mail is taken
                 Assert.Equal("Offer Offer 7.csv", Parse(Sent(sink, marker).Single()).Attachments.Single().ContentType.Name);
             }
@@ -64,10 +64,12 @@ namespace Tellera.Manager.Service.Tests
                 var query = MakeAssistant(null, 2, x => x.WorkingInterval = 60);
                 Exec("update OCTOPOD_ASSISTANT set SqlQuery3 = 'update OCTOPOD_ASSISTANT set WorkingInterval = WorkingInterval + 1 where AssistantID = " +
                      query.AssistantID + "' where AssistantID = " + query.AssistantID);
-                Run(2, mailer, query); // the second run is within both intervals
+                // The second run is within both intervals; before the third the query's last run is put two hours back, so it runs
+                // again, and the fourth waits a whole interval anew.
+                Run(4, (job, i) => { if (i == 2) LastRuns(job)[query.AssistantID] = DateTime.Now.AddHours(-2); }, mailer, query);
                 Assert.Equal(new[] { "r1@example.com One", "r2@example.com Two returned" }, Sent(sink, mailer.AssistantName).Select(Parse)
                     .Select(m => m.To.Mailboxes.Single().Address + " " + m.Subject.Substring(mailer.AssistantName.Length + 1)).OrderBy(s => s));
-                Assert.Equal(61, Count("select WorkingInterval from OCTOPOD_ASSISTANT where AssistantID = " + query.AssistantID));
+                Assert.Equal(62, Count("select WorkingInterval from OCTOPOD_ASSISTANT where AssistantID = " + query.AssistantID));
             }
         }
 
@@ -84,6 +86,20 @@ namespace Tellera.Manager.Service.Tests
                 Assert.Equal("Octopod Assistant Error errors@example.com", mail.Subject + " " + mail.To.Mailboxes.Single().Address);
                 Assert.Single(box.Messages);
             }
+        }
+
+        [Fact]
+        public void MailThatCannotBeStoredStaysInTheBoxAndLaterSavesReachTheFile()
+        {
+            var p = MakeProject("Start", new OctopusWorkFlow { FieldType = "a6", FieldName = Unique("Start"), FieldOnlyForm = true }); // no first step
+            using (var box = new Pop3Box("pw", Mail("ann@example.com", "Order 8")))
+            {
+                Run(1, MakeAssistant(p, 0, a => a.MailPassword = "pw")); // starting the flow fails
+                Run(1, MakeAssistant(p, 0, a => { a.MailPassword = "pw"; a.FormName = "NoSuchForm"; }));
+                Assert.Single(box.Messages);
+            }
+            Assert.Equal("Later", Assert.Single(TestEnvironment.FromFile("TELLERA_OCTOPOD", "select MSubject from " + p.Table + " where UserTableID = " + Doc(p, "Later"))));
+            Assert.Equal(0, Count("select count(*) from " + p.Table + " where MSubject = 'Order 8'"));
         }
 
         [Fact]
@@ -162,6 +178,7 @@ namespace Tellera.Manager.Service.Tests
         {
             var form = Unique("Bg" + prefix);
             if (action != null) action.FormID = form;
+            if (step?.FieldType == "a6") step.FieldTypeOption = form; // a step that starts the flow from this form
             var items = new[] { "MSubject", "MFrom", "MTo", "MCc", "MBcc", "MBody" }.Select(c => new OctopusItems
             { FormID = form, FieldName = c, FieldUserName = c, FieldType = c == "MBody" ? 32 : 2, FieldTableWidth = 500 }).ToList();
             var detail = new OctopusProjectDetail
@@ -220,12 +237,18 @@ namespace Tellera.Manager.Service.Tests
         }
 
         /// <summary>Runs the assistants as a tick does, then turns this one off so that later runs leave it alone.</summary>
-        private static void Run(int times, params OctopodAssistant[] assistants)
+        private static void Run(int times, params OctopodAssistant[] assistants) => Run(times, null, assistants);
+
+        private static void Run(int times, Action<Job, int> beforeRun, params OctopodAssistant[] assistants)
         {
             var job = new Job();
-            try { for (var i = 0; i < times; i++) job.RunAssistant(Con); }
+            try { for (var i = 0; i < times; i++) { beforeRun?.Invoke(job, i); job.RunAssistant(Con); } }
             finally { Exec("update OCTOPOD_ASSISTANT set State = 0 where AssistantID in (" + string.Join(",", assistants.Select(a => a.AssistantID)) + ")"); }
         }
+
+        /// <summary>The Job's time of each assistant's last run.</summary>
+        private static Dictionary<int, DateTime> LastRuns(Job job) =>
+            (Dictionary<int, DateTime>)typeof(Job).GetField("AssistantList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(job);
 
         private static Job StartJob()
         {

@@ -452,10 +452,10 @@ namespace Tellera.Manager.Service.ModelService
                         var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(assistant.FormName));
                         // One transaction covers the insert, the attachment rows and the start
                         // flow for a single message. The rollback below undoes all of them
-                        // together.
-                        rptform.dbprovider.ConTranOpen();
+                        // together. It is opened only once the form is found.
                         if (form != null)
                         {
+                            rptform.dbprovider.ConTranOpen();
                             form.FormFormType = rptform.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + form.Name + "'", false).ResultInt;
                             var query = "INSERT INTO " + form.TableName + "(CreateDate,CreateUser,UpdateDate,UpdateUser,IntegrationID,ProjectID,FormTypeID,";
                             if (!string.IsNullOrEmpty(assistant.MailSubject)) query = query + assistant.MailSubject + ",";
@@ -532,9 +532,9 @@ namespace Tellera.Manager.Service.ModelService
                                 client.DeleteMessage(i);
                                 if (assistant.SaveAfterRunAction)
                                 {
-                                    // The keys are the column names configured on the assistant.
-                                    // Two equal non-empty names, or two empty ones, make this
-                                    // initializer throw; that is caught below and reported by
+                                    // The keys are the column names configured on the assistant;
+                                    // an empty name is left out, as in the insert above. Two equal
+                                    // names make Add throw; that is caught below and reported by
                                     // mail.
                                     var dic = new Dictionary<string, string>
                                     {
@@ -544,13 +544,13 @@ namespace Tellera.Manager.Service.ModelService
                                          {"UpdateUser","1"},
                                         {"IntegrationID","0"},
                                         {"ProjectID",project.ProjectID.ToString()},
-                                        {"FormTypeID",form.FormFormType.ToString()},
-                                        {assistant.MailSubject,subject},
-                                        {assistant.MailFrom,mailfrom},
-                                        {assistant.MailTo,tos},
-                                        {assistant.MailCc,ccs},
-                                        {assistant.MailBcc,bccs}
+                                        {"FormTypeID",form.FormFormType.ToString()}
                                     };
+                                    if (!string.IsNullOrEmpty(assistant.MailSubject)) dic.Add(assistant.MailSubject, subject);
+                                    if (!string.IsNullOrEmpty(assistant.MailFrom)) dic.Add(assistant.MailFrom, mailfrom);
+                                    if (!string.IsNullOrEmpty(assistant.MailTo)) dic.Add(assistant.MailTo, tos);
+                                    if (!string.IsNullOrEmpty(assistant.MailCc)) dic.Add(assistant.MailCc, ccs);
+                                    if (!string.IsNullOrEmpty(assistant.MailBcc)) dic.Add(assistant.MailBcc, bccs);
                                     RunFormActions(assistant, project, form, result.ResultInt.ToString(), dic, connection);
                                 }
                             }

@@ -57,8 +57,8 @@ namespace Tellera.Manager.Service.Tests
                             ActionQuery = "buyer@example.com", ActionQuery2 = "", ActionQuery3 = "Order saved", ActionQuery5 = "octopod@localhost\n127.0.0.1\n\nOctopod\noctopod@localhost\n0\n2534" },
                         new OctopusActions { ActionID = "actErp", FormID = "FrmOrder", Action = "", ActionType = "40", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Erp Co' then 1 else 0 end" },
                     },
-                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" } },
-                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd" } },
+                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" }, new OctopusWorkFlow { FieldType = "a23", FieldName = "wCheck" } },
+                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd", UserName = "" } },
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };
                 project.Items.Last().GridMaster = true;
@@ -215,8 +215,16 @@ namespace Tellera.Manager.Service.Tests
             var request = Request(id: SaveOrder("Flow Co"));
             request.proses = "a1";
             Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
-            var flows = new Repository<OctopusWorkFlows>(ConfigurationManager.AppSettings["connection"]).GetAll("", "FlowProjectID = " + projectId + " and FlowDocumentID = " + request.Id).ResultList;
+            var rpt = new Repository<OctopusWorkFlows>(ConfigurationManager.AppSettings["connection"]);
+            var flows = rpt.GetAll("", "FlowProjectID = " + projectId + " and FlowDocumentID = " + request.Id).ResultList;
             Assert.Equal(new[] { "wStart", "wEnd" }, flows.OrderBy(f => f.FlowID).Select(f => f.FlowItemName));
+
+            // An approval step with no connection for its result ends there: the approval is kept.
+            var check = new[] { 0, userId }.Select(u => rpt.Save(new OctopusWorkFlows { FlowProjectID = projectId, FlowFormName = "FrmOrder", FlowDocumentID = request.Id, FlowProses = "a23",
+                FlowItemName = "wCheck", FlowUserID = u, FlowDateTime = DateTime.Now, FlowEndDateTime = DateTime.Now, FlowItemText = "" }).ResultInt).ToList();
+            request.proses = "a23"; request.update = true; request.updatestate = 1; request.type = check[1];
+            Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
+            Assert.Equal(new[] { 1, 1 }, check.Select(id => rpt.GetById("", "FlowID = " + id).ResultT.FlowState));
         }
 
         [Fact]

@@ -140,7 +140,7 @@ namespace Tellera.Manager.Service.ModelService
                     }
 
                     flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.Source == updateflow.FlowItemName && p.ResultType == flowresults && p.Forms.Contains("^" + formname + "^"));
-                    targetstate = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldName == flowcon.Target);
+                    targetstate = flowcon == null ? null : project.Detail.WorkFlow.FirstOrDefault(p => p.FieldName == flowcon.Target);
                     if (targetstate != null)
                     {
                         if (!SaveFlow(rpt, targetstate, 0, project, formname, masterid, null, 1, "", flowid, entdb, lang, connection, useridlog))

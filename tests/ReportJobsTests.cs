@@ -63,6 +63,8 @@ namespace Tellera.Manager.Service.Tests
             r.value = "return DateTime.Now.Year > 2000 ? 'select 1' : 'select 2';";
             x = s.GetIfStateValue(r); Ok(x);
             Assert.Equal("select 1", x.Item);
+            r.value = "return new Uri('http://erp.example/orders').Host;"; // Uri is in System.dll
+            Assert.Equal("erp.example", s.GetIfStateValue(r).Item);
         }
 
         [Fact]

@@ -197,6 +197,12 @@ namespace Tellera.Manager.Service.Tests
             var res = new FormsService().RemoveDataNewForm(Request(id: id));
             Assert.True(res.Id == 1, Errors(res));
             Assert.Equal(0, Rows("FJ_ORDER", "UserTableID = " + id).Rows.Count + Rows("FJ_ORDER_DETAIL", "MasterTableID = " + id).Rows.Count + Rows("FJ_NOTE", "MasterID = " + id).Rows.Count);
+
+            // The record's files go with it, also under a form name holding a quote.
+            id = SaveOrder("Remove Co 2");
+            new Repository<UploadFileList>(ConfigurationManager.AppSettings["connection"]).Save(new UploadFileList { ProjectID = projectId, FormName = "O'Brien", TableID = id, FileName = "a.txt", FileType = "text/plain", FileContent = new byte[0] });
+            Assert.Equal(1, new FormsService().RemoveDataNewForm(Request("O'Brien", id: id)).Id);
+            Assert.Empty(new FormsService().GetUserFormFileList(Request("O'Brien", id: id)).UploadFileLists);
         }
 
         [Fact]

@@ -94,11 +94,13 @@ namespace Tellera.Manager.Service.Tests
             project.ProjectID = id;
             project.Items.Add(new OctopusItems { FormID = "SvB", FieldName = "dtDue", FieldUserName = "DueDate", FieldType = 6 });
             project.GridColList.Add(new TemplateDetailList { FieldID = "grid1", ColumnName = "Price", ColumnType = 2 });
+            project.FormIndex.Add(new OctopusFormIndex { IndexID = "IX6_O'Brien", IndexFormID = "SvA", IndexColumns = "Title,Amount" });
             Assert.Equal(id, Save(project));
             Assert.Contains("DueDate", Columns("T6_SvB"));
             Assert.Contains("Price", Columns("T6_SvA_DETAIL"));
             Assert.Equal(1, Count("select COUNT(*) from OCTOPOD_PROJECTS_BACKUP where ProjectIDOld = " + id));
             Assert.Equal(1, Count("select COUNT(*) from sys.indexes where object_id = object_id('T6_SvA') and name = 'IX6_Sv'"));
+            Assert.Equal(1, Count("select COUNT(*) from sys.indexes where object_id = object_id('T6_SvA') and name = 'IX6_O''Brien'"));
         }
 
         [Fact]

@@ -215,8 +215,8 @@ namespace Tellera.Manager.Service.Services
 
                             foreach (var delitem in delindexes)
                             {
-                                var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id('" + form.TableName + "') AND NAME ='" + delitem.IndexID + "') DROP INDEX " + delitem.IndexID + " ON " + form.TableName + ";";
-                                var dresult = _repository.Save(dquery);
+                                var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id(@TableName) AND NAME = @IndexID) DROP INDEX [" + delitem.IndexID.Replace("]", "]]") + "] ON [" + form.TableName.Replace("]", "]]") + "];";
+                                var dresult = _repository.Update(dquery, false, new Dictionary<string, object> { { "@TableName", form.TableName }, { "@IndexID", delitem.IndexID } });
                                 if (dresult.HasError)
                                 {
                                     response.AddError(dresult.Error);
@@ -236,10 +236,10 @@ namespace Tellera.Manager.Service.Services
                             {
                                 foreach (var item in createindexes.Where(p => p.IndexState.Equals(0)))
                                 {
-                                    var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id('" + form.TableName + "') AND NAME ='" + item.IndexID + "') DROP INDEX " + item.IndexID + " ON " + form.TableName + ";";
-                                    var query = "CREATE " + (item.IndexUnique ? "UNIQUE" : "") + " INDEX " + item.IndexID + " ON " + form.TableName + " (" + item.IndexColumns + ")";
+                                    var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id(@TableName) AND NAME = @IndexID) DROP INDEX [" + item.IndexID.Replace("]", "]]") + "] ON [" + form.TableName.Replace("]", "]]") + "];";
+                                    var query = "CREATE " + (item.IndexUnique ? "UNIQUE" : "") + " INDEX [" + item.IndexID.Replace("]", "]]") + "] ON [" + form.TableName.Replace("]", "]]") + "] (" + string.Join(",", item.IndexColumns.Split(',').Select(c => "[" + c.Trim().Replace("]", "]]") + "]")) + ")";
                                     query = dquery + " " + query;
-                                    var cresult = _repository.Save(query);
+                                    var cresult = _repository.Update(query, false, new Dictionary<string, object> { { "@TableName", form.TableName }, { "@IndexID", item.IndexID } });
                                     if (cresult.HasError)
                                     {
                                         response.AddError(cresult.Error);

@@ -81,6 +81,13 @@ namespace Tellera.Manager.Service.Tests
             x = s.TableColList(r); Ok(x);
             Assert.Contains(x.TableColumnLists, c => c.COLUMN_NAME == "FiledType" && c.DATA_TYPE == "int");
             Assert.Equal("TELLERA_OCTOPOD", s.GetIntegrationDbName(r).Item);
+
+            // Another database, named with a quote.
+            Run(s, r, "CREATE DATABASE [RPT9_O'Brien]");
+            Run(s, r, "CREATE TABLE [RPT9_O'Brien].dbo.RPT9_OTHER (ID int)");
+            r.EntDb = "RPT9_O'Brien";
+            x = s.TablesList(r); Ok(x);
+            Assert.Equal("RPT9_OTHER", x.TableColumnLists.Single().COLUMN_NAME);
         }
 
         [Fact]

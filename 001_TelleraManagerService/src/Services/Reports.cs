@@ -153,7 +153,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : dbname + ".") + "sys.tables WItH (NOLOCK) order by name";
+                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.tables WItH (NOLOCK) order by name";
                 var result = repository.GetAll(query).ResultList;
                 foreach (var item in result)
                 {
@@ -198,7 +198,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : dbname + ".") + "sys.views order by name";
+                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.views order by name";
                 var result = repository.GetAll(query).ResultList;
                 foreach (var item in result)
                 {
@@ -243,7 +243,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select COLUMN_NAME,DATA_TYPE from " + (request.local ? "" : dbname + ".") + "INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK) where TABLE_NAME = '" + (request.tablename ?? "").Replace("'", "''") + "'";
+                var query = "select COLUMN_NAME,DATA_TYPE from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK) where TABLE_NAME = '" + (request.tablename ?? "").Replace("'", "''") + "'";
                 var result = repository.GetAll(query).ResultList;
                 foreach (var item in result)
                 {
@@ -289,7 +289,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select count(*) from " + (request.local ? "" : dbname + ".") + "sys.tables WItH (NOLOCK)";
+                var query = "select count(*) from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.tables WItH (NOLOCK)";
                 var result = repository.GetByInt(query);
                 response.Id = result.ResultInt;
 
@@ -331,7 +331,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select count(*) from " + (request.local ? "" : dbname + ".") + "sys.views";
+                var query = "select count(*) from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.views";
                 var result = repository.GetByInt(query);
                 response.Id = result.ResultInt;
 

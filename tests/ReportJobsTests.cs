@@ -210,6 +210,7 @@ namespace Tellera.Manager.Service.Tests
             Assert.False(d.HasError);
             Assert.Equal("p1", d.ResultData.Rows[0]["P"]);
             Assert.Equal("p1", (string)api.GetDataXml("api9_owner", "pw", saved.Id, new List<string> { "p1" }).Element("Octopod").Element("P"));
+            Assert.Equal("O'Brien", api.GetDataDataTable("api9_owner", "pw", saved.Id, new List<string> { "O'Brien" }).ResultData.Rows[0]["P"]);
             Assert.Equal("Yetkisiz Kullanıcı.", api.GetDataDataTable("api9_other", "pw", saved.Id).MessageList.Single().Message);
             Assert.Equal("Yetkisiz Kullanıcı.", (string)api.GetDataXml("api9_other", "pw", saved.Id).Element("octopod").Element("error"));
             Assert.Equal("Octopod", api.Data());

@@ -113,19 +113,22 @@ namespace Tellera.Manager.Service.Services
                     response.AddError("Yetkisiz Kullanıcı.");
                     return response;
                 }
+                var sqlparams = new List<SqlParameter>();
                 if (param != null)
                 {
                     var count = 0;
                     foreach (var p in param)
                     {
-                        api.Query = api.Query.Replace("$Param[" + count + "]", p);
+                        api.Query = api.Query.Replace("'$Param[" + count + "]'", "@Param" + count).Replace("$Param[" + count + "]", "@Param" + count);
+                        sqlparams.Add(new SqlParameter { ParameterName = "@Param" + count, Value = (object)p ?? DBNull.Value });
                         count++;
                     }
                 }
-                var docon = new SqlConnection(connstr);
+                using (var docon = new SqlConnection(connstr))
                 using (var docom = new SqlCommand(api.Query, docon))
                 {
                     docom.CommandTimeout = 0;
+                    docom.Parameters.AddRange(sqlparams.ToArray());
                     docon.Open();
                     var sqldr = docom.ExecuteReader();
                     response.ResultData.Load(sqldr);

@@ -83,6 +83,13 @@ namespace Tellera.Manager.Service.Tests
             x = s.TableColList(r); Ok(x);
             Assert.Contains(x.TableColumnLists, c => c.COLUMN_NAME == "FiledType" && c.DATA_TYPE == "int");
             Assert.Equal("TELLERA_OCTOPOD", s.GetIntegrationDbName(r).Item);
+
+            // Another database, named with a quote.
+            Run(s, r, "CREATE DATABASE [RPT9_O'Brien]");
+            Run(s, r, "CREATE TABLE [RPT9_O'Brien].dbo.RPT9_OTHER (ID int)");
+            r.EntDb = "RPT9_O'Brien";
+            x = s.TablesList(r); Ok(x);
+            Assert.Equal("RPT9_OTHER", x.TableColumnLists.Single().COLUMN_NAME);
         }
 
         [Fact]
@@ -205,6 +212,7 @@ namespace Tellera.Manager.Service.Tests
             Assert.False(d.HasError);
             Assert.Equal("p1", d.ResultData.Rows[0]["P"]);
             Assert.Equal("p1", (string)api.GetDataXml("api9_owner", "pw", saved.Id, new List<string> { "p1" }).Element("Octopod").Element("P"));
+            Assert.Equal("O'Brien", api.GetDataDataTable("api9_owner", "pw", saved.Id, new List<string> { "O'Brien" }).ResultData.Rows[0]["P"]);
             Assert.Equal("Yetkisiz Kullanıcı.", api.GetDataDataTable("api9_other", "pw", saved.Id).MessageList.Single().Message);
             Assert.Equal("Yetkisiz Kullanıcı.", (string)api.GetDataXml("api9_other", "pw", saved.Id).Element("octopod").Element("error"));
             Assert.Equal("Octopod", api.Data());

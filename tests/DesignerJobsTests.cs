@@ -193,20 +193,28 @@ namespace Tellera.Manager.Service.Tests
             var project = Project("Ml");
             project.Actions[0].ActionQuery4 = "Rpt6";
             project.Actions[0].ActionValueElem = "8";
+            project.Actions[0].ActionQuery2 = "select UserEmail from OCTOPOD_CLIENT_USERS where UserFullName = '$PtxtOwner'";
+            // A report filled by another action's query from the form's values, mailed from a sender setting of address and host only.
+            project.Actions.Add(new OctopusActions { ActionID = "rep6", FormID = "MlA", ActionQuery = "select Title, Amount from T6_MlA where Title = '$PtxtTitle'" });
+            project.Actions.Add(new OctopusActions { ActionID = "mail6b", FormID = "MlA", ActionQuery = "to6@example.com", ActionQuery3 = "Owner", ActionEditorValue = "Hello", ActionQuery4 = "Rpt6b", ActionValueElem = "8", ActionQuery5 = "from6b@localhost\n127.0.0.1" });
             var id = Save(project);
             new Repository<TableColumnList>(Conn).Update("insert into T6_MlA (Title, Amount) values (@Title, 12)", true, new Dictionary<string, object> { { "@Title", "Widget6" } });
+            new Repository<TableColumnList>(Conn).Update("insert into T6_MlA (Title, Amount) values (@Title, 7)", true, new Dictionary<string, object> { { "@Title", "O'Brien" } });
+            new Repository<OctopusClientUsers>(Conn).Save(new OctopusClientUsers { UserName = "obrien6", UserFullName = "O'Brien", UserEmail = "pat.obrien+ml@example.info", UserMenu = new byte[0], UserImage = new byte[0] });
             var folder = Path.Combine(ConfigurationManager.AppSettings["ClientPath"], "Uploads", "ReportFiles", id.ToString());
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "Rpt6.repx"), "<XtraReportsLayoutSerializer DisplayName=\"Invoice6\" />");
+            File.WriteAllText(Path.Combine(folder, "Rpt6b.repx"), "<XtraReportsLayoutSerializer DisplayName=\"Owner6\" Tag=\"rep6\" />");
 
             var service = new DesignerService();
             Action<DesignerRequest> document = r => { r.projectid = id; r.formname = "MlA"; r.Id = 1; };
             using (var sink = new SmtpSink(2532))
             {
-                var sent = service.SendEmail(Request(r => { document(r); r.actionid = "mail6"; }));
+                var sent = service.SendEmail(Request(r => { document(r); r.actionid = "mail6"; r.formdata = new Dictionary<string, string> { { "txtOwner", "O'Brien" } }; }));
                 Assert.False(sent.HasError, Errors(sent));
                 var message = sink.Messages.Single();
                 Assert.Contains("RCPT TO:<to6@example.com>", message);
+                Assert.Contains("RCPT TO:<pat.obrien+ml@example.info>", message);
                 Assert.Contains("Subject: Subject Ml", message);
                 var csv = string.Concat(message.Substring(message.IndexOf("filename=Invoice6.csv")).Split('\n').Skip(2).TakeWhile(l => l.Trim().Length > 0));
                 Assert.Contains("Widget6,12", Encoding.UTF8.GetString(Convert.FromBase64String(csv)));
@@ -215,6 +223,16 @@ namespace Tellera.Manager.Service.Tests
             Assert.True(logs.Single().Result);
             Assert.Equal(1, service.DeleteMailLog(Request(r => r.ids = logs[0].LID.ToString())).Id);
             Assert.Empty(service.GetMailLogs(Request(document)).MailLogses);
+
+            using (var sink = new SmtpSink())
+            {
+                var sent = service.SendEmail(Request(r => { r.projectid = id; r.formname = "MlA"; r.actionid = "mail6b"; r.formdata = new Dictionary<string, string> { { "txtTitle", "O'Brien" } }; }));
+                Assert.False(sent.HasError, Errors(sent));
+                var message = sink.Messages.Single();
+                Assert.Contains("MAIL FROM:<from6b@localhost>", message);
+                var csv = string.Concat(message.Substring(message.IndexOf("filename=Owner6.csv")).Split('\n').Skip(2).TakeWhile(l => l.Trim().Length > 0));
+                Assert.Contains("O'Brien,7", Encoding.UTF8.GetString(Convert.FromBase64String(csv)));
+            }
         }
 
         [Fact]

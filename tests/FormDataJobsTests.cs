@@ -14,6 +14,7 @@ using Tellera.Manager.Service.Messages.Request;
 using Tellera.Manager.Service.Models;
 using Tellera.Manager.Service.Models.Designer;
 using Tellera.Manager.Service.Models.Document;
+using Tellera.Manager.Service.ModelService;
 using Tellera.Manager.Service.Services;
 using TELLERA.Repository.Classes;
 using Xunit;
@@ -57,8 +58,17 @@ namespace Tellera.Manager.Service.Tests
                             ActionQuery = "buyer@example.com", ActionQuery2 = "", ActionQuery3 = "Order saved", ActionQuery5 = "octopod@localhost\n127.0.0.1\n\nOctopod\noctopod@localhost\n0\n2534" },
                         new OctopusActions { ActionID = "actErp", FormID = "FrmOrder", Action = "", ActionType = "40", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Erp Co' then 1 else 0 end" },
                     },
-                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" } },
-                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd" } },
+                    WorkFlow = new List<OctopusWorkFlow>
+                    {
+                        new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" },
+                        // a second flow: a mail with the files of the customer's orders, then a note of the customer
+                        new OctopusWorkFlow { FieldType = "a7", FieldName = "wAsk", FieldQuery = "flow@example.com" },
+                        new OctopusWorkFlow { FieldType = "a17", FieldName = "wMail", FieldVarible = "wAsk", FieldEmail = "Order $PCustomer$",
+                            FieldQuery3 = "select F.FileName, F.FileContent from OCTOPOD_FILES F, FJ_ORDER O where F.FormName = 'FrmOrder' and F.TableID = O.UserTableID and O.Customer = '$PCustomer$'" },
+                        new OctopusWorkFlow { FieldType = "a26", FieldName = "wCopy", FieldQuery = "insert into FJ_NOTE (Note, MasterID) values ('$PCustomer$', $PUserTableID$)" },
+                    },
+                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd" },
+                        new OctopusWorkFlowConnection { Source = "wAsk", Target = "wMail" }, new OctopusWorkFlowConnection { Source = "wMail", Target = "wCopy" } },
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };
                 project.Items.Last().GridMaster = true;
@@ -217,6 +227,24 @@ namespace Tellera.Manager.Service.Tests
             Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
             var flows = new Repository<OctopusWorkFlows>(ConfigurationManager.AppSettings["connection"]).GetAll("", "FlowProjectID = " + projectId + " and FlowDocumentID = " + request.Id).ResultList;
             Assert.Equal(new[] { "wStart", "wEnd" }, flows.OrderBy(f => f.FlowID).Select(f => f.FlowItemName));
+
+            var file = new UploadFileList { FileName = "terms.txt", FileType = "text/plain", FileContent = Encoding.UTF8.GetBytes("pay in 30 days") };
+            var second = Request(id: SaveOrder("O'Brien", r => r.filelist = new List<UploadFileList> { file }));
+            second.proses = "a7";
+            using (var sink = new SmtpSink())
+            {
+                Assert.Equal(1, new FormsService().StartWorkFlow(second).Id);
+                var mail = sink.Messages.Single(m => m.Contains("flow@example.com"));
+                Assert.Contains("filename=terms.txt", mail);
+            }
+            Assert.Equal(1, Rows("FJ_NOTE", "MasterID = " + second.Id + " and Note = 'O''Brien'").Rows.Count);
+
+            // A step condition on a grid column sums its rows, also for a decimal (money) column.
+            var prices = new DataTable();
+            prices.Columns.Add("Price", typeof(decimal));
+            prices.Rows.Add(1.5m);
+            prices.Rows.Add(2.5m);
+            Assert.Equal("4", FormServices.GetFlowTableValue(null, new DataTable(), prices, new OctopusWorkFlowDetail { ItemValueType = "Form", ItemValue = "Price" }, new OctopusItems { FieldUserName = "Price" }, "", "", 0));
         }
 
         [Fact]

@@ -171,7 +171,7 @@ namespace Tellera.Manager.Service.ModelService
                             var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
                             master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
                             detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
-                            var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1);
+                            var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1, "", true);
                             var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid).ResultTable;
                             detailCount = dt.Rows[0][0].ToString();
                         }
@@ -184,7 +184,13 @@ namespace Tellera.Manager.Service.ModelService
                     var attachments = new List<Attachment>();
                     if (!string.IsNullOrEmpty(firstflow.FieldQuery3))
                     {
-                        var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 3);
+                        if (master.Columns.Count == 0)
+                        {
+                            var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                            detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                        }
+                        var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 3, "", true);
 
                         var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid, 1)
                             .ResultTable;
@@ -247,7 +253,7 @@ namespace Tellera.Manager.Service.ModelService
                         var dc = detail.Columns[dindex];
                         for (var i = 0; i < detail.Rows.Count; i++)
                         {
-                            if (dc.DataType == typeof(double))
+                            if (dc.DataType == typeof(double) || dc.DataType == typeof(decimal))
                                 result = result + Convert.ToDouble(detail.Rows[i][itemvalue]);
                             else if (dc.DataType == typeof(int))
                                 result = result + Convert.ToInt32(detail.Rows[i][itemvalue]);
@@ -269,16 +275,16 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         foreach (DataColumn dc in master.Columns)
                         {
-                            queryText = queryText.Replace("$P" + dc.ColumnName+"$", master.Rows[0][dc.ColumnName].ToString());
-                            queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
+                            queryText = queryText.Replace("$P" + dc.ColumnName+"$", EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
+                            queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
                         }
 
                         if (detail.Rows.Count > 0)
                         {
                             foreach (DataColumn dc in detail.Columns)
                             {
-                                queryText = queryText.Replace("$P" + dc.ColumnName + "$", detail.Rows[0][dc.ColumnName].ToString());
-                                queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
+                                queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
+                                queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
                             }
                         }
                     }
@@ -311,8 +317,8 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     foreach (DataColumn dc in master.Columns)
                     {
-                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", master.Rows[0][dc.ColumnName].ToString());
-                        queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
+                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
+                        queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
                     }
 
                     if (detail.Rows.Count > 0)
@@ -320,8 +326,8 @@ namespace Tellera.Manager.Service.ModelService
                         foreach (DataColumn dc in detail.Columns)
                         {
                             queryText = queryText.Replace("$P" + dc.ColumnName + "$",
-                                detail.Rows[0][dc.ColumnName].ToString());
-                            queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
+                                EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
+                            queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
                         }
                     }
                 }
@@ -351,7 +357,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        public static string GetFlowQueryText(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid,int queryid,string text="")
+        public static string GetFlowQueryText(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid,int queryid,string text="", bool sqlvalues = false)
         {
             try
             {
@@ -376,16 +382,16 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     foreach (DataColumn dc in master.Columns)
                     {
-                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", master.Rows[0][dc.ColumnName].ToString());
-                        queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
+                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString(), sqlvalues));
+                        queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString(), sqlvalues));
                     }
 
                     if (detail.Rows.Count > 0)
                     {
                         foreach (DataColumn dc in detail.Columns)
                         {
-                            queryText = queryText.Replace("$P" + dc.ColumnName + "$", detail.Rows[0][dc.ColumnName].ToString());
-                            queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
+                            queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString(), sqlvalues));
+                            queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString(), sqlvalues));
                         }
                     }
                 }
@@ -413,6 +419,13 @@ namespace Tellera.Manager.Service.ModelService
                 Tools.LogYaz(ex.Message, connection, userid);
                 return item.FieldQuery;
             }
+        }
+
+        private static string EscapeSqlLiteral(string value, bool sql = true)
+        {
+            if (!sql || value == null)
+                return value;
+            return value.Replace("'", "''");
         }
     }
 }

@@ -69,8 +69,8 @@ namespace Tellera.Manager.Service.ModelService
                             {
                                 foreach (var item in formdata)
                                 {
-                                    rdetail.ActionQuery = rdetail.ActionQuery.Replace("$P" + item.Key + "$", item.Value);
-                                    rdetail.ActionQuery = rdetail.ActionQuery.Replace("$P" + item.Key, item.Value);
+                                    rdetail.ActionQuery = rdetail.ActionQuery.Replace("$P" + item.Key + "$", EscapeSqlLiteral(item.Value));
+                                    rdetail.ActionQuery = rdetail.ActionQuery.Replace("$P" + item.Key, EscapeSqlLiteral(item.Value));
                                 }
 
                                 reportDataSet = GetReportDataSet(project, formname, id, rdetail.ActionQuery, entdb,
@@ -101,22 +101,22 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(action.ActionQuery))
                     action.ActionQuery = SetStringDataQuery(action.ActionQuery, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0);
+                        lang, formdata, null, 0, action.ActionQuery.ToLower().Contains("select"));
                 if (!string.IsNullOrEmpty(action.ActionQuery2))
                     action.ActionQuery2 = SetStringDataQuery(action.ActionQuery2, reportDataSet, userid, entdb,
-                        connection, lang, formdata, null, 0);
+                        connection, lang, formdata, null, 0, action.ActionQuery2.ToLower().Contains("select"));
                 if (!string.IsNullOrEmpty(action.ActionQuery3))
                     action.ActionQuery3 = SetStringDataQuery(action.ActionQuery3, reportDataSet, userid, entdb, connection,
                         lang, formdata, null, 0);
                 if (!string.IsNullOrEmpty(action.ActionQuery4))
                     action.ActionQuery4 = SetStringDataQuery(action.ActionQuery4, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0);
+                        lang, formdata, null, 0, action.ActionQuery4.ToLower().Contains("select"));
                 if (!string.IsNullOrEmpty(action.ActionQuery5))
                     action.ActionQuery5 = SetStringDataQuery(action.ActionQuery5, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0);
+                        lang, formdata, null, 0, action.ActionQuery5.ToLower().Contains("select"));
                 if (!string.IsNullOrEmpty(action.ActionQuery6))
                     action.ActionQuery6 = SetStringDataQuery(action.ActionQuery6, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0);
+                        lang, formdata, null, 0, true);
                 if (!string.IsNullOrEmpty(action.ActionEditorValue))
                     action.ActionEditorValue = SetStringDataQuery(action.ActionEditorValue, reportDataSet, userid, entdb,
                         connection, lang, formdata, null, 0);
@@ -143,11 +143,11 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         var d5 = action.ActionQuery5.Split('\n').Select(s => s.Trim()).ToArray();
 
-                        if (d5.Length >= 3)
+                        if (d5.Length >= 2)
                         {
                             mailfrom = d5[0];
                             mailHost = d5[1];
-                            mailpassword = d5[2];
+                            mailpassword = d5.Length > 2 ? d5[2] : "";
                             mailDisplayName = d5.Length > 3 ? d5[3] : mailDisplayName;
                             mailUserName = d5.Length > 4 ? d5[4] : mailfrom;
                             enableSsl = d5.Length > 5 ? d5[5] : enableSsl;
@@ -770,7 +770,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
         public static string SetStringDataQuery(string query,DataSet data,int userid,string entdb,string connection,string lang = "", Dictionary<string, string> formlist = null,
-            IEnumerable<OctopusItems> field = null,int rowindex = 0)
+            IEnumerable<OctopusItems> field = null,int rowindex = 0, bool sqlvalues = false)
         {
             var writtenQuery = query;
             try
@@ -840,12 +840,12 @@ namespace Tellera.Manager.Service.ModelService
 
                         foreach (var item in formlist)
                         {
-                            query = query.Replace("$P" + item.Key + "$", item.Value);
+                            query = query.Replace("$P" + item.Key + "$", EscapeSqlLiteral(item.Value, sqlvalues));
                         }
 
                         foreach (var item in formlist)
                         {
-                            query = query.Replace("$P" + item.Key, item.Value);
+                            query = query.Replace("$P" + item.Key, EscapeSqlLiteral(item.Value, sqlvalues));
                         }
 
                     }
@@ -856,12 +856,12 @@ namespace Tellera.Manager.Service.ModelService
 
                             foreach (DataColumn col in dtdd.Columns)
                             {
-                                query = query.Replace("$P" + col.ColumnName + "$", dtdd.Rows[rowindex][col].ToString());
+                                query = query.Replace("$P" + col.ColumnName + "$", EscapeSqlLiteral(dtdd.Rows[rowindex][col].ToString(), sqlvalues));
                             }
 
                             foreach (DataColumn col in dtdd.Columns)
                             {
-                                query = query.Replace("$P" + col.ColumnName, dtdd.Rows[rowindex][col].ToString());
+                                query = query.Replace("$P" + col.ColumnName, EscapeSqlLiteral(dtdd.Rows[rowindex][col].ToString(), sqlvalues));
                             }
                         }
 
@@ -901,6 +901,13 @@ namespace Tellera.Manager.Service.ModelService
             {
                 return query;
             }
+        }
+
+        private static string EscapeSqlLiteral(string value, bool sql = true)
+        {
+            if (!sql || value == null)
+                return value;
+            return value.Replace("'", "''");
         }
 
 
@@ -1184,7 +1191,7 @@ namespace Tellera.Manager.Service.ModelService
 
         public static bool IsValidEmail(string InputEmail)
         {
-            var re = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            var re = new Regex(@"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$");
 
             var mail = re.Match(InputEmail);
             return mail.Success;

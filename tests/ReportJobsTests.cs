@@ -51,10 +51,12 @@ namespace Tellera.Manager.Service.Tests
             Assert.Equal(0, x.DataTable.Rows.Count); Assert.Equal(2, x.DataTable.Columns.Count);
             r.onlyheader = false;
 
-            r.query = "select UserName, '$PNote' as Note from OCTOPOD_CLIENT_USERS where UserName = '$PName'";
-            r.formdata = new Dictionary<string, string> { { "Name", "rpt9_query" }, { "Note", "it's" } };
+            r.query = "select UserName, '$PNote' as Note from OCTOPOD_CLIENT_USERS where UserName = '$PName' and UserID = $PId";
+            r.formdata = new Dictionary<string, string> { { "Name", "rpt9_query" }, { "Note", "it's" }, { "Id", r.UserId.ToString() } };
             x = s.GetQueryDataDataTable(r); Ok(x);
             Assert.Equal("it's", x.DataTable.Rows[0]["Note"]);
+            r.formdata["Note"] = "a 27\" screen";
+            Assert.Equal("a 27\" screen", s.GetQueryDataDataTable(r).DataTable.Rows[0]["Note"]);
             r.formdata["Note"] = "returned goods";
             Assert.Equal("returned goods", s.GetQueryDataDataTable(r).DataTable.Rows[0]["Note"]);
             x = s.GetQueryDataSelectList(r); Ok(x);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Tellera.Manager.Service.Models.Designer;
 using TELLERA.Repository.Classes;
 using TELLERA.Repository.DbMapping;
@@ -15,7 +16,7 @@ namespace Tellera.Manager.Service.ModelService
 
         #region "Genel"
 
-        public static RecordResult ReportResult(string sql, bool onlyheader, string entdb, string connection, int userid = 0, int type = 0)
+        public static RecordResult ReportResult(string sql, bool onlyheader, string entdb, string connection, int userid = 0, int type = 0, Dictionary<string, object> paramlist = null)
         {
             RecordResult result = new RecordResult();
             DataTable table = new DataTable("OctopusTable");
@@ -34,9 +35,12 @@ namespace Tellera.Manager.Service.ModelService
                     sql = newsql;
                 }
                 sql = sql.Replace("\"", "");
+                using (_conn)
                 using (SqlCommand _cmd = new SqlCommand(sql, _conn))
                 {
                     _cmd.CommandTimeout = 0;
+                    if (paramlist != null)
+                        foreach (var p in paramlist) _cmd.Parameters.Add(new SqlParameter(p.Key, p.Value));
                     _conn.Open();
                     SqlDataReader _dr = _cmd.ExecuteReader();
 
@@ -88,6 +92,7 @@ namespace Tellera.Manager.Service.ModelService
                 }
 
                 sql = sql.Replace("\"", "");
+                using (_conn)
                 using (SqlCommand _cmd = new SqlCommand(sql, _conn))
                 {
                     _cmd.CommandTimeout = 0;
@@ -186,23 +191,20 @@ namespace Tellera.Manager.Service.ModelService
                 foreach (var item in fields)
                 {
                     string sql = item.FieldQuery;
+                    var paramlist = item.FieldQuery.Contains("return") ? null : new Dictionary<string, object>();
                     if (datarow != null && cols != null)
                     {
                         if (sql.Contains("$P"))
                         {
                             foreach (var key in cols)
-                            {
-                                string value = EscapeSqlLiteral(datarow[key]);
-                                sql = sql.Replace("$P" + key + "$", value);
-                                sql = sql.Replace("$P" + key, value);
-                            }
+                                sql = SetQueryValue(sql, key, datarow[key], paramlist);
                         }
                     }
                     if (item.FieldQuery.Contains("return"))
                     {
                         sql = Tools.GetIfStateValue(sql, userid, connection);
                     }
-                    DataTable dt = Tools.GetDataTableData(sql, entdb, userid, connection);
+                    DataTable dt = Tools.GetDataTableData(sql, entdb, userid, connection, paramlist);
                     if (item.FiledType == 2) dt.TableName = item.FieldName + "_Table_" + item.FID;
                     set.Tables.Add(dt);
                 }
@@ -230,6 +232,7 @@ namespace Tellera.Manager.Service.ModelService
                     return result;
                 }
                 #region Query if P
+                var paramlist = query.Contains("return") ? null : new Dictionary<string, object>();
                 if (sql.Contains("$P") && formdata != null)
                 {
                     foreach (var s in formdata)
@@ -250,25 +253,21 @@ namespace Tellera.Manager.Service.ModelService
                             }
                             if (item != null)
                             {
-                                string cellvalue = s.Value;
+                                object cellvalue = s.Value;
                                 if (item.FieldType == 6 || item.FieldType == 17)
                                 {
-                                    if (!string.IsNullOrEmpty(cellvalue)) cellvalue = Convert.ToDateTime(cellvalue).ToString("yyyyMMdd HH:mm:ss");
+                                    if (!string.IsNullOrEmpty(s.Value)) cellvalue = Convert.ToDateTime(s.Value);
                                 }
                                 else if (item.FieldType == 4)
                                 {
-                                    if (!string.IsNullOrEmpty(cellvalue)) cellvalue = cellvalue.Contains("true").ToString();
+                                    if (!string.IsNullOrEmpty(s.Value)) cellvalue = s.Value.Contains("true").ToString();
                                 }
                                 else if (item.FieldType == 3)
-                                    if (!string.IsNullOrEmpty(cellvalue)) cellvalue = cellvalue.Replace(",", ".");
-                                cellvalue = EscapeSqlLiteral(cellvalue);
-                                sql = sql.Replace("$P" + item.FieldUserName + "$", cellvalue);
-                                sql = sql.Replace("$P" + item.FieldUserName, cellvalue);
+                                    if (!string.IsNullOrEmpty(s.Value)) cellvalue = s.Value.Replace(",", ".");
+                                sql = SetQueryValue(sql, item.FieldUserName, cellvalue, paramlist);
                             }
                         }
-                        string rawvalue = EscapeSqlLiteral(s.Value);
-                        sql = sql.Replace("$P" + s.Key + "$", rawvalue);
-                        sql = sql.Replace("$P" + s.Key, rawvalue);
+                        sql = SetQueryValue(sql, s.Key, s.Value, paramlist);
                     }
                 }
                 #endregion
@@ -282,7 +281,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     sql = Tools.GetIfStateValue(sql, userid, connection);
                 }
-                return ReportResult(sql, onlyheader, entdb, connection, userid);
+                return ReportResult(sql, onlyheader, entdb, connection, userid, 0, paramlist);
             }
             catch (Exception err)
             {
@@ -297,6 +296,28 @@ namespace Tellera.Manager.Service.ModelService
             if (value == null)
                 return null;
             return value.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Puts a form value in for "$P" + name (and the same with a closing "$"). With a paramlist, a placeholder that stands
+        /// alone or fills a whole '...' literal becomes a parameter added to it; one inside a longer literal
+        /// takes the text with its quotes doubled. With none (a query read by the C# evaluator), every
+        /// placeholder takes that text. A date's text is 'yyyyMMdd HH:mm:ss'.
+        /// </summary>
+        public static string SetQueryValue(string sql, string name, object value, Dictionary<string, object> paramlist)
+        {
+            var text = EscapeSqlLiteral(value is DateTime date ? date.ToString("yyyyMMdd HH:mm:ss") : Convert.ToString(value));
+            if (paramlist == null)
+                return sql.Replace("$P" + name + "$", text).Replace("$P" + name, text);
+            var param = "@OctopodP" + paramlist.Count;
+            return Regex.Replace(sql, "((?:(?<!\\w)N)?')?\\$P" + Regex.Escape(name ?? "") + "\\$?(?(1)'(?!'))", m =>
+            {
+                var before = sql.Substring(0, m.Index);
+                if (before.Count(c => c == '\'') % 2 == 1 || (m.Groups[1].Success && before.EndsWith("'")))
+                    return m.Groups[1].Value + text + (m.Groups[1].Success ? "'" : "");
+                paramlist[param] = value ?? "";
+                return param;
+            });
         }
         #endregion
     }

@@ -159,9 +159,9 @@ namespace Tellera.Manager.Service.ModelService
                             {
                                 var obj = entdr.TargetObject;
                                 var fsplit = entdr.SourceObject.ToString().Split('-');
-                                var ocformname = fsplit[0];
-                                var hdtype = fsplit[1];
-                                var orgid = fsplit[2];
+                                var ocformname = string.Join("-", fsplit, 0, fsplit.Length - 2);
+                                var hdtype = fsplit[fsplit.Length - 2];
+                                var orgid = fsplit[fsplit.Length - 1];
                                 var orgform = proje.Detail.Forms.FirstOrDefault(s => s.Name == ocformname);
                                 if (orgform != null)
                                 {
@@ -252,6 +252,7 @@ namespace Tellera.Manager.Service.ModelService
                     int ischeck = stableColumnList.GetByInt(checksql).ResultInt;
                     if (ischeck > 0)
                     {
+                        using (conn)
                         using (var cmd = new SqlCommand("select * from [" + tablename.Replace("]", "]]") + "] WITH (NOLOCK) " + sql, conn)) // get record of selected id
                         {
                             cmd.CommandTimeout = 0;
@@ -289,7 +290,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        public static DataTable GetDataTableData(string sql, string entdb, int userid, string connection)
+        public static DataTable GetDataTableData(string sql, string entdb, int userid, string connection, Dictionary<string, object> paramlist = null)
         {
             try
             {
@@ -300,10 +301,13 @@ namespace Tellera.Manager.Service.ModelService
                     sql = sql.Replace("$PEntDb$",entdb);
                     sql = sql.Replace("$PEntDb", entdb);
                 }
+                using (conn)
                 using (var cmd = new SqlCommand(sql, conn))
                 {
                     cmd.CommandTimeout = 0;
                     
+                    if (paramlist != null)
+                        foreach (var p in paramlist) cmd.Parameters.Add(new SqlParameter(p.Key, p.Value));
                     DataTable dt = new DataTable();
                     conn.Open();
 

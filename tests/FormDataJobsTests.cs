@@ -37,6 +37,7 @@ namespace Tellera.Manager.Service.Tests
                 if (projectId > 0) return;
                 TestEnvironment.Start();
                 (userId, ticket) = SignInClient("formjobs");
+                new Repository<OctopusClientUsers>(ConfigurationManager.AppSettings["connection"]).Update("update OCTOPOD_CLIENT_USERS set UserEmail = 'formjobs@example.com' where UserID = " + userId);
 
                 var project = new OctopusProject
                 {
@@ -57,8 +58,11 @@ namespace Tellera.Manager.Service.Tests
                             ActionQuery = "buyer@example.com", ActionQuery2 = "", ActionQuery3 = "Order saved", ActionQuery5 = "octopod@localhost\n127.0.0.1\n\nOctopod\noctopod@localhost\n0\n2534" },
                         new OctopusActions { ActionID = "actErp", FormID = "FrmOrder", Action = "", ActionType = "40", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Erp Co' then 1 else 0 end" },
                     },
-                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" } },
-                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd" } },
+                    WorkFlow = new List<OctopusWorkFlow> { new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" },
+                        // the last step: its user gets the report that its query names
+                        new OctopusWorkFlow { FieldType = "a23", FieldName = "wReview", FieldVisible = true, FieldTypeOption = "8", FieldQuery = "select 'Review' from FJ_ORDER where Customer = '$PCustomer'",
+                            Detail = new List<OctopusWorkFlowDetail> { new OctopusWorkFlowDetail { ItemValue = userId.ToString() } } } },
+                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd" }, new OctopusWorkFlowConnection { Source = "wEnd", Target = "wReview" } },
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };
                 project.Items.Last().GridMaster = true;
@@ -212,11 +216,17 @@ namespace Tellera.Manager.Service.Tests
         public void StartsAWorkFlow()
         {
             Setup();
-            var request = Request(id: SaveOrder("Flow Co"));
+            var reports = Directory.CreateDirectory(Path.Combine(ConfigurationManager.AppSettings["ClientPath"], "Uploads", "ReportFiles", projectId.ToString()));
+            File.WriteAllText(Path.Combine(reports.FullName, "Review.repx"), "<XtraReportsLayoutSerializer DisplayName=\"Review\" />");
+            var request = Request(id: SaveOrder("O'Brien"));
             request.proses = "a1";
-            Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
+            using (var sink = new SmtpSink())
+            {
+                Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
+                Assert.Contains("Review.csv", sink.Messages.Single());
+            }
             var flows = new Repository<OctopusWorkFlows>(ConfigurationManager.AppSettings["connection"]).GetAll("", "FlowProjectID = " + projectId + " and FlowDocumentID = " + request.Id).ResultList;
-            Assert.Equal(new[] { "wStart", "wEnd" }, flows.OrderBy(f => f.FlowID).Select(f => f.FlowItemName));
+            Assert.Equal(new[] { "wStart", "wEnd", "wReview", "wReview" }, flows.OrderBy(f => f.FlowID).Select(f => f.FlowItemName));
         }
 
         [Fact]

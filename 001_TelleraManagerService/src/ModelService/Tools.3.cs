@@ -152,12 +152,14 @@ namespace Tellera.Manager.Service.ModelService
                                 // şart döngüsü ve task gönderimi ve var ise devam akışı
                                 var flowemails = "";
                                 flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
+                                if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                                 var formdata23 = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
                                     useridlog, connection);
                                 var detaildata23 = GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid,
                                     connection);
                                 var smail = HttpUtility.HtmlDecode(firstflow.FieldEmail);
+                                var bodyquery = firstflow.FieldQuery;
+                                var bodytables = new List<DataTable> { formdata23, detaildata23 };
                                 try
                                 {
                                     firstflow.FieldQuery = FormServices.GetFlowQueryText(formdata23, detaildata23, firstflow, entdb, connection, useridlog, 1);
@@ -173,6 +175,7 @@ namespace Tellera.Manager.Service.ModelService
                                         {
                                             var flw = smailflow;
                                             var smailTable = FormServices.GetFlowQueryTable(formdata23, detaildata23, flw, entdb, connection, userid);
+                                            bodytables.Add(smailTable);
                                             if (smailTable.Rows.Count > 0)
                                                 foreach (var cols in smailTable.Columns)
                                                 {
@@ -201,11 +204,13 @@ namespace Tellera.Manager.Service.ModelService
                                         }
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    LogYaz(ex.Message, connection, userid);
+                                    return false;
                                 }
 
-                                if (flow.FieldType == "a13")
+                                if (flow != null && flow.FieldType == "a13")
                                 {
                                     var fupduser = FormServices.GetFlowQueryTable(formdata23, detaildata23, flow, entdb, connection, useridlog);
                                     var ands = flow.FieldFontSize == 0 ? "&&" : "||";
@@ -257,14 +262,23 @@ namespace Tellera.Manager.Service.ModelService
                                     var bodycontent = firstflow.FieldQuery;
                                     if (!string.IsNullOrEmpty(bodycontent))
                                     {
-                                        if (firstflow.FieldQuery.ToLower().Contains("select"))
+                                        if (bodyquery.ToLower().Contains("select"))
                                         {
                                             var ds = new DataSet("filedataset");
                                             ds.Tables.Add(formdata23);
                                             detaildata23.TableName = "OctopodTableDetail";
                                             ds.Tables.Add(detaildata23);
+                                            // The query as written, with the record's values as parameters (a 'return' query keeps the text put in).
+                                            var bodyparams = bodyquery.Contains("return") ? null : new Dictionary<string, object>();
+                                            if (bodyparams != null)
+                                            {
+                                                bodycontent = bodyquery.Replace("$PActiveUser$", useridlog.ToString()).Replace("$PActiveUser", useridlog.ToString());
+                                                foreach (var t in bodytables.Where(t => t.Rows.Count > 0))
+                                                    foreach (DataColumn c in t.Columns)
+                                                        bodycontent = ReportService.SetQueryValue(bodycontent, c.ColumnName, t.Rows[0][c].ToString(), bodyparams);
+                                            }
                                             bodycontent = MailService.SetStringDataQuery(bodycontent, ds, userid, entdb, connection, lang);
-                                            var scontent = GetDataTableData(bodycontent, entdb, userid, connection);
+                                            var scontent = GetDataTableData(bodycontent, entdb, userid, connection, bodyparams);
                                             for (var e = 0; e < scontent.Rows.Count; e++)
                                             {
                                                 if (!string.IsNullOrEmpty(scontent.Rows[e][0].ToString()))
@@ -362,7 +376,7 @@ namespace Tellera.Manager.Service.ModelService
                                 // şart döngüsü ve task gönderimi ve var ise devam akışı
                                 var flowemails = "";
                                 flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
-                                flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
+                                if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                                 var smail = HttpUtility.HtmlDecode(firstflow.FieldEmail);
                                 var mformdata = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
                                     useridlog, connection);
@@ -407,7 +421,7 @@ namespace Tellera.Manager.Service.ModelService
                                     }
                                 }
 
-                                if (flow.FieldType == "a13")
+                                if (flow != null && flow.FieldType == "a13")
                                 {
                                     var ands = flow.FieldFontSize == 0 ? "&&" : "||";
                                     foreach (var row in fupduser.Rows)

@@ -38,6 +38,7 @@ namespace Tellera.Manager.Service.Tests
                 if (projectId > 0) return;
                 TestEnvironment.Start();
                 (userId, ticket) = SignInClient("formjobs");
+                new Repository<OctopusClientUsers>(ConfigurationManager.AppSettings["connection"]).Update("update OCTOPOD_CLIENT_USERS set UserEmail = 'formjobs@example.com' where UserID = " + userId);
 
                 var project = new OctopusProject
                 {
@@ -66,8 +67,11 @@ namespace Tellera.Manager.Service.Tests
                         new OctopusWorkFlow { FieldType = "a17", FieldName = "wMail", FieldVarible = "wAsk", FieldEmail = "Order $PCustomer$",
                             FieldQuery3 = "select F.FileName, F.FileContent from OCTOPOD_FILES F, FJ_ORDER O where F.FormName = 'FrmOrder' and F.TableID = O.UserTableID and O.Customer = '$PCustomer$'" },
                         new OctopusWorkFlow { FieldType = "a26", FieldName = "wCopy", FieldQuery = "insert into FJ_NOTE (Note, MasterID) values ('$PCustomer$', $PUserTableID$)" },
+                        // the last step of the first flow: its user gets the report that its query names
+                        new OctopusWorkFlow { FieldType = "a23", FieldName = "wReview", FieldVisible = true, FieldTypeOption = "8", FieldQuery = "select 'Review' from FJ_ORDER where Customer = '$PCustomer'",
+                            Detail = new List<OctopusWorkFlowDetail> { new OctopusWorkFlowDetail { ItemValue = userId.ToString() } } },
                     },
-                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd", UserName = "" },
+                    WorkFlowConnects = new List<OctopusWorkFlowConnection> { new OctopusWorkFlowConnection { Source = "wStart", Target = "wEnd", UserName = "" }, new OctopusWorkFlowConnection { Source = "wEnd", Target = "wReview" },
                         new OctopusWorkFlowConnection { Source = "wAsk", Target = "wMail" }, new OctopusWorkFlowConnection { Source = "wMail", Target = "wCopy" } },
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };
@@ -228,12 +232,18 @@ namespace Tellera.Manager.Service.Tests
         public void StartsAWorkFlow()
         {
             Setup();
-            var request = Request(id: SaveOrder("Flow Co"));
+            var reports = Directory.CreateDirectory(Path.Combine(ConfigurationManager.AppSettings["ClientPath"], "Uploads", "ReportFiles", projectId.ToString()));
+            File.WriteAllText(Path.Combine(reports.FullName, "Review.repx"), "<XtraReportsLayoutSerializer DisplayName=\"Review\" />");
+            var request = Request(id: SaveOrder("O'Brien"));
             request.proses = "a1";
-            Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
+            using (var sink = new SmtpSink())
+            {
+                Assert.Equal(1, new FormsService().StartWorkFlow(request).Id);
+                Assert.Contains("Review.csv", sink.Messages.Single());
+            }
             var rpt = new Repository<OctopusWorkFlows>(ConfigurationManager.AppSettings["connection"]);
             var flows = rpt.GetAll("", "FlowProjectID = " + projectId + " and FlowDocumentID = " + request.Id).ResultList;
-            Assert.Equal(new[] { "wStart", "wEnd" }, flows.OrderBy(f => f.FlowID).Select(f => f.FlowItemName));
+            Assert.Equal(new[] { "wStart", "wEnd", "wReview", "wReview" }, flows.OrderBy(f => f.FlowID).Select(f => f.FlowItemName));
 
             // An approval step with no connection for its result ends there: the approval is kept.
             var check = new[] { 0, userId }.Select(u => rpt.Save(new OctopusWorkFlows { FlowProjectID = projectId, FlowFormName = "FrmOrder", FlowDocumentID = request.Id, FlowProses = "a23",

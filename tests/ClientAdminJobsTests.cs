@@ -87,6 +87,10 @@ namespace Tellera.Manager.Service.Tests
             Ok(service.LogOff(Req(null, id)));
             var activity = service.GetUserActivity(Req(r => r.Id = id)).ServicesLogs.Select(l => l.Methods).OrderBy(m => m, StringComparer.Ordinal);
             Assert.Equal(new[] { "UserService.LogOff", "UserService.Login" }, activity);
+            // A mailed approval link signs in with EmailConfirmation and sends the ticket it gets; without it the call is refused.
+            var mailed = service.Login(Req(r => r.LoginType = LoginType.EmailConfirmation, id)).AuthTicket;
+            Ok(service.GetUsers(Req(r => { r.LoginType = LoginType.EmailConfirmation; r.AuthTicket = mailed; }, id)));
+            Assert.Contains("Yetkisiz", Errors(service.GetUsers(Req(r => { r.LoginType = LoginType.EmailConfirmation; r.AuthTicket = null; }, id))));
             var other = NewUser("h7kicked", true);
             Ok(service.UsersOutOfSistem(Req(r => r.usersid = other + ",")));
             Assert.False(Repo<OctopusClientUsers>().GetById("", "UserID = " + other, 0, true, null).ResultT.UserOnline);

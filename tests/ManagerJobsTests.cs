@@ -219,6 +219,8 @@ namespace Tellera.Manager.Service.Tests
             var refused = customers.SaveCustomers(new CustomerRequest { lang = "en-US", LoginType = LoginType.Manager, Customer = new OctopusCustomers { CustomerName = name } });
             Assert.Contains("Yetkisiz", Errors(refused));
             Assert.DoesNotContain(customers.GetCustomers(As(new CustomerRequest(), me)).CustomerList, c => c.CustomerName == name);
+            // A customer type other than 0 is checked all the same.
+            Assert.Contains("Yetkisiz", Errors(users.GetUsers(new ManagerUserRequest { lang = "en-US", LoginType = LoginType.Manager, CustomerType = 1, AuthTicket = "wrong" })));
 
             // Saving a manager user that someone has since deleted.
             var gone = new OctopusManagerUsers { UserID = int.MaxValue, UserName = "gone" };

@@ -38,39 +38,17 @@ namespace Tellera.Manager.Service.Base
             Thread.CurrentThread.CurrentCulture = ci;
 
 
-            if (loginType == global::LoginType.EmailConfirmation)
-                return;
+            var connections = System.Configuration.ConfigurationManager.AppSettings["connection"];
+            var safeTicket = (authTicket ?? string.Empty).Replace("'", "''");
+            var query = "Select UserID from " + (loginType == global::LoginType.Manager ? "OCTOPOD_MANAGER_USERS  WITH (NOLOCK) " : "OCTOPOD_CLIENT_USERS  WITH (NOLOCK) ") + " where UserOnline = 1 and  UserAuthTicket = '" + safeTicket + "'";
 
+            var repository = new Repository<OctopusClientUsers>(loginType == global::LoginType.Manager ? connections : connection, ProviderType.MsSql);
 
-            if (customertype == 0)
+            var val = repository.GetByInt(query, true).ResultInt;
+
+            if (val == 0)
             {
-                var connections = System.Configuration.ConfigurationManager.AppSettings["connection"];
-                var safeTicket = (authTicket ?? string.Empty).Replace("'", "''");
-                var query = "Select UserID from " + (loginType == global::LoginType.Manager ? "OCTOPOD_MANAGER_USERS  WITH (NOLOCK) " : "OCTOPOD_CLIENT_USERS  WITH (NOLOCK) ") + " where UserOnline = 1 and  UserAuthTicket = '" + safeTicket + "'";
-
-                var repository = new Repository<OctopusClientUsers>(loginType == global::LoginType.Manager ? connections : connection, ProviderType.MsSql);
-
-                var val = repository.GetByInt(query, true).ResultInt;
-
-                if (val == 0)
-                {
-                    var macadd = ModelService.Tools.GetMACAddress();
-
-                    if (loginType == global::LoginType.ClientMobil && userId == 2052 &&
-                        macadd == "2C768AA928A0")
-                    {
-                        //izin verilen
-                    }
-                    else
-                    {
-                        throw new System.Security.SecurityException("Yetkisiz kullanıcı erişimi. Sistem yöneticisi sizi sistemden atmış olabilir.");
-                    }
-                }
-
-            }
-            else
-            {
-
+                throw new System.Security.SecurityException("Yetkisiz kullanıcı erişimi. Sistem yöneticisi sizi sistemden atmış olabilir.");
             }
 
         }

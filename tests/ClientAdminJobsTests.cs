@@ -128,15 +128,15 @@ namespace Tellera.Manager.Service.Tests
             var detail = new OctopusProjectDetail { Forms = new List<OctopusForms> { new OctopusForms { Name = "H7FORM", Help = "Form Seven" } }, Items = new List<OctopusItems>(), Actions = new List<OctopusActions>(), WorkFlow = new List<OctopusWorkFlow>() };
             var project = Repo<OctopusProject>().Save(new OctopusProject { ProjectName = "h7", CreateDate = DateTime.Now, UpdateDate = DateTime.Now, ProjectData = Tools.Compress(Serialize(detail)), Active = true }, true).ResultInt;
             var closed = 0;
-            // document, user, state: document 8's latest unassigned step is closed, so its task is no longer pending
-            foreach (var f in new[] { new[] { 7, adminId, 0 }, new[] { 7, 0, 0 }, new[] { 8, adminId, 0 }, new[] { 8, 0, 0 }, new[] { 8, 0, 1 } })
+            // document, user, state: document 8's latest unassigned step is closed, so its task is no longer pending; document 9's form is not in the project
+            foreach (var f in new[] { new[] { 7, adminId, 0 }, new[] { 7, 0, 0 }, new[] { 8, adminId, 0 }, new[] { 8, 0, 0 }, new[] { 8, 0, 1 }, new[] { 9, adminId, 0 }, new[] { 9, 0, 0 } })
             {
-                var fid = Repo<OctopusWorkFlows>().Save(new OctopusWorkFlows { FlowProjectID = project, FlowFormName = "H7FORM", FlowDocumentID = f[0], FlowItemName = "step", FlowUserID = f[1], FlowState = f[2], FlowProses = "a1", FlowDateTime = DateTime.Now, FlowEndDateTime = DateTime.Now }, true).ResultInt;
+                var fid = Repo<OctopusWorkFlows>().Save(new OctopusWorkFlows { FlowProjectID = project, FlowFormName = f[0] == 9 ? "H7GONE" : "H7FORM", FlowDocumentID = f[0], FlowItemName = "step", FlowUserID = f[1], FlowState = f[2], FlowProses = "a1", FlowDateTime = DateTime.Now, FlowEndDateTime = DateTime.Now }, true).ResultInt;
                 if (f[0] == 8 && f[1] > 0) closed = fid;
             }
-            var mine = service.GetUserInformationList(Req()).WorkFlowses.Single(f => f.FlowProjectID == project);
-            Assert.Equal(7, mine.FlowDocumentID);
-            Assert.Equal("Form Seven", mine.FlowFormDisplayName);
+            var mine = service.GetUserInformationList(Req()).WorkFlowses.Where(f => f.FlowProjectID == project).OrderBy(f => f.FlowDocumentID);
+            Assert.Equal(new[] { 7, 9 }, mine.Select(f => f.FlowDocumentID));
+            Assert.Equal(new[] { "Form Seven", "H7GONE" }, mine.Select(f => f.FlowFormDisplayName));
             Assert.Equal(8, service.GetWorkFlowActionID(Req(r => r.Id = closed)).WorkFlow.FlowDocumentID);
         }
 

@@ -493,7 +493,7 @@ namespace Tellera.Manager.Service.Services
                     foreach (var l in tmplist.Where(w => w.FlowProjectID.Equals(p.Key)))
                     {
                         var frm = tmpform.Detail.Forms.FirstOrDefault(s => s.Name.Equals(l.FlowFormName));
-                        l.FlowFormDisplayName = string.IsNullOrEmpty(frm.Help) ? l.FlowFormName : frm.Help;
+                        l.FlowFormDisplayName = string.IsNullOrEmpty(frm?.Help) ? l.FlowFormName : frm.Help;
                     }
                     
                 }

@@ -66,6 +66,7 @@ namespace Tellera.Manager.Service.Models
 
                         first = false;
                     }
+                    pen.Dispose();
                 }
 
                 using (MemoryStream ms = new MemoryStream())

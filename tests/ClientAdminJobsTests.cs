@@ -87,6 +87,10 @@ namespace Tellera.Manager.Service.Tests
             Ok(service.LogOff(Req(null, id)));
             var activity = service.GetUserActivity(Req(r => r.Id = id)).ServicesLogs.Select(l => l.Methods).OrderBy(m => m, StringComparer.Ordinal);
             Assert.Equal(new[] { "UserService.LogOff", "UserService.Login" }, activity);
+            // A mailed approval link signs in with EmailConfirmation and sends the ticket it gets; without it the call is refused.
+            var mailed = service.Login(Req(r => r.LoginType = LoginType.EmailConfirmation, id)).AuthTicket;
+            Ok(service.GetUsers(Req(r => { r.LoginType = LoginType.EmailConfirmation; r.AuthTicket = mailed; }, id)));
+            Assert.Contains("Yetkisiz", Errors(service.GetUsers(Req(r => { r.LoginType = LoginType.EmailConfirmation; r.AuthTicket = null; }, id))));
             var other = NewUser("h7kicked", true);
             Ok(service.UsersOutOfSistem(Req(r => r.usersid = other + ",")));
             Assert.False(Repo<OctopusClientUsers>().GetById("", "UserID = " + other, 0, true, null).ResultT.UserOnline);
@@ -124,15 +128,15 @@ namespace Tellera.Manager.Service.Tests
             var detail = new OctopusProjectDetail { Forms = new List<OctopusForms> { new OctopusForms { Name = "H7FORM", Help = "Form Seven" } }, Items = new List<OctopusItems>(), Actions = new List<OctopusActions>(), WorkFlow = new List<OctopusWorkFlow>() };
             var project = Repo<OctopusProject>().Save(new OctopusProject { ProjectName = "h7", CreateDate = DateTime.Now, UpdateDate = DateTime.Now, ProjectData = Tools.Compress(Serialize(detail)), Active = true }, true).ResultInt;
             var closed = 0;
-            // document, user, state: document 8's latest unassigned step is closed, so its task is no longer pending
-            foreach (var f in new[] { new[] { 7, adminId, 0 }, new[] { 7, 0, 0 }, new[] { 8, adminId, 0 }, new[] { 8, 0, 0 }, new[] { 8, 0, 1 } })
+            // document, user, state: document 8's latest unassigned step is closed, so its task is no longer pending; document 9's form is not in the project
+            foreach (var f in new[] { new[] { 7, adminId, 0 }, new[] { 7, 0, 0 }, new[] { 8, adminId, 0 }, new[] { 8, 0, 0 }, new[] { 8, 0, 1 }, new[] { 9, adminId, 0 }, new[] { 9, 0, 0 } })
             {
-                var fid = Repo<OctopusWorkFlows>().Save(new OctopusWorkFlows { FlowProjectID = project, FlowFormName = "H7FORM", FlowDocumentID = f[0], FlowItemName = "step", FlowUserID = f[1], FlowState = f[2], FlowProses = "a1", FlowDateTime = DateTime.Now, FlowEndDateTime = DateTime.Now }, true).ResultInt;
+                var fid = Repo<OctopusWorkFlows>().Save(new OctopusWorkFlows { FlowProjectID = project, FlowFormName = f[0] == 9 ? "H7GONE" : "H7FORM", FlowDocumentID = f[0], FlowItemName = "step", FlowUserID = f[1], FlowState = f[2], FlowProses = "a1", FlowDateTime = DateTime.Now, FlowEndDateTime = DateTime.Now }, true).ResultInt;
                 if (f[0] == 8 && f[1] > 0) closed = fid;
             }
-            var mine = service.GetUserInformationList(Req()).WorkFlowses.Single(f => f.FlowProjectID == project);
-            Assert.Equal(7, mine.FlowDocumentID);
-            Assert.Equal("Form Seven", mine.FlowFormDisplayName);
+            var mine = service.GetUserInformationList(Req()).WorkFlowses.Where(f => f.FlowProjectID == project).OrderBy(f => f.FlowDocumentID);
+            Assert.Equal(new[] { 7, 9 }, mine.Select(f => f.FlowDocumentID));
+            Assert.Equal(new[] { "Form Seven", "H7GONE" }, mine.Select(f => f.FlowFormDisplayName));
             Assert.Equal(8, service.GetWorkFlowActionID(Req(r => r.Id = closed)).WorkFlow.FlowDocumentID);
         }
 

@@ -94,7 +94,10 @@ namespace Tellera.Manager.Service.Tests
             project.ProjectID = id;
             project.Items.Add(new OctopusItems { FormID = "SvB", FieldName = "dtDue", FieldUserName = "DueDate", FieldType = 6 });
             project.GridColList.Add(new TemplateDetailList { FieldID = "grid1", ColumnName = "Price", ColumnType = 2 });
+            project.Items.Add(new OctopusItems { FormID = "SvB", FieldName = "grid2", FieldUserName = "grid2", FieldType = 8, GridMaster = true });
+            project.GridColList.Add(new TemplateDetailList { FieldID = "grid2", ColumnName = "Colour", ColumnType = 24 });
             Assert.Equal(id, Save(project));
+            Assert.Contains("Colour", Columns("T6_SvB"));
             Assert.Contains("DueDate", Columns("T6_SvB"));
             Assert.Contains("Price", Columns("T6_SvA_DETAIL"));
             Assert.Equal(1, Count("select COUNT(*) from OCTOPOD_PROJECTS_BACKUP where ProjectIDOld = " + id));

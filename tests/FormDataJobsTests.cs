@@ -14,6 +14,7 @@ using Tellera.Manager.Service.Messages.Request;
 using Tellera.Manager.Service.Models;
 using Tellera.Manager.Service.Models.Designer;
 using Tellera.Manager.Service.Models.Document;
+using Tellera.Manager.Service.ModelService;
 using Tellera.Manager.Service.Services;
 using TELLERA.Repository.Classes;
 using Xunit;
@@ -62,6 +63,7 @@ namespace Tellera.Manager.Service.Tests
                     Tabs = new List<OctopusTabs>(), FormAuthoritys = new List<OctopusFormAuthoritys>(), FormIndex = new List<OctopusFormIndex>(),
                 };
                 project.Items.Last().GridMaster = true;
+                project.GridColList.Single(c => c.ColumnName == "Product").ColumnNotNull = true;
                 project.GridColList.Single(c => c.ColumnName == "Item").ColumnFilterValue = "select case when '$PItem' = '' then 0 else 1 end";
                 var saved = new DesignerService().SaveProject(new DesignerRequest { AuthTicket = ticket, UserId = userId, lang = "en-US", Project = project });
                 Assert.True(saved.Id > 0, Errors(saved));
@@ -111,7 +113,7 @@ namespace Tellera.Manager.Service.Tests
         public void SavesNewRecordsWithGridRowsExtraFormsAndMasterGridRows()
         {
             Setup();
-            var id = SaveOrder("ACME", r => r.ExtraFormData = new List<ExtraFormData> { Note("call first") });
+            var id = SaveOrder("ACME", r => { r.ExtraFormData = new List<ExtraFormData> { Note("call first") }; r.formdata["griddata"] = TwoLines.Replace("}]", "},{\"UserDetailTableID\":\"0\",\"Product\":\"\",\"Qty\":\"1\"}]"); });
             var order = Rows("FJ_ORDER", "UserTableID = " + id).Rows[0];
             Assert.Equal(new DateTime(1899, 12, 30), order["OrderDate"]);
             Assert.Equal(new[] { "Bolt", "Nut" }, Rows("FJ_ORDER_DETAIL", "MasterTableID = " + id).AsEnumerable().Select(r => r["Product"]));
@@ -156,8 +158,17 @@ namespace Tellera.Manager.Service.Tests
             using (var sink = new SmtpSink(2534))
             {
                 SaveOrder("Quiet Co");
-                SaveOrder("Mail Co");
+                var id = SaveOrder("Mail Co");
                 Assert.Equal(2, sink.Messages.Count(m => m.Contains("buyer@example.com"))); // one per grid row
+
+                // A row added on an edit, with an empty cell, gets its mail, logged under the row's new id.
+                var request = Request();
+                request.formdata = Data("Mail Co", "[{\"UserDetailTableID\":\"0\",\"Product\":\"Washer\",\"Qty\":null}]", id.ToString(), new FormsService().GetUserFormDataList(Request(id: id)).SelectItemList.First(s => s.Text == "UpdateDate").Value);
+                var res = new FormsService().SaveAndUpdateDataNewForm(request);
+                Assert.True(res.Id == id, Errors(res));
+                Assert.Equal(3, sink.Messages.Count(m => m.Contains("buyer@example.com")));
+                Assert.Equal(Rows("FJ_ORDER_DETAIL", "MasterTableID = " + id).AsEnumerable().Select(r => (int)r["UserDetailTableID"]),
+                    MailService.GetMailLogs(projectId, "FrmOrder", id, ConfigurationManager.AppSettings["connection"], userId).Select(l => l.DetailID).OrderBy(d => d));
             }
             var erp = SaveOrder("Erp Co");
             Assert.Equal("Erp Co", Rows("FJ_NOTE", "UserTableID = " + Rows("FJ_ORDER", "UserTableID = " + erp).Rows[0]["IntegrationID"]).Rows[0]["Note"]);

@@ -676,7 +676,7 @@ namespace Tellera.Manager.Service.ModelService
                     case 40:
                         return "''";
                     case 24:
-                        return "#ffffff";
+                        return "'#ffffff'";
                     case 6:
                     case 17:
                     case 18:
@@ -705,6 +705,8 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     case 1:
                         return "''";
+                    case 24:
+                        return "'#ffffff'";
                     case 4:
                     case 5:
                     case 6:
@@ -714,6 +716,7 @@ namespace Tellera.Manager.Service.ModelService
                     case 7:
                     case 13:
                     case 19:
+                    case 25:
                         return "0";
                     default:
                         return "";
@@ -1104,7 +1107,7 @@ namespace Tellera.Manager.Service.ModelService
                         var valuer = ConvertToDbValueDetail(value, item.ColumnType, lang);
                         if (item.ColumnNotNull)
                         {
-                            if (valuer == "''")
+                            if (valuer == "''" || valuer == "N''")
                                 return "";
                         }
                         if (!string.IsNullOrEmpty(item.ColumnFilterValue))
@@ -1138,7 +1141,7 @@ namespace Tellera.Manager.Service.ModelService
                         var valuer = ConvertToDbValueDetail(value, item.ColumnType, lang);
                         if (item.ColumnNotNull)
                         {
-                            if (valuer == "''")
+                            if (valuer == "''" || valuer == "N''")
                                 return "";
                         }
                         if (!string.IsNullOrEmpty(item.ColumnFilterValue))
@@ -1278,7 +1281,7 @@ namespace Tellera.Manager.Service.ModelService
                         var valuer = ConvertToDbValueDetail(value, item.ColumnType, lang);
                         if (item.ColumnNotNull)
                         {
-                            if (valuer == "''")
+                            if (valuer == "''" || valuer == "N''")
                                 return "";
                         }
                         if (!string.IsNullOrEmpty(item.ColumnFilterValue))
@@ -1334,7 +1337,7 @@ namespace Tellera.Manager.Service.ModelService
                         var valuer = ConvertToDbValueDetail(value, item.ColumnType, lang);
                         if (item.ColumnNotNull)
                         {
-                            if (valuer == "''")
+                            if (valuer == "''" || valuer == "N''")
                                 return "";
                         }
                         if (!string.IsNullOrEmpty(item.ColumnFilterValue))

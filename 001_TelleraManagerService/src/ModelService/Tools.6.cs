@@ -171,7 +171,7 @@ namespace Tellera.Manager.Service.ModelService
                                 rpt.dbprovider.ConTranRollBack();
                                 return returndata;
                             }
-                            if (!isEditRow)
+                            if (!isEditRow || Convert.ToInt32(userTableId) == 0)
                                 d["UserDetailTableID"] = transresult.ResultInt.ToString();
                             count++;
                         }
@@ -374,11 +374,11 @@ namespace Tellera.Manager.Service.ModelService
                                         foreach (var dd in d)
                                         {                                          
                                             var key = dd.Key;
-                                            var val = dd.Value.ToString();
+                                            var val = dd.Value == null ? "" : dd.Value.ToString();
                                             rowDatas.Add(key, val);
                                             if (key == idkey)
                                             {
-                                                if (dd.Value.ToString() == "")
+                                                if (val == "")
                                                 {
                                                     allowSend = false;
                                                     break;
@@ -388,14 +388,14 @@ namespace Tellera.Manager.Service.ModelService
                                             {
                                                 if (key == action.ActionCondition)
                                                 {
-                                                    if (itemids.Contains(dd.Value.ToString()))
+                                                    if (itemids.Contains(val))
                                                     {
                                                         allowSend = false;
                                                         break;
                                                     }
 
-                                                    rowData = dd.Value.ToString();
-                                                    itemids.Add(dd.Value.ToString());
+                                                    rowData = val;
+                                                    itemids.Add(val);
                                                 }
                                             }
                                         }

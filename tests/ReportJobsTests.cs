@@ -205,16 +205,16 @@ namespace Tellera.Manager.Service.Tests
             var saved = new UserService().SaveWebApi(new UserRequest
             {
                 UserId = r.UserId, AuthTicket = r.AuthTicket, lang = "en-US",
-                WebApi = new OctopodWebApi { ApiName = "api9", AuthorizedUsers = "0," + r.UserId, Params = "", UserName = "", UserPsw = "", Query = "select UserName, '$Param[0]' as P from OCTOPOD_CLIENT_USERS where UserName = 'api9_owner'" }
+                WebApi = new OctopodWebApi { ApiName = "api9", AuthorizedUsers = "0," + r.UserId, Params = "", UserName = "", UserPsw = "", Query = "select UserName, '$Param[0]' as P from OCTOPOD_CLIENT_USERS where UserName like '%$Param[1]%'" }
             });
             Ok(saved);
 
             var api = new CustomerApi();
-            var d = api.GetDataDataTable("api9_owner", "pw", saved.Id, new List<string> { "p1" });
+            var d = api.GetDataDataTable("api9_owner", "pw", saved.Id, new List<string> { "p1", "9_own" });
             Assert.False(d.HasError);
             Assert.Equal("p1", d.ResultData.Rows[0]["P"]);
-            Assert.Equal("p1", (string)api.GetDataXml("api9_owner", "pw", saved.Id, new List<string> { "p1" }).Element("Octopod").Element("P"));
-            Assert.Equal("O'Brien", api.GetDataDataTable("api9_owner", "pw", saved.Id, new List<string> { "O'Brien" }).ResultData.Rows[0]["P"]);
+            Assert.Equal("p1", (string)api.GetDataXml("api9_owner", "pw", saved.Id, new List<string> { "p1", "9_own" }).Element("Octopod").Element("P"));
+            Assert.Equal("O'Brien", api.GetDataDataTable("api9_owner", "pw", saved.Id, new List<string> { "O'Brien", "9_own" }).ResultData.Rows[0]["P"]);
             Assert.Equal("Yetkisiz Kullanıcı.", api.GetDataDataTable("api9_other", "pw", saved.Id).MessageList.Single().Message);
             Assert.Equal("Yetkisiz Kullanıcı.", (string)api.GetDataXml("api9_other", "pw", saved.Id).Element("octopod").Element("error"));
             Assert.Equal("Octopod", api.Data());

@@ -113,14 +113,14 @@ namespace Tellera.Manager.Service.Services
                     response.AddError("Yetkisiz Kullanıcı.");
                     return response;
                 }
-                var sqlparams = new List<SqlParameter>();
+                var sqlparams = new Dictionary<string, object>();
                 if (param != null)
                 {
                     var count = 0;
                     foreach (var p in param)
                     {
-                        api.Query = api.Query.Replace("'$Param[" + count + "]'", "@Param" + count).Replace("$Param[" + count + "]", "@Param" + count);
-                        sqlparams.Add(new SqlParameter { ParameterName = "@Param" + count, Value = (object)p ?? DBNull.Value });
+                        // "$P" + "aram[n]" is the $Param[n] placeholder.
+                        api.Query = ReportService.SetQueryValue(api.Query, "aram[" + count + "]", p, sqlparams);
                         count++;
                     }
                 }
@@ -128,7 +128,7 @@ namespace Tellera.Manager.Service.Services
                 using (var docom = new SqlCommand(api.Query, docon))
                 {
                     docom.CommandTimeout = 0;
-                    docom.Parameters.AddRange(sqlparams.ToArray());
+                    foreach (var sp in sqlparams) docom.Parameters.Add(new SqlParameter(sp.Key, sp.Value));
                     docon.Open();
                     var sqldr = docom.ExecuteReader();
                     response.ResultData.Load(sqldr);

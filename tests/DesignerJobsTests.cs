@@ -198,9 +198,9 @@ namespace Tellera.Manager.Service.Tests
             var project = Project("Ml");
             project.Actions[0].ActionQuery4 = "Rpt6";
             project.Actions[0].ActionValueElem = "8";
-            project.Actions[0].ActionQuery2 = "select UserEmail from OCTOPOD_CLIENT_USERS where UserFullName = '$PtxtOwner'";
-            // A report filled by another action's query from the form's values, mailed from a sender setting of address and host only.
-            project.Actions.Add(new OctopusActions { ActionID = "rep6", FormID = "MlA", ActionQuery = "select Title, Amount from T6_MlA where Title = '$PtxtTitle'" });
+            project.Actions[0].ActionQuery2 = "select UserEmail from OCTOPOD_CLIENT_USERS where UserFullName = $PtxtOwner";
+            // A report filled by another action's query from the form's values (as parameters), mailed from a sender setting of address and host only.
+            project.Actions.Add(new OctopusActions { ActionID = "rep6", FormID = "MlA", ActionQuery = "select Title, Amount from T6_MlA where Title = $PtxtTitle" });
             project.Actions.Add(new OctopusActions { ActionID = "mail6b", FormID = "MlA", ActionQuery = "to6@example.com", ActionQuery3 = "Owner", ActionEditorValue = "Hello", ActionQuery4 = "Rpt6b", ActionValueElem = "8", ActionQuery5 = "from6b@localhost\n127.0.0.1" });
             var id = Save(project);
             new Repository<TableColumnList>(Conn).Update("insert into T6_MlA (Title, Amount) values (@Title, 12)", true, new Dictionary<string, object> { { "@Title", "Widget6" } });

@@ -62,11 +62,11 @@ namespace Tellera.Manager.Service.Tests
                     WorkFlow = new List<OctopusWorkFlow>
                     {
                         new OctopusWorkFlow { FieldType = "a1", FieldName = "wStart" }, new OctopusWorkFlow { FieldType = "a13", FieldName = "wEnd" }, new OctopusWorkFlow { FieldType = "a23", FieldName = "wCheck" },
-                        // a second flow: a mail with the files of the customer's orders, then a note of the customer
+                        // a second flow: a mail with the files of the customer's orders, then a note of the customer (the values go as parameters)
                         new OctopusWorkFlow { FieldType = "a7", FieldName = "wAsk", FieldQuery = "flow@example.com" },
                         new OctopusWorkFlow { FieldType = "a17", FieldName = "wMail", FieldVarible = "wAsk", FieldEmail = "Order $PCustomer$",
-                            FieldQuery3 = "select F.FileName, F.FileContent from OCTOPOD_FILES F, FJ_ORDER O where F.FormName = 'FrmOrder' and F.TableID = O.UserTableID and O.Customer = '$PCustomer$'" },
-                        new OctopusWorkFlow { FieldType = "a26", FieldName = "wCopy", FieldQuery = "insert into FJ_NOTE (Note, MasterID) values ('$PCustomer$', $PUserTableID$)" },
+                            FieldQuery3 = "select F.FileName, F.FileContent from OCTOPOD_FILES F, FJ_ORDER O where F.FormName = 'FrmOrder' and F.TableID = O.UserTableID and O.Customer = $PCustomer$" },
+                        new OctopusWorkFlow { FieldType = "a26", FieldName = "wCopy", FieldQuery = "insert into FJ_NOTE (Note, MasterID) values ($PCustomer$, $PUserTableID$)" },
                         // the last step of the first flow: its user gets the report that its query names
                         new OctopusWorkFlow { FieldType = "a23", FieldName = "wReview", FieldVisible = true, FieldTypeOption = "8", FieldQuery = "select 'Review' from FJ_ORDER where Customer = '$PCustomer'",
                             Detail = new List<OctopusWorkFlowDetail> { new OctopusWorkFlowDetail { ItemValue = userId.ToString() } } },

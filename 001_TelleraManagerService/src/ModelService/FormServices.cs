@@ -171,8 +171,9 @@ namespace Tellera.Manager.Service.ModelService
                             var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
                             master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
                             detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
-                            var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1, "", true);
-                            var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid).ResultTable;
+                            var queryparams = new Dictionary<string, object>();
+                            var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1, "", queryparams);
+                            var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid, 0, queryparams).ResultTable;
                             detailCount = dt.Rows[0][0].ToString();
                         }
                         else
@@ -190,9 +191,10 @@ namespace Tellera.Manager.Service.ModelService
                             master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
                             detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
                         }
-                        var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 3, "", true);
+                        var queryparams = new Dictionary<string, object>();
+                        var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 3, "", queryparams);
 
-                        var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid, 1)
+                        var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid, 1, queryparams)
                             .ResultTable;
 
                         for (var i = 0; i < dt.Rows.Count; i++)
@@ -270,21 +272,20 @@ namespace Tellera.Manager.Service.ModelService
                             .FirstOrDefault(p => p.FieldName.Equals(item.ItemValueType));
 
                     var queryText = qitem.FieldQuery;
+                    var paramlist = qitem.FieldQuery.Contains("return") ? null : new Dictionary<string, object>();
                    
                     if (queryText.Contains("$P"))
                     {
                         foreach (DataColumn dc in master.Columns)
                         {
-                            queryText = queryText.Replace("$P" + dc.ColumnName+"$", EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
-                            queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
+                            queryText = ReportService.SetQueryValue(queryText, dc.ColumnName, master.Rows[0][dc.ColumnName].ToString(), paramlist);
                         }
 
                         if (detail.Rows.Count > 0)
                         {
                             foreach (DataColumn dc in detail.Columns)
                             {
-                                queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
-                                queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
+                                queryText = ReportService.SetQueryValue(queryText, dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString(), paramlist);
                             }
                         }
                     }
@@ -292,7 +293,7 @@ namespace Tellera.Manager.Service.ModelService
                     if (qitem.FieldQuery.Contains("return"))
                         queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
-                    var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid).ResultTable;
+                    var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid, 0, paramlist).ResultTable;
                     var queryresult = dt.Columns.IndexOf(itemvalue);
                     if (queryresult != -1)
                         if (dt.Rows.Count > 0)
@@ -312,22 +313,20 @@ namespace Tellera.Manager.Service.ModelService
             try
             {
                 var queryText = item.FieldQuery;
+                var paramlist = item.FieldQuery.Contains("return") ? null : new Dictionary<string, object>();
 
                 if (queryText.Contains("$P"))
                 {
                     foreach (DataColumn dc in master.Columns)
                     {
-                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
-                        queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString()));
+                        queryText = ReportService.SetQueryValue(queryText, dc.ColumnName, master.Rows[0][dc.ColumnName].ToString(), paramlist);
                     }
 
                     if (detail.Rows.Count > 0)
                     {
                         foreach (DataColumn dc in detail.Columns)
                         {
-                            queryText = queryText.Replace("$P" + dc.ColumnName + "$",
-                                EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
-                            queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString()));
+                            queryText = ReportService.SetQueryValue(queryText, dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString(), paramlist);
                         }
                     }
                 }
@@ -347,7 +346,7 @@ namespace Tellera.Manager.Service.ModelService
                 if (item.FieldQuery.Contains("return"))
                     queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
-                var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid).ResultTable;
+                var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid, 0, paramlist).ResultTable;
                 return dt;
             }
             catch (Exception ex)
@@ -357,7 +356,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        public static string GetFlowQueryText(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid,int queryid,string text="", bool sqlvalues = false)
+        public static string GetFlowQueryText(DataTable master, DataTable detail, OctopusWorkFlow item, string entdb, string connection, int userid,int queryid,string text="", Dictionary<string, object> paramlist = null)
         {
             try
             {
@@ -377,21 +376,26 @@ namespace Tellera.Manager.Service.ModelService
                 if (string.IsNullOrEmpty(queryText))
                     return "";
                 var writtenQuery = queryText;
+                // A text run as SQL (paramlist given) takes the values as parameters, which leaves the plain Replace lines nothing
+                // to find; a 'return' one takes the text put in, its quotes doubled. Other texts take the values as they are.
+                var sqlparams = writtenQuery.Contains("return") ? null : paramlist;
 
                 if (queryText.Contains("$P"))
                 {
                     foreach (DataColumn dc in master.Columns)
                     {
-                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString(), sqlvalues));
-                        queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(master.Rows[0][dc.ColumnName].ToString(), sqlvalues));
+                        if (paramlist != null) queryText = ReportService.SetQueryValue(queryText, dc.ColumnName, master.Rows[0][dc.ColumnName].ToString(), sqlparams);
+                        queryText = queryText.Replace("$P" + dc.ColumnName + "$", master.Rows[0][dc.ColumnName].ToString());
+                        queryText = queryText.Replace("$P" + dc.ColumnName, master.Rows[0][dc.ColumnName].ToString());
                     }
 
                     if (detail.Rows.Count > 0)
                     {
                         foreach (DataColumn dc in detail.Columns)
                         {
-                            queryText = queryText.Replace("$P" + dc.ColumnName + "$", EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString(), sqlvalues));
-                            queryText = queryText.Replace("$P" + dc.ColumnName, EscapeSqlLiteral(detail.Rows[0][dc.ColumnName].ToString(), sqlvalues));
+                            if (paramlist != null) queryText = ReportService.SetQueryValue(queryText, dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString(), sqlparams);
+                            queryText = queryText.Replace("$P" + dc.ColumnName + "$", detail.Rows[0][dc.ColumnName].ToString());
+                            queryText = queryText.Replace("$P" + dc.ColumnName, detail.Rows[0][dc.ColumnName].ToString());
                         }
                     }
                 }
@@ -419,13 +423,6 @@ namespace Tellera.Manager.Service.ModelService
                 Tools.LogYaz(ex.Message, connection, userid);
                 return item.FieldQuery;
             }
-        }
-
-        private static string EscapeSqlLiteral(string value, bool sql = true)
-        {
-            if (!sql || value == null)
-                return value;
-            return value.Replace("'", "''");
         }
     }
 }

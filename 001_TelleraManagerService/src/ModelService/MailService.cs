@@ -67,15 +67,15 @@ namespace Tellera.Manager.Service.ModelService
 
                             if (formdata != null)
                             {
+                                var reportparams = new Dictionary<string, object>();
                                 foreach (var item in formdata)
                                 {
-                                    rdetail.ActionQuery = rdetail.ActionQuery.Replace("$P" + item.Key + "$", EscapeSqlLiteral(item.Value));
-                                    rdetail.ActionQuery = rdetail.ActionQuery.Replace("$P" + item.Key, EscapeSqlLiteral(item.Value));
+                                    rdetail.ActionQuery = ReportService.SetQueryValue(rdetail.ActionQuery, item.Key, item.Value, reportparams);
                                 }
 
                                 reportDataSet = GetReportDataSet(project, formname, id, rdetail.ActionQuery, entdb,
                                     connection,
-                                    userid, masterid, action.ActionCondition, groupdata);
+                                    userid, masterid, action.ActionCondition, groupdata, reportparams);
                             }
 
                         }
@@ -99,24 +99,30 @@ namespace Tellera.Manager.Service.ModelService
                     }
                 }
 
+                // The texts run as SQL take the form values as parameters, each text into its own list.
+                var queryparams = new Dictionary<string, object>();
+                var query2params = new Dictionary<string, object>();
+                var query4params = new Dictionary<string, object>();
+                var query5params = new Dictionary<string, object>();
+                var query6params = new Dictionary<string, object>();
                 if (!string.IsNullOrEmpty(action.ActionQuery))
                     action.ActionQuery = SetStringDataQuery(action.ActionQuery, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, action.ActionQuery.ToLower().Contains("select"));
+                        lang, formdata, null, 0, action.ActionQuery.ToLower().Contains("select") ? queryparams : null);
                 if (!string.IsNullOrEmpty(action.ActionQuery2))
                     action.ActionQuery2 = SetStringDataQuery(action.ActionQuery2, reportDataSet, userid, entdb,
-                        connection, lang, formdata, null, 0, action.ActionQuery2.ToLower().Contains("select"));
+                        connection, lang, formdata, null, 0, action.ActionQuery2.ToLower().Contains("select") ? query2params : null);
                 if (!string.IsNullOrEmpty(action.ActionQuery3))
                     action.ActionQuery3 = SetStringDataQuery(action.ActionQuery3, reportDataSet, userid, entdb, connection,
                         lang, formdata, null, 0);
                 if (!string.IsNullOrEmpty(action.ActionQuery4))
                     action.ActionQuery4 = SetStringDataQuery(action.ActionQuery4, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, action.ActionQuery4.ToLower().Contains("select"));
+                        lang, formdata, null, 0, action.ActionQuery4.ToLower().Contains("select") ? query4params : null);
                 if (!string.IsNullOrEmpty(action.ActionQuery5))
                     action.ActionQuery5 = SetStringDataQuery(action.ActionQuery5, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, action.ActionQuery5.ToLower().Contains("select"));
+                        lang, formdata, null, 0, action.ActionQuery5.ToLower().Contains("select") ? query5params : null);
                 if (!string.IsNullOrEmpty(action.ActionQuery6))
                     action.ActionQuery6 = SetStringDataQuery(action.ActionQuery6, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, true);
+                        lang, formdata, null, 0, query6params);
                 if (!string.IsNullOrEmpty(action.ActionEditorValue))
                     action.ActionEditorValue = SetStringDataQuery(action.ActionEditorValue, reportDataSet, userid, entdb,
                         connection, lang, formdata, null, 0);
@@ -126,7 +132,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     if (action.ActionQuery5.ToLower().Contains("select"))
                     {
-                        var dh = Tools.GetDataTableData(action.ActionQuery5, entdb, userid, connection);
+                        var dh = Tools.GetDataTableData(action.ActionQuery5, entdb, userid, connection, query5params);
                         for (int i = 0; i < dh.Rows.Count; i++)
                         {
                             mailfrom = dh.Rows[i][0].ToString();
@@ -227,7 +233,7 @@ namespace Tellera.Manager.Service.ModelService
                     if (quer2.ToLower().Contains("select"))
                     {
 
-                        var dh = Tools.GetDataTableData(action.ActionQuery4, entdb, userid, connection);
+                        var dh = Tools.GetDataTableData(action.ActionQuery4, entdb, userid, connection, query4params);
 
                         for (int i = 0; i < dh.Rows.Count; i++)
                         {
@@ -267,7 +273,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(action.ActionQuery6))
                 {
-                    var attaclist = GetAttachFileQuery(action.ActionQuery6, entdb, connection, userid);
+                    var attaclist = GetAttachFileQuery(action.ActionQuery6, entdb, connection, userid, query6params);
                     foreach (var c in attaclist)
                     {
                         message.Attachments.Add(c);
@@ -279,7 +285,7 @@ namespace Tellera.Manager.Service.ModelService
                 if ((action.ActionQuery ?? "").ToLower().Contains("select"))
                 {
 
-                    var dh = Tools.GetDataTableData(action.ActionQuery, entdb, userid, connection);
+                    var dh = Tools.GetDataTableData(action.ActionQuery, entdb, userid, connection, queryparams);
 
                     for (int i = 0; i < dh.Rows.Count; i++)
                     {
@@ -332,7 +338,7 @@ namespace Tellera.Manager.Service.ModelService
                 if ((action.ActionQuery2 ?? "").ToLower().Contains("select"))
                 {
 
-                    var dh = Tools.GetDataTableData(action.ActionQuery2, entdb, userid, connection);
+                    var dh = Tools.GetDataTableData(action.ActionQuery2, entdb, userid, connection, query2params);
 
                     if (dh.Rows.Count > 0)
                         mailislist += ";";
@@ -478,7 +484,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
         public static DataSet GetReportDataSet(OctopusProject project, string formname, int id, string query,
-            string entdb, string connection, int userid, int masterid = 0,string groupcol="" ,string groupdata ="")
+            string entdb, string connection, int userid, int masterid = 0,string groupcol="" ,string groupdata ="", Dictionary<string, object> paramlist = null)
         {
             try
             {
@@ -490,10 +496,10 @@ namespace Tellera.Manager.Service.ModelService
                 if (!string.IsNullOrEmpty(query))
                 {
                     data = ReportService
-                        .ReportResult(query, false, entdb, connection, userid).ResultTable;
+                        .ReportResult(query, false, entdb, connection, userid, 0, paramlist).ResultTable;
                     detaildata =
                         ReportService
-                            .ReportResult(query, false, entdb, connection, userid)
+                            .ReportResult(query, false, entdb, connection, userid, 0, paramlist)
                             .ResultTable;
                     detaildata.TableName = "Octopus_Table_Detail";
                 }
@@ -740,9 +746,9 @@ namespace Tellera.Manager.Service.ModelService
         }
 
 
-        public static IList<Attachment> GetAttachFileQuery(string query,string entdb,string connection,int userid)
+        public static IList<Attachment> GetAttachFileQuery(string query,string entdb,string connection,int userid, Dictionary<string, object> paramlist = null)
         {
-            var data = ReportService.ReportResult(query, false, entdb, connection, userid,1);
+            var data = ReportService.ReportResult(query, false, entdb, connection, userid,1, paramlist);
 
             var attach = new List<Attachment>();
 
@@ -770,11 +776,14 @@ namespace Tellera.Manager.Service.ModelService
 
 
         public static string SetStringDataQuery(string query,DataSet data,int userid,string entdb,string connection,string lang = "", Dictionary<string, string> formlist = null,
-            IEnumerable<OctopusItems> field = null,int rowindex = 0, bool sqlvalues = false)
+            IEnumerable<OctopusItems> field = null,int rowindex = 0, Dictionary<string, object> paramlist = null)
         {
             var writtenQuery = query;
             try
             {
+                // A text run as SQL (paramlist given) takes the values as parameters, which leaves the plain Replace lines nothing
+                // to find ("$P" + name + "$" first, as below); a 'return' one takes the text put in, its quotes doubled.
+                var sqlparams = writtenQuery.Contains("return") ? null : paramlist;
 
                 if (query.Contains("$P"))
                 {
@@ -840,12 +849,14 @@ namespace Tellera.Manager.Service.ModelService
 
                         foreach (var item in formlist)
                         {
-                            query = query.Replace("$P" + item.Key + "$", EscapeSqlLiteral(item.Value, sqlvalues));
+                            if (paramlist != null) query = ReportService.SetQueryValue(query, item.Key + "$", item.Value, sqlparams);
+                            query = query.Replace("$P" + item.Key + "$", item.Value);
                         }
 
                         foreach (var item in formlist)
                         {
-                            query = query.Replace("$P" + item.Key, EscapeSqlLiteral(item.Value, sqlvalues));
+                            if (paramlist != null) query = ReportService.SetQueryValue(query, item.Key, item.Value, sqlparams);
+                            query = query.Replace("$P" + item.Key, item.Value);
                         }
 
                     }
@@ -856,12 +867,14 @@ namespace Tellera.Manager.Service.ModelService
 
                             foreach (DataColumn col in dtdd.Columns)
                             {
-                                query = query.Replace("$P" + col.ColumnName + "$", EscapeSqlLiteral(dtdd.Rows[rowindex][col].ToString(), sqlvalues));
+                                if (paramlist != null) query = ReportService.SetQueryValue(query, col.ColumnName + "$", dtdd.Rows[rowindex][col].ToString(), sqlparams);
+                                query = query.Replace("$P" + col.ColumnName + "$", dtdd.Rows[rowindex][col].ToString());
                             }
 
                             foreach (DataColumn col in dtdd.Columns)
                             {
-                                query = query.Replace("$P" + col.ColumnName, EscapeSqlLiteral(dtdd.Rows[rowindex][col].ToString(), sqlvalues));
+                                if (paramlist != null) query = ReportService.SetQueryValue(query, col.ColumnName, dtdd.Rows[rowindex][col].ToString(), sqlparams);
+                                query = query.Replace("$P" + col.ColumnName, dtdd.Rows[rowindex][col].ToString());
                             }
                         }
 
@@ -901,13 +914,6 @@ namespace Tellera.Manager.Service.ModelService
             {
                 return query;
             }
-        }
-
-        private static string EscapeSqlLiteral(string value, bool sql = true)
-        {
-            if (!sql || value == null)
-                return value;
-            return value.Replace("'", "''");
         }
 
 

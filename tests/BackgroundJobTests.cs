@@ -106,7 +106,7 @@ namespace Tellera.Manager.Service.Tests
         public void WorkflowRemindersGoOutUntilTheCapThenCustomUsersAreAdded()
         {
             var approver = MakeUser(); var extra = MakeUser();
-            var step = Step(Unique("Remind"), 2, "select " + extra.UserID);
+            var step = Step(Unique("Remind"), 2, "select " + extra.UserID + " where $PMSubject like 'Order 12%'");
             var p = MakeProject("Flow", step);
             var doc = Doc(p, "Order 12 returned");
             var pending = AddFlow(p, doc, step.FieldName, 0);

@@ -57,7 +57,8 @@ namespace Tellera.Manager.Service.Tests
                         new OctopusActions { ActionID = "actNote", FormID = "FrmOrder", Action = "13", ActionType = "17", ActioOpenFormName = "FrmNote", ActionExtraIDField = "txtMaster", ActionExtraFormTypeField = "txtFormKey", ActionConditionalRun = "" },
                         new OctopusActions { ActionID = "actMail", FormID = "FrmOrder", Action = "", ActionType = "22", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Mail Co' then 1 else 0 end",
                             ActionQuery = "buyer@example.com", ActionQuery2 = "", ActionQuery3 = "Order saved", ActionQuery5 = "octopod@localhost\n127.0.0.1\n\nOctopod\noctopod@localhost\n0\n2534" },
-                        new OctopusActions { ActionID = "actErp", FormID = "FrmOrder", Action = "", ActionType = "40", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Erp Co' then 1 else 0 end" },
+                        new OctopusActions { ActionID = "actErp", FormID = "FrmOrder", Action = "", ActionType = "40", ActionConditionalRun = "select case when '$PtxtCustomer' = 'Erp Co' then 1 else 0 end",
+                            ActionQuery = "select case when $PtxtCustomer = 'Erp Co' then 1 else 0 end" },
                     },
                     WorkFlow = new List<OctopusWorkFlow>
                     {

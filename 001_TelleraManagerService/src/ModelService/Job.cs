@@ -233,9 +233,10 @@ namespace Tellera.Manager.Service.ModelService
             var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(l.FlowFormName));
             var dtable = Tools.GetUserFormDataListDataTable(form.TableName, l.FlowDocumentID, "", 0, con);
             var detailtable = Tools.GetUserFormDetailList(form.TableName, l.FlowDocumentID.ToString(), false, 0, con);
+            var queryparams = new Dictionary<string, object>();
             var querytext = FormServices.GetFlowQueryText(dtable, detailtable, null, project.IntegrationDbName,
-                con, 0, 4, query);
-            var qdtable = ReportService.ReportResult(querytext, false, project.IntegrationDbName, con, 0, 1).ResultTable;
+                con, 0, 4, query, queryparams);
+            var qdtable = ReportService.ReportResult(querytext, false, project.IntegrationDbName, con, 0, 1, queryparams).ResultTable;
             var emails = "";
             // The SaveFlow calls for all returned users share one transaction. It is committed
             // before any mail is built, so the added approvers stay saved even if the mail fails.
@@ -765,10 +766,11 @@ namespace Tellera.Manager.Service.ModelService
                             }
                             else
                             {
+                                var queryparams = new Dictionary<string, object>();
                                 var query = MailService.SetStringDataQuery(action.ActionQuery, new DataSet("new"), 1,
-                                    proje.IntegrationDbName, connection,"", formdata);
+                                    proje.IntegrationDbName, connection,"", formdata, null, 0, queryparams);
                                 var dt = ReportService.GetQueryDataDataTable(0, "", query, null, false, 1,
-                                    proje.IntegrationDbName, connection);
+                                    proje.IntegrationDbName, connection, queryparams);
                                 if (dt.ResultTable.Rows.Count > 0)
                                 {
                                     // The first cell of the control query decides the save:

@@ -217,7 +217,7 @@ namespace Tellera.Manager.Service.ModelService
                 return new DataSet();
             }
         }
-        public static RecordResult GetQueryDataDataTable(int ProjeID, string formname, string query, Dictionary<string, string> formdata, bool onlyheader, int userid, string entdb, string connection)
+        public static RecordResult GetQueryDataDataTable(int ProjeID, string formname, string query, Dictionary<string, string> formdata, bool onlyheader, int userid, string entdb, string connection, Dictionary<string, object> paramlist = null)
         {
             RecordResult result = new RecordResult();
             try
@@ -232,7 +232,7 @@ namespace Tellera.Manager.Service.ModelService
                     return result;
                 }
                 #region Query if P
-                var paramlist = query.Contains("return") ? null : new Dictionary<string, object>();
+                paramlist = query.Contains("return") ? null : paramlist ?? new Dictionary<string, object>();
                 if (sql.Contains("$P") && formdata != null)
                 {
                     foreach (var s in formdata)

@@ -31,8 +31,9 @@ namespace Tellera.Manager.Service.ModelService
                 ds.Tables.Add(ft);
                 fd.TableName = "OctopodTableDetail";
                 ds.Tables.Add(fd);
-                var query = MailService.SetStringDataQuery(reportquery, ds, saveuserid, entdb, connection, lang, null);
-                var integration = GetIntegrationID(formname, 0, saveuserid, proje.ProjectID, connection ,query);
+                var queryparams = new Dictionary<string, object>();
+                var query = MailService.SetStringDataQuery(reportquery, ds, saveuserid, entdb, connection, lang, null, null, 0, queryparams);
+                var integration = GetIntegrationID(formname, 0, saveuserid, proje.ProjectID, connection ,query, queryparams);
                 var rrep = false;
                 if (repository == null)
                 {
@@ -44,8 +45,9 @@ namespace Tellera.Manager.Service.ModelService
                     if (integration.IntegrationDataSourceID > 0)
                     {
                         var fld = new Repository<ReportFields>(connection).GetById("", "FID = " + integration.IntegrationDataSourceID, 0, true).ResultT;
-                        fld.FieldQuery = MailService.SetStringDataQuery(fld.FieldQuery, ds, saveuserid, entdb, connection, lang, null);
-                        var frq = ReportService.ReportResult(fld.FieldQuery, false, entdb, connection, saveuserid, 0);
+                        var fieldparams = new Dictionary<string, object>();
+                        fld.FieldQuery = MailService.SetStringDataQuery(fld.FieldQuery, ds, saveuserid, entdb, connection, lang, null, null, 0, fieldparams);
+                        var frq = ReportService.ReportResult(fld.FieldQuery, false, entdb, connection, saveuserid, 0, fieldparams);
                         if (frq.HasError)
                         {
                             LogYaz(frq.Error, connection, saveuserid);

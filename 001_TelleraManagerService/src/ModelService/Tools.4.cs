@@ -230,7 +230,7 @@ namespace Tellera.Manager.Service.ModelService
             return f;
         }
 
-        public static OctopusIntegration GetIntegrationID(string formname, int Id, int userid, int projectid, string connection, string reportquery = "")
+        public static OctopusIntegration GetIntegrationID(string formname, int Id, int userid, int projectid, string connection, string reportquery = "", Dictionary<string, object> paramlist = null)
         {
             try
             {
@@ -240,7 +240,7 @@ namespace Tellera.Manager.Service.ModelService
                 if (!string.IsNullOrEmpty(reportquery))
                 {
                     formname = "";
-                    Id = rpt.GetByInt(reportquery, true).ResultInt;
+                    Id = rpt.GetByInt(reportquery, true, paramlist).ResultInt;
                 }
 
                 f = string.IsNullOrEmpty(formname) ? rpt.GetById("", "IntegrationID = " + Id, 0, true).ResultT :

@@ -327,8 +327,9 @@ namespace Tellera.Manager.Service.ModelService
                                     allowquery = true;
                                 else
                                 {
-                                    string query = MailService.SetStringDataQuery(action.ActionQuery, new DataSet("new"), forminfo.UserID, forminfo.EntDb, forminfo.Connection, forminfo.lang, forminfo.FormData, items, 0);
-                                    var trueresult = ReportService.GetQueryDataDataTable(0, "", query, null, false, forminfo.UserID, forminfo.EntDb, forminfo.Connection);
+                                    var queryparams = new Dictionary<string, object>();
+                                    string query = MailService.SetStringDataQuery(action.ActionQuery, new DataSet("new"), forminfo.UserID, forminfo.EntDb, forminfo.Connection, forminfo.lang, forminfo.FormData, items, 0, queryparams);
+                                    var trueresult = ReportService.GetQueryDataDataTable(0, "", query, null, false, forminfo.UserID, forminfo.EntDb, forminfo.Connection, queryparams);
                                     if (trueresult.ResultTable.Rows.Count > 0)
                                     {
                                         if (trueresult.ResultTable.Rows[0][0].ToString() != "0")

@@ -17,6 +17,7 @@ using System.Data;
 using System.Configuration;
 using System.Linq;
 using TELLERA.Repository.Classes;
+using TELLERA.Repository.DbMapping;
 using System.ServiceModel.Activation;
 using Tellera.Manager.Service.Contracts;
 
@@ -215,7 +216,7 @@ namespace Tellera.Manager.Service.Services
 
                             foreach (var delitem in delindexes)
                             {
-                                var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id(@TableName) AND NAME = @IndexID) DROP INDEX [" + delitem.IndexID.Replace("]", "]]") + "] ON [" + form.TableName.Replace("]", "]]") + "];";
+                                var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id(@TableName) AND NAME = @IndexID) DROP INDEX " + DbTools.SqlName(delitem.IndexID) + " ON " + DbTools.SqlName(form.TableName) + ";";
                                 var dresult = _repository.Update(dquery, false, new Dictionary<string, object> { { "@TableName", form.TableName }, { "@IndexID", delitem.IndexID } });
                                 if (dresult.HasError)
                                 {
@@ -236,8 +237,8 @@ namespace Tellera.Manager.Service.Services
                             {
                                 foreach (var item in createindexes.Where(p => p.IndexState.Equals(0)))
                                 {
-                                    var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id(@TableName) AND NAME = @IndexID) DROP INDEX [" + item.IndexID.Replace("]", "]]") + "] ON [" + form.TableName.Replace("]", "]]") + "];";
-                                    var query = "CREATE " + (item.IndexUnique ? "UNIQUE" : "") + " INDEX [" + item.IndexID.Replace("]", "]]") + "] ON [" + form.TableName.Replace("]", "]]") + "] (" + string.Join(",", item.IndexColumns.Split(',').Select(c => "[" + c.Trim().Replace("]", "]]") + "]")) + ")";
+                                    var dquery = "IF EXISTS(SELECT * FROM sys.indexes WHERE object_id = object_id(@TableName) AND NAME = @IndexID) DROP INDEX " + DbTools.SqlName(item.IndexID) + " ON " + DbTools.SqlName(form.TableName) + ";";
+                                    var query = "CREATE " + (item.IndexUnique ? "UNIQUE" : "") + " INDEX " + DbTools.SqlName(item.IndexID) + " ON " + DbTools.SqlName(form.TableName) + " (" + string.Join(",", item.IndexColumns.Split(',').Select(c => DbTools.SqlName(c.Trim()))) + ")";
                                     query = dquery + " " + query;
                                     var cresult = _repository.Update(query, false, new Dictionary<string, object> { { "@TableName", form.TableName }, { "@IndexID", item.IndexID } });
                                     if (cresult.HasError)

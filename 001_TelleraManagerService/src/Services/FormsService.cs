@@ -26,6 +26,7 @@ using Tellera.Manager.Service.Messages.Response;
 using Tellera.Manager.Service.ModelService;
 using Tellera.Manager.Service.Models.Designer;
 using TELLERA.Repository.Classes;
+using TELLERA.Repository.DbMapping;
 using static TELLERA.Repository.Classes.DbProvider;
 using Tellera.Manager.Service.Models;
 
@@ -245,12 +246,11 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, conn);
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 rep.dbprovider.ConTranOpen();
-                string tablename = request.tablename.Replace("]", "]]");
-                DataTable detailformid = Tellera.Manager.Service.ModelService.ReportService.ReportResult("Select UserDetailTableID from [" + tablename + "_DETAIL] WITH (NOLOCK) where MasterTableID = " + request.Id, false, "", conn, request.UserId, 0).ResultTable;
+                DataTable detailformid = Tellera.Manager.Service.ModelService.ReportService.ReportResult("Select UserDetailTableID from " + DbTools.SqlName(request.tablename + "_DETAIL") + " WITH (NOLOCK) where MasterTableID = " + request.Id, false, "", conn, request.UserId, 0).ResultTable;
 
 
                 string where = " where UserTableID = " + request.Id;
-                string query = "Delete from [" + tablename + "]" + where;
+                string query = "Delete from " + DbTools.SqlName(request.tablename) + where;
                 int resint = rep.Delete(query, false).ResultInt;
                 if (resint == 0)
                 {
@@ -259,7 +259,7 @@ namespace Tellera.Manager.Service.Services
                     return Model;
                 }
                 string wheredetail = " where MasterTableID = " + request.Id;
-                string querydetail = "Delete from [" + tablename + "_DETAIL]" + wheredetail;
+                string querydetail = "Delete from " + DbTools.SqlName(request.tablename + "_DETAIL") + wheredetail;
                 rep.Delete(querydetail,false);
 
                 string queryfile = "Delete from OCTOPOD_FILES Where ProjectID = " + request.projectid + " and FormName = @FormName and  TableID = " + request.Id;
@@ -315,9 +315,9 @@ namespace Tellera.Manager.Service.Services
                     }
                     newwhere = " AND " + request.query;
                 }
-                string query = "select isnull(MAX(UserTableID),0) from [" + request.tablename.Replace("]", "]]") + "] where UserTableID < " + request.Id + newwhere;
+                string query = "select isnull(MAX(UserTableID),0) from " + DbTools.SqlName(request.tablename) + " where UserTableID < " + request.Id + newwhere;
                 if (request.type == 1)
-                    query = "select isnull(MIN(UserTableID),0) from [" + request.tablename.Replace("]", "]]") + "] where UserTableID > " + request.Id + newwhere;
+                    query = "select isnull(MIN(UserTableID),0) from " + DbTools.SqlName(request.tablename) + " where UserTableID > " + request.Id + newwhere;
 
                 var resint = rep.GetByInt(query).ResultInt;
                 model.Id = resint;
@@ -629,7 +629,7 @@ namespace Tellera.Manager.Service.Services
                 OctopusActions action = projectid.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
                 string fileid = projectid.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
                 string fileformtype = projectid.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
-                string mainidfrom = "Select top 1 UserTableID from [" + request.tablename.Replace("]", "]]") + "] WITH (NOLOCK) where " + fileid + " = " + request.Id + " and " + fileformtype + " = " + formtypemain + " and FormTypeID="+formtypeextra;
+                string mainidfrom = "Select top 1 UserTableID from " + DbTools.SqlName(request.tablename) + " WITH (NOLOCK) where " + fileid + " = " + request.Id + " and " + fileformtype + " = " + formtypemain + " and FormTypeID="+formtypeextra;
                 model.Id = rep.GetByInt(mainidfrom).ResultInt;
 
             }

@@ -8,6 +8,7 @@ using Tellera.Manager.Service.Messages.Request;
 using Tellera.Manager.Service.Messages.Response;
 using Tellera.Manager.Service.ModelService;
 using TELLERA.Repository.Classes;
+using DbTools = TELLERA.Repository.DbMapping.DbTools;
 using Newtonsoft.Json;
 using static TELLERA.Repository.Classes.DbProvider;
 using System.Data;
@@ -153,7 +154,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.tables WItH (NOLOCK) order by name";
+                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : DbTools.SqlName(dbname) + ".") + "sys.tables WItH (NOLOCK) order by name";
                 var result = repository.GetAll(query).ResultList;
                 foreach (var item in result)
                 {
@@ -198,7 +199,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.views order by name";
+                var query = "select name as COLUMN_NAME,name as DATA_TYPE from " + (request.local ? "" : DbTools.SqlName(dbname) + ".") + "sys.views order by name";
                 var result = repository.GetAll(query).ResultList;
                 foreach (var item in result)
                 {
@@ -243,7 +244,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select COLUMN_NAME,DATA_TYPE from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK) where TABLE_NAME = '" + (request.tablename ?? "").Replace("'", "''") + "'";
+                var query = "select COLUMN_NAME,DATA_TYPE from " + (request.local ? "" : DbTools.SqlName(dbname) + ".") + "INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK) where TABLE_NAME = '" + (request.tablename ?? "").Replace("'", "''") + "'";
                 var result = repository.GetAll(query).ResultList;
                 foreach (var item in result)
                 {
@@ -289,7 +290,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select count(*) from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.tables WItH (NOLOCK)";
+                var query = "select count(*) from " + (request.local ? "" : DbTools.SqlName(dbname) + ".") + "sys.tables WItH (NOLOCK)";
                 var result = repository.GetByInt(query);
                 response.Id = result.ResultInt;
 
@@ -331,7 +332,7 @@ namespace Tellera.Manager.Service.Services
                 var dbname = request.EntDb;
                 if (string.IsNullOrEmpty(dbname))
                     dbname = System.Configuration.ConfigurationManager.AppSettings["DatabaseName"] ?? "";
-                var query = "select count(*) from " + (request.local ? "" : "[" + dbname.Replace("]", "]]") + "].") + "sys.views";
+                var query = "select count(*) from " + (request.local ? "" : DbTools.SqlName(dbname) + ".") + "sys.views";
                 var result = repository.GetByInt(query);
                 response.Id = result.ResultInt;
 

@@ -89,7 +89,7 @@ namespace TELLERA.Repository.DbMapping
         /// <summary>
         /// Wraps a name in brackets and doubles any closing bracket, so "a]b" becomes [a]]b].
         /// </summary>
-        private static string SqlName(string name)
+        public static string SqlName(string name)
         {
             return "[" + (name ?? "").Replace("]", "]]") + "]";
         }

@@ -143,10 +143,10 @@ namespace Tellera.Manager.Service.Tests
         {
             var approver = MakeUser(); var outsider = MakeUser();
             var step = Step(Unique("Docs"), 1, null);
-            step.FieldVisible = true; step.FieldQuery = "Offer"; step.FieldTypeOption = "8";
+            step.FieldVisible = true; step.FieldQuery = "select 'Offer' where '$PMSubject' <> ''"; step.FieldTypeOption = "8";
             var p = MakeProject("Docs", step);
             WriteReport(p, "Offer $PMSubject");
-            foreach (var doc in new[] { Doc(p, "Alpha"), Doc(p, "Beta") })
+            foreach (var doc in new[] { Doc(p, "Alpha"), Doc(p, "Beta"), Doc(p, "O''Neil") })
             {
                 AddFlow(p, doc, step.FieldName, 0);
                 AddFlow(p, doc, step.FieldName, approver.UserID);
@@ -158,7 +158,7 @@ namespace Tellera.Manager.Service.Tests
                 Tick(StartJob());
                 var mails = Sent(sink, step.FieldName);
                 Assert.DoesNotContain(mails, m => m.Contains(outsider.UserEmail));
-                Assert.Equal(new[] { "Alpha Offer Alpha.csv", "Beta Offer Beta.csv" }, mails.Select(Parse)
+                Assert.Equal(new[] { "Alpha Offer Alpha.csv", "Beta Offer Beta.csv", "O'Neil Offer O'Neil.csv" }, mails.Select(Parse)
                     .Select(m => m.Subject.Split(' ')[1] + " " + m.Attachments.Single().ContentType.Name).OrderBy(s => s));
             }
         }

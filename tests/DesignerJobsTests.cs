@@ -201,7 +201,7 @@ namespace Tellera.Manager.Service.Tests
             project.Actions[0].ActionQuery2 = "select UserEmail from OCTOPOD_CLIENT_USERS where UserFullName = $PtxtOwner";
             // A report filled by another action's query from the form's values (as parameters), mailed from a sender setting of address and host only.
             project.Actions.Add(new OctopusActions { ActionID = "rep6", FormID = "MlA", ActionQuery = "select Title, Amount from T6_MlA where Title = $PtxtTitle" });
-            project.Actions.Add(new OctopusActions { ActionID = "mail6b", FormID = "MlA", ActionQuery = "to6@example.com", ActionQuery3 = "Owner", ActionEditorValue = "Hello", ActionQuery4 = "Rpt6b", ActionValueElem = "8", ActionQuery5 = "from6b@localhost\n127.0.0.1" });
+            project.Actions.Add(new OctopusActions { ActionID = "mail6b", FormID = "MlA", ActionQuery = "to6@example.com", ActionQuery2 = "$PtxtCc", ActionQuery3 = "Owner", ActionEditorValue = "Hello", ActionQuery4 = "Rpt6b", ActionValueElem = "8", ActionQuery5 = "from6b@localhost\n127.0.0.1" });
             var id = Save(project);
             new Repository<TableColumnList>(Conn).Update("insert into T6_MlA (Title, Amount) values (@Title, 12)", true, new Dictionary<string, object> { { "@Title", "Widget6" } });
             new Repository<TableColumnList>(Conn).Update("insert into T6_MlA (Title, Amount) values (@Title, 7)", true, new Dictionary<string, object> { { "@Title", "O'Brien" } });
@@ -231,10 +231,11 @@ namespace Tellera.Manager.Service.Tests
 
             using (var sink = new SmtpSink())
             {
-                var sent = service.SendEmail(Request(r => { r.projectid = id; r.formname = "MlA"; r.actionid = "mail6b"; r.formdata = new Dictionary<string, string> { { "txtTitle", "O'Brien" } }; }));
+                var sent = service.SendEmail(Request(r => { r.projectid = id; r.formname = "MlA"; r.actionid = "mail6b"; r.formdata = new Dictionary<string, string> { { "txtTitle", "O'Brien" }, { "txtCc", "selection.team@example.com" } }; }));
                 Assert.False(sent.HasError, Errors(sent));
                 var message = sink.Messages.Single();
                 Assert.Contains("MAIL FROM:<from6b@localhost>", message);
+                Assert.Contains("RCPT TO:<selection.team@example.com>", message); // an address, though the value put in holds "select"
                 var csv = string.Concat(message.Substring(message.IndexOf("filename=Owner6.csv")).Split('\n').Skip(2).TakeWhile(l => l.Trim().Length > 0));
                 Assert.Contains("O'Brien,7", Encoding.UTF8.GetString(Convert.FromBase64String(csv)));
             }

@@ -200,8 +200,9 @@ namespace Tellera.Manager.Service.ModelService
                     datax.Tables.Add(dtable);
                     detailtable.TableName = "OctopodTableDetail";
                     datax.Tables.Add(detailtable);
-                    url = MailService.SetStringDataQuery(url, datax, 0, project.IntegrationDbName, con);
-                    var url2 = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con);
+                    var urlparams = new Dictionary<string, object>();
+                    url = MailService.SetStringDataQuery(url, datax, 0, project.IntegrationDbName, con, "", null, null, 0, urlparams);
+                    var url2 = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con, urlparams);
                     // The last row whose first column is non-empty becomes the link. If every row
                     // is empty, url keeps the query text itself.
                     for (var i = 0; i < url2.Rows.Count; i++)
@@ -313,8 +314,9 @@ namespace Tellera.Manager.Service.ModelService
                         datax.Tables.Add(dtable);
                         detailtable.TableName = "OctopodTableDetail";
                         datax.Tables.Add(detailtable);
-                        url = MailService.SetStringDataQuery(url, datax, 0, project.IntegrationDbName, con);
-                        var url2 = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con);
+                        var urlparams = new Dictionary<string, object>();
+                        url = MailService.SetStringDataQuery(url, datax, 0, project.IntegrationDbName, con, "", null, null, 0, urlparams);
+                        var url2 = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con, urlparams);
                         for (var i = 0; i < url2.Rows.Count; i++)
                         {
                             if (string.IsNullOrEmpty(url2.Rows[i][0].ToString())) continue;

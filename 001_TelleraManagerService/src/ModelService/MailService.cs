@@ -99,27 +99,28 @@ namespace Tellera.Manager.Service.ModelService
                     }
                 }
 
-                // The texts run as SQL take the form values as parameters, each text into its own list.
-                var queryparams = new Dictionary<string, object>();
-                var query2params = new Dictionary<string, object>();
-                var query4params = new Dictionary<string, object>();
-                var query5params = new Dictionary<string, object>();
+                // A text is run as SQL when it is written with "select" (the values put in don't decide it), and then
+                // takes the form values as parameters, each text into its own list.
+                var queryparams = (action.ActionQuery ?? "").ToLower().Contains("select") ? new Dictionary<string, object>() : null;
+                var query2params = (action.ActionQuery2 ?? "").ToLower().Contains("select") ? new Dictionary<string, object>() : null;
+                var query4params = (action.ActionQuery4 ?? "").ToLower().Contains("select") ? new Dictionary<string, object>() : null;
+                var query5params = (action.ActionQuery5 ?? "").ToLower().Contains("select") ? new Dictionary<string, object>() : null;
                 var query6params = new Dictionary<string, object>();
                 if (!string.IsNullOrEmpty(action.ActionQuery))
                     action.ActionQuery = SetStringDataQuery(action.ActionQuery, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, action.ActionQuery.ToLower().Contains("select") ? queryparams : null);
+                        lang, formdata, null, 0, queryparams);
                 if (!string.IsNullOrEmpty(action.ActionQuery2))
                     action.ActionQuery2 = SetStringDataQuery(action.ActionQuery2, reportDataSet, userid, entdb,
-                        connection, lang, formdata, null, 0, action.ActionQuery2.ToLower().Contains("select") ? query2params : null);
+                        connection, lang, formdata, null, 0, query2params);
                 if (!string.IsNullOrEmpty(action.ActionQuery3))
                     action.ActionQuery3 = SetStringDataQuery(action.ActionQuery3, reportDataSet, userid, entdb, connection,
                         lang, formdata, null, 0);
                 if (!string.IsNullOrEmpty(action.ActionQuery4))
                     action.ActionQuery4 = SetStringDataQuery(action.ActionQuery4, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, action.ActionQuery4.ToLower().Contains("select") ? query4params : null);
+                        lang, formdata, null, 0, query4params);
                 if (!string.IsNullOrEmpty(action.ActionQuery5))
                     action.ActionQuery5 = SetStringDataQuery(action.ActionQuery5, reportDataSet, userid, entdb, connection,
-                        lang, formdata, null, 0, action.ActionQuery5.ToLower().Contains("select") ? query5params : null);
+                        lang, formdata, null, 0, query5params);
                 if (!string.IsNullOrEmpty(action.ActionQuery6))
                     action.ActionQuery6 = SetStringDataQuery(action.ActionQuery6, reportDataSet, userid, entdb, connection,
                         lang, formdata, null, 0, query6params);
@@ -130,7 +131,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(action.ActionQuery5))
                 {
-                    if (action.ActionQuery5.ToLower().Contains("select"))
+                    if (query5params != null)
                     {
                         var dh = Tools.GetDataTableData(action.ActionQuery5, entdb, userid, connection, query5params);
                         for (int i = 0; i < dh.Rows.Count; i++)
@@ -230,7 +231,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     var quer2 = action.ActionQuery4;
 
-                    if (quer2.ToLower().Contains("select"))
+                    if (query4params != null)
                     {
 
                         var dh = Tools.GetDataTableData(action.ActionQuery4, entdb, userid, connection, query4params);
@@ -282,7 +283,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                if ((action.ActionQuery ?? "").ToLower().Contains("select"))
+                if (queryparams != null)
                 {
 
                     var dh = Tools.GetDataTableData(action.ActionQuery, entdb, userid, connection, queryparams);
@@ -335,7 +336,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                if ((action.ActionQuery2 ?? "").ToLower().Contains("select"))
+                if (query2params != null)
                 {
 
                     var dh = Tools.GetDataTableData(action.ActionQuery2, entdb, userid, connection, query2params);

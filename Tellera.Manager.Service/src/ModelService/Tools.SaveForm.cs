@@ -59,7 +59,7 @@ namespace Tellera.Manager.Service.ModelService
                     else
                         isEditRow = true;
 
-                    var gridMasterField = items.FirstOrDefault(p => p.FieldType.Equals(8)) ?? new OctopusItems();
+                    var gridMasterField = items.FirstOrDefault(p => p.FieldType.Equals((int)FormItemType.MasterDetail)) ?? new OctopusItems();
                     bool gridMaster = gridMasterField.GridMaster;
 
                     griddata = forminfo.FormData["griddata"];
@@ -158,7 +158,7 @@ namespace Tellera.Manager.Service.ModelService
                                     rowdata[key] = val;
                             }
 
-                            OctopusItems detailitem = items.FirstOrDefault(p => p.FieldType.Equals(8));
+                            OctopusItems detailitem = items.FirstOrDefault(p => p.FieldType.Equals((int)FormItemType.MasterDetail));
                             var query = DatabaseService.GetNewFormQueryDetail(project.Detail.GridColList.Where(p => p.FieldID == detailitem.FieldName && (p.ColumnName != "AssignUser" || project.ProjectID != 1 || saveuserid == 1)), rowdata, forminfo.ExtraTableName, Convert.ToInt32(userTableId), Convert.ToInt32(ids), count, forminfo.Connection, forminfo.lang, saveuserid, forminfo.EntDb, userTableId);
 
                             if (string.IsNullOrEmpty(query))

@@ -26,7 +26,7 @@ namespace Tellera.Manager.Service.ModelService
             hatalog.HataMesaji = mesaj;
             try
             {
-                TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt> loghata = new TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt>(connectionstring, (TELLERA.Repository.Classes.DbProvider.ProviderType)0);
+                TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt> loghata = new TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt>(connectionstring, TELLERA.Repository.Classes.DbProvider.ProviderType.SqlServer);
                 loghata.Save(hatalog, true, false, "");
             }
             catch
@@ -43,7 +43,7 @@ namespace Tellera.Manager.Service.ModelService
             hatalog.HataMesaji = mesaj;
             try
             {
-                TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt> loghata = new TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt>(connectionstring, (TELLERA.Repository.Classes.DbProvider.ProviderType)0);
+                TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt> loghata = new TELLERA.Repository.Classes.Repository<TELLERA.Repository.Classes.HataGunluguRpt>(connectionstring, TELLERA.Repository.Classes.DbProvider.ProviderType.SqlServer);
                 loghata.Save(hatalog, true, false, "");
             }
             catch
@@ -110,7 +110,7 @@ namespace Tellera.Manager.Service.ModelService
             string connection = System.Configuration.ConfigurationManager.AppSettings["connection"];
             try
             {
-                TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusCustomers> repo = new TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusCustomers>(connection, (TELLERA.Repository.Classes.DbProvider.ProviderType)0);
+                TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusCustomers> repo = new TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusCustomers>(connection, TELLERA.Repository.Classes.DbProvider.ProviderType.SqlServer);
                 Tellera.Manager.Service.Models.Designer.OctopusCustomers obj = repo.GetById("", "CustomerID = " + customerid, 0, true).ResultT;
                 if (obj.CustomerID > 0)
                 {
@@ -143,7 +143,7 @@ namespace Tellera.Manager.Service.ModelService
             Tellera.Manager.Service.Models.Designer.OctopusProject mdl = new Tellera.Manager.Service.Models.Designer.OctopusProject();
             try
             {
-                TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject> repo = new TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject>(connection, (TELLERA.Repository.Classes.DbProvider.ProviderType)0);
+                TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject> repo = new TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject>(connection, TELLERA.Repository.Classes.DbProvider.ProviderType.SqlServer);
                 mdl = repo.GetById("", "ProjectID = " + projectid, 0, true).ResultT;
                 Tellera.Manager.Service.Models.Designer.OctopusProjectDetail detail = new Tellera.Manager.Service.Models.Designer.OctopusProjectDetail()
                 {
@@ -202,10 +202,10 @@ namespace Tellera.Manager.Service.ModelService
 
                     if (isk)
                     {
-                        IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusItems> grid = detail.Items.Where(x => x.FormID == item.Name && x.FieldType == 8);
+                        IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusItems> grid = detail.Items.Where(x => x.FormID == item.Name && x.FieldType == (int)Tellera.Manager.Service.Models.FormItemType.MasterDetail);
                         foreach (Tellera.Manager.Service.Models.Designer.OctopusItems row in grid)
                         {
-                            if (row.FieldType == 8)
+                            if (row.FieldType == (int)Tellera.Manager.Service.Models.FormItemType.MasterDetail)
                             {
                                 for (int i = 0; (i < row.FieldTableWidth); i++)
                                 {
@@ -309,7 +309,7 @@ namespace Tellera.Manager.Service.ModelService
             Tellera.Manager.Service.Models.Designer.OctopusProject mdl = new Tellera.Manager.Service.Models.Designer.OctopusProject();
             try
             {
-                TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject> repo = new TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject>(connection, (TELLERA.Repository.Classes.DbProvider.ProviderType)0);
+                TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject> repo = new TELLERA.Repository.Classes.Repository<Tellera.Manager.Service.Models.Designer.OctopusProject>(connection, TELLERA.Repository.Classes.DbProvider.ProviderType.SqlServer);
                 mdl = repo.GetById("", "ProjectID = " + projectid, 0, true).ResultT;
 
             }

@@ -196,8 +196,8 @@ namespace Tellera.Manager.Service.ModelService
                     if (item.ContainerWidth < gridwidth)
                         item.ContainerWidth = gridwidth + 100;
 
-                    Tellera.Manager.Service.Models.Designer.OctopusItems formofa = detail.Items.Where(x => x.FormID == item.Name).FirstOrDefault() ?? new Tellera.Manager.Service.Models.Designer.OctopusItems();
-                    item.FormMasterGrid = formofa.GridMaster;
+                    Tellera.Manager.Service.Models.Designer.OctopusItems firstItem = detail.Items.Where(x => x.FormID == item.Name).FirstOrDefault() ?? new Tellera.Manager.Service.Models.Designer.OctopusItems();
+                    item.FormMasterGrid = firstItem.GridMaster;
 
 
                     if (isk)
@@ -267,8 +267,8 @@ namespace Tellera.Manager.Service.ModelService
                     Tellera.Manager.Service.Models.Designer.OctopusActions actf10 = detail.Actions.Where(x => x.ItemName == item.FieldName && x.ButtonShortCutKey == "F10").FirstOrDefault();
                     item.HaveActionF10 = (actf10 != null);
 
-                    string teta = item.FieldDefaultValue ?? "";
-                    if (teta.Equals("$PActiveUser"))
+                    string defaultValue = item.FieldDefaultValue ?? "";
+                    if (defaultValue.Equals("$PActiveUser"))
                         item.FieldDefaultValue = userid.ToString();
 
                     if (item.FieldType == 3)
@@ -334,10 +334,8 @@ namespace Tellera.Manager.Service.ModelService
                     IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys> items = detail.FormAuthoritys.Where(x => x.FormID == item.FormID && x.AuthorityItems == item.FieldName);
                     if (items.Any())
                     {
-                        foreach (Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys row in items)
+                        foreach (Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys itemau in items)
                         {
-                            Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys itemau = row;
-
                             if (itemau.AuthorityUsersType == 3)
                                 item.FieldReadOnly = false;
                             else if (itemau.AuthorityUsersType == 2)
@@ -393,10 +391,8 @@ namespace Tellera.Manager.Service.ModelService
                     IEnumerable<Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys> items = detail.FormAuthoritys.Where(x => x.FormID == item.FormID && x.AuthorityItems == item.FieldName);
                     if (items.Any())
                     {
-                        foreach (Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys row in items)
+                        foreach (Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys itemau in items)
                         {
-                            Tellera.Manager.Service.Models.Designer.OctopusFormAuthoritys itemau = row;
-
                             if (itemau.AuthorityUsersType == 3)
                                 item.FieldVisible = false;
                             else if (itemau.AuthorityUsersType == 2)

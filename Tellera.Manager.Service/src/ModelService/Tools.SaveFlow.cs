@@ -173,8 +173,7 @@ namespace Tellera.Manager.Service.ModelService
                                     {
                                         foreach (var smailflow in smailflows)
                                         {
-                                            var flw = smailflow;
-                                            var smailTable = FormServices.GetFlowQueryTable(formdata23, detaildata23, flw, entdb, connection, userid);
+                                            var smailTable = FormServices.GetFlowQueryTable(formdata23, detaildata23, smailflow, entdb, connection, userid);
                                             bodytables.Add(smailTable);
                                             if (smailTable.Rows.Count > 0)
                                                 foreach (var cols in smailTable.Columns)
@@ -235,15 +234,12 @@ namespace Tellera.Manager.Service.ModelService
                                 else
                                 {
                                     var and = "&&";
-                                    foreach (var d in firstflow.Detail)
+                                    foreach (var det in firstflow.Detail)
                                     {
-                                        var det = d;
-
                                         var entries = det.ItemValue.Split(',');
                                         foreach (var entry in entries)
                                         {
-                                            var userid23 = entry;
-                                            var revuser = GetUserID(Convert.ToInt32(userid23.Trim()), connection);
+                                            var revuser = GetUserID(Convert.ToInt32(entry.Trim()), connection);
                                             if (revuser.UserID > 0)
                                             {
                                                 if (!SaveFlow(rpt, firstflow, revuser.UserID, project, formname, masterid, "adduser", 0,
@@ -394,8 +390,7 @@ namespace Tellera.Manager.Service.ModelService
                                 {
                                     foreach (var smailflow in smailflows)
                                     {
-                                        var flw = smailflow;
-                                        var smailTable = FormServices.GetFlowQueryTable(mformdata, mdetaildata, flw, entdb, connection, userid);
+                                        var smailTable = FormServices.GetFlowQueryTable(mformdata, mdetaildata, smailflow, entdb, connection, userid);
                                         if (smailTable.Rows.Count > 0)
                                             foreach (var cols in smailTable.Columns)
                                             {
@@ -445,15 +440,12 @@ namespace Tellera.Manager.Service.ModelService
                                 else
                                 {
                                     var and = "&&";
-                                    foreach (var fl in firstflow.Detail)
+                                    foreach (var det in firstflow.Detail)
                                     {
-                                        var det = fl;
-
                                         var entries = det.ItemValue.Split(',');
                                         foreach (var entry in entries)
                                         {
-                                            var userid24 = entry;
-                                            var revuser = GetUserID(Convert.ToInt32(userid24.Trim()), connection);
+                                            var revuser = GetUserID(Convert.ToInt32(entry.Trim()), connection);
                                             if (revuser.UserID > 0)
                                             {
                                                 if (!SaveFlow(rpt, firstflow, revuser.UserID, project, formname, masterid, "adduser", 0,
@@ -502,8 +494,7 @@ namespace Tellera.Manager.Service.ModelService
                             {
                                 foreach (var smailflow in smailflows26)
                                 {
-                                    var flw = smailflow;
-                                    var smailTable = FormServices.GetFlowQueryTable(fdata26, detaildata26, flw, entdb, connection,
+                                    var smailTable = FormServices.GetFlowQueryTable(fdata26, detaildata26, smailflow, entdb, connection,
                                         userid);
                                     if (smailTable.Rows.Count > 0)
                                         foreach (var cols in smailTable.Columns)

@@ -26,8 +26,8 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
                     var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
-                    var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
-                    var qtable = GetFlowQueryTable(dataTable, masterDataTable, firstflowdata, entdb, connection, userid);
+                    var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                    var qtable = GetFlowQueryTable(dataTable, detailDataTable, firstflowdata, entdb, connection, userid);
                     foreach (DataRow dr in qtable.Rows)
                     {
                         var curruser = Tools.GetUserID(Convert.ToInt32(dr[0].ToString()), connection);
@@ -49,8 +49,8 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
                         var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
-                        var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
-                        var queryTable = GetFlowQueryTable(dataTable, masterDataTable, currentflow, entdb, connection, userid);
+                        var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                        var queryTable = GetFlowQueryTable(dataTable, detailDataTable, currentflow, entdb, connection, userid);
 
                         foreach (DataRow dr in queryTable.Rows)
                             sendusers = sendusers + dr[0] + ";";
@@ -75,13 +75,12 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
                     var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
-                    var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                    var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
 
                     var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
                     foreach (var itm in itemlist)
                     {
-                        var curritem = itm;
-                        var queryTable = GetFlowQueryTable(dataTable, masterDataTable, curritem, entdb, connection, userid);
+                        var queryTable = GetFlowQueryTable(dataTable, detailDataTable, itm, entdb, connection, userid);
                         if (queryTable.Rows.Count > 0)
                         {
                             foreach (DataColumn dc in queryTable.Columns)
@@ -99,12 +98,12 @@ namespace Tellera.Manager.Service.ModelService
                         mailBody = mailBody.Replace("$P" + dc.ColumnName, dataTable.Rows[0][dc.ColumnName].ToString());
                     }
 
-                    if (masterDataTable.Rows.Count > 0)
+                    if (detailDataTable.Rows.Count > 0)
                     {
-                        foreach (DataColumn dc in masterDataTable.Columns)
+                        foreach (DataColumn dc in detailDataTable.Columns)
                         {
-                            mailBody = mailBody.Replace("$P" + dc.ColumnName + "$", masterDataTable.Rows[0][dc.ColumnName].ToString());
-                            mailBody = mailBody.Replace("$P" + dc.ColumnName, masterDataTable.Rows[0][dc.ColumnName].ToString());
+                            mailBody = mailBody.Replace("$P" + dc.ColumnName + "$", detailDataTable.Rows[0][dc.ColumnName].ToString());
+                            mailBody = mailBody.Replace("$P" + dc.ColumnName, detailDataTable.Rows[0][dc.ColumnName].ToString());
                         }
                     }
 
@@ -120,13 +119,12 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
                         var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
-                        var masterDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
+                        var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
 
                         var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
                         foreach (var itm in itemlist)
                         {
-                            var curritem = itm;
-                            var queryTable = GetFlowQueryTable(dataTable, masterDataTable, curritem, entdb,connection, userid);
+                            var queryTable = GetFlowQueryTable(dataTable, detailDataTable, itm, entdb,connection, userid);
                             if (queryTable.Rows.Count > 0)
                             {
                                 foreach (DataColumn dc in queryTable.Columns)
@@ -143,12 +141,12 @@ namespace Tellera.Manager.Service.ModelService
                             mailSubject = mailSubject.Replace("$P" + dc.ColumnName, dataTable.Rows[0][dc.ColumnName].ToString());
                         }
 
-                        if (masterDataTable.Rows.Count > 0)
+                        if (detailDataTable.Rows.Count > 0)
                         {
-                            foreach (DataColumn dc in masterDataTable.Columns)
+                            foreach (DataColumn dc in detailDataTable.Columns)
                             {
-                                mailSubject = mailSubject.Replace("$P" + dc.ColumnName + "$", masterDataTable.Rows[0][dc.ColumnName].ToString());
-                                mailSubject = mailSubject.Replace("$P" + dc.ColumnName, masterDataTable.Rows[0][dc.ColumnName].ToString());
+                                mailSubject = mailSubject.Replace("$P" + dc.ColumnName + "$", detailDataTable.Rows[0][dc.ColumnName].ToString());
+                                mailSubject = mailSubject.Replace("$P" + dc.ColumnName, detailDataTable.Rows[0][dc.ColumnName].ToString());
                             }
                         }
 
@@ -294,8 +292,8 @@ namespace Tellera.Manager.Service.ModelService
                         queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
                     var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid, 0, paramlist).ResultTable;
-                    var queryresult = dt.Columns.IndexOf(itemvalue);
-                    if (queryresult != -1)
+                    var columnIndex = dt.Columns.IndexOf(itemvalue);
+                    if (columnIndex != -1)
                         if (dt.Rows.Count > 0)
                             return dt.Rows[0][itemvalue].ToString();
                 }
@@ -346,8 +344,7 @@ namespace Tellera.Manager.Service.ModelService
                 if (item.FieldQuery.Contains("return"))
                     queryText = Tools.GetIfStateValue(queryText, userid, connection);
 
-                var dt = ReportService.ReportResult(queryText, false, entdb, connection, userid, 0, paramlist).ResultTable;
-                return dt;
+                return ReportService.ReportResult(queryText, false, entdb, connection, userid, 0, paramlist).ResultTable;
             }
             catch (Exception ex)
             {

@@ -51,11 +51,11 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     // An empty version counts as 0, so that customer is skipped.
                     double customerVersion = string.IsNullOrEmpty(customer.CustomerVersion) ? 0 : Convert.ToDouble(customer.CustomerVersion);
-                    if (customerVersion < Convert.ToDouble(118))
+                    if (customerVersion < 118)
                     {
                         continue; //Sirkete ait Assistant özelliği versiyonu sağlamıyorsa çalıştırılmaz.
                     }
-                    var customercon = GetCustomerConnnectionString(customer);
+                    var customercon = GetCustomerConnectionString(customer);
                     RunAssistant(customercon);
                 }
             }
@@ -180,12 +180,12 @@ namespace Tellera.Manager.Service.ModelService
             var flows = rptwork.GetAll("", flowconsub, "", "FS", new Dictionary<string, object> { { "@FlowProjectID", l.FlowProjectID }, { "@FlowFormName", l.FlowFormName } }).ResultList;
             foreach (var fl in flows)
             {
-                var users = Tools.GetUserID(fl.FlowUserID, con);
-                if (users.UserID <= 0) continue;
+                var user = Tools.GetUserID(fl.FlowUserID, con);
+                if (user.UserID <= 0) continue;
                 {
                     // The Contains check is a substring test on the joined list, so an address
                     // that is part of an address already listed is not added again.
-                    if (!emails.Contains(users.UserEmail)) emails += users.UserEmail + ";";
+                    if (!emails.Contains(user.UserEmail)) emails += user.UserEmail + ";";
                 }
             }
             // With no recipients, no information row is stored, so the same step is tried again on
@@ -202,13 +202,13 @@ namespace Tellera.Manager.Service.ModelService
                     datax.Tables.Add(detailtable);
                     var urlparams = new Dictionary<string, object>();
                     url = MailService.SetStringDataQuery(url, datax, 0, project.IntegrationDbName, con, "", null, null, 0, urlparams);
-                    var url2 = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con, urlparams);
+                    var urlTable = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con, urlparams);
                     // The last row whose first column is non-empty becomes the link. If every row
                     // is empty, url keeps the query text itself.
-                    for (var i = 0; i < url2.Rows.Count; i++)
+                    for (var i = 0; i < urlTable.Rows.Count; i++)
                     {
-                        if (string.IsNullOrEmpty(url2.Rows[i][0].ToString())) continue;
-                        url = url2.Rows[i][0].ToString();
+                        if (string.IsNullOrEmpty(urlTable.Rows[i][0].ToString())) continue;
+                        url = urlTable.Rows[i][0].ToString();
                     }
                 }
             }
@@ -249,13 +249,13 @@ namespace Tellera.Manager.Service.ModelService
             {
                 // The first column of each result row must be a user ID. A value that is not an
                 // integer throws here, and this method does not catch it.
-                var users = Tools.GetUserID(Convert.ToInt32(r[0].ToString()), con);
-                if (users.UserID <= 0) continue;
+                var user = Tools.GetUserID(Convert.ToInt32(r[0].ToString()), con);
+                if (user.UserID <= 0) continue;
                 {
-                    if (Tools.SaveFlow(rpt, flow, users.UserID, project, l.FlowFormName, l.FlowDocumentID, "adduser", 0, "", l.FlowID,
+                    if (Tools.SaveFlow(rpt, flow, user.UserID, project, l.FlowFormName, l.FlowDocumentID, "adduser", 0, "", l.FlowID,
                         project.IntegrationDbName, "", con, 0))
                     {
-                        if (!emails.Contains(users.UserEmail)) emails += users.UserEmail + ";";
+                        if (!emails.Contains(user.UserEmail)) emails += user.UserEmail + ";";
                     }
                     else continue;
                 }
@@ -316,11 +316,11 @@ namespace Tellera.Manager.Service.ModelService
                         datax.Tables.Add(detailtable);
                         var urlparams = new Dictionary<string, object>();
                         url = MailService.SetStringDataQuery(url, datax, 0, project.IntegrationDbName, con, "", null, null, 0, urlparams);
-                        var url2 = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con, urlparams);
-                        for (var i = 0; i < url2.Rows.Count; i++)
+                        var urlTable = Tools.GetDataTableData(url, project.IntegrationDbName, 0, con, urlparams);
+                        for (var i = 0; i < urlTable.Rows.Count; i++)
                         {
-                            if (string.IsNullOrEmpty(url2.Rows[i][0].ToString())) continue;
-                            url = url2.Rows[i][0].ToString();
+                            if (string.IsNullOrEmpty(urlTable.Rows[i][0].ToString())) continue;
+                            url = urlTable.Rows[i][0].ToString();
                         }
                     }
                 }
@@ -338,8 +338,7 @@ namespace Tellera.Manager.Service.ModelService
             var assistants = rptAssistant.GetAll("", condition, "", "", null).ResultList;
             foreach (var assist in assistants)
             {
-                var isfind = AssistantList.ContainsKey(assist.AssistantID);
-                if (isfind)
+                if (AssistantList.ContainsKey(assist.AssistantID))
                 {
                     var lasttime = AssistantList[assist.AssistantID];
                     // The first time an assistant is seen, its time is stored and it runs at once.
@@ -683,10 +682,10 @@ namespace Tellera.Manager.Service.ModelService
         {
             try
             {
-                var str = mail.FindFirstHtmlVersion();
-                var strx = str.GetBodyAsText();    
+                var htmlPart = mail.FindFirstHtmlVersion();
+                var html = htmlPart.GetBodyAsText();    
                 var splitter = new[] { "<img", "src=" };
-                var elements = strx.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
+                var elements = html.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
                 var url = ConfigurationManager.AppSettings["ClientHost"];
                 foreach (var element in elements)
                 {
@@ -696,14 +695,14 @@ namespace Tellera.Manager.Service.ModelService
                         // the upload folder. For example, "cid:logo.png@x1" becomes
                         // ".../Uploads/MailService/[#OCTOPODID#]/logo.png". The placeholder is
                         // filled in after the attachments are stored.
-                        var uuu = element.Substring(1, element.Length - 1);
-                        var index = uuu.IndexOf("\"", StringComparison.Ordinal);
-                        var uu = uuu.Substring(0, index);
+                        var unquoted = element.Substring(1, element.Length - 1);
+                        var index = unquoted.IndexOf("\"", StringComparison.Ordinal);
+                        var cidReference = unquoted.Substring(0, index);
                         var keys = new[] { ":", "@" };
-                        var ekeys = uu.Split(keys, StringSplitOptions.RemoveEmptyEntries);
+                        var ekeys = cidReference.Split(keys, StringSplitOptions.RemoveEmptyEntries);
                         var imgname = ekeys[1];
                         var imagepath = url + "/Uploads/MailService/[#OCTOPODID#]/" + imgname;
-                        strx = strx.Replace(uu, imagepath);
+                        html = html.Replace(cidReference, imagepath);
                     }
                 }
 
@@ -711,11 +710,11 @@ namespace Tellera.Manager.Service.ModelService
                 // Only the text from "<body" up to just before "</body>" is kept, then
                 // HTML-encoded. If either tag is missing, Substring throws and an empty body is
                 // returned.
-                var ui =  strx.IndexOf("<body");
-                var ue = strx.IndexOf("</body>");
-                var result = ue - ui;
-                var xxx = strx.Substring(ui, result);
-                return WebUtility.HtmlEncode(xxx);
+                var bodyStart =  html.IndexOf("<body");
+                var bodyEnd = html.IndexOf("</body>");
+                var bodyLength = bodyEnd - bodyStart;
+                var body = html.Substring(bodyStart, bodyLength);
+                return WebUtility.HtmlEncode(body);
             }
             catch (Exception)
             {
@@ -821,7 +820,7 @@ namespace Tellera.Manager.Service.ModelService
         
         #endregion
 
-        private string GetCustomerConnnectionString(OctopusCustomers customer)
+        private string GetCustomerConnectionString(OctopusCustomers customer)
         {
             var connStr = ConfigurationManager.AppSettings["connection"];
             var cname = ConfigurationManager.AppSettings["ReportBuilderName"] ?? "";
@@ -851,13 +850,13 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-        private void AssistantAddFile(OctopodAssistant assistant, OpenPop.Mime.MessagePart m, OctopusProject project, OctopusForms form, int recorid,Repository<OctopusWorkFlows> rpt)
+        private void AssistantAddFile(OctopodAssistant assistant, OpenPop.Mime.MessagePart m, OctopusProject project, OctopusForms form, int recordid,Repository<OctopusWorkFlows> rpt)
         {
             var file = new UploadFileList()
             {
                 FormName = form.Name,
                 ProjectID = project.ProjectID,
-                TableID = recorid,
+                TableID = recordid,
                 FormTypeID = form.FormFormType,
                 FileContent = m.Body,
                 FileName = m.FileName,
@@ -866,9 +865,9 @@ namespace Tellera.Manager.Service.ModelService
             rpt.Save(file,false);
             try
             {
-                // form.FormID goes into the customerid slot, and the patch below uses it in the
+                // form.FormID goes into the customerid slot, and the path below uses it in the
                 // same place.
-                var dir = GetPathFile(form.FormID, project.ProjectID, form.Name, recorid);
+                var dir = GetPathFile(form.FormID, project.ProjectID, form.Name, recordid);
                 var fi = new FileInfo(Path.Combine(dir, m.FileName));
                 var basedir = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 // The attachment is written only if its name resolves inside the record's folder.
@@ -881,10 +880,10 @@ namespace Tellera.Manager.Service.ModelService
 
             // This must match the folder built by GetPathFile (FormID, project, form, record),
             // with "/" separators so it works inside the image URLs.
-            var patch = form.FormID + "/" + project.ProjectID + "/" + form.Name + "/" + recorid;
+            var path = form.FormID + "/" + project.ProjectID + "/" + form.Name + "/" + recordid;
             // This fills in the [#OCTOPODID#] placeholder left by MailGetHtml in the content
             // column, so inline images point at this record's folder.
-            rpt.Update("update " + form.TableName + " set " + assistant.MailContent + " = REPLACE(" + assistant.MailContent + ",'[#OCTOPODID#]','" + patch + "') where UserTableID =" + recorid, false);
+            rpt.Update("update " + form.TableName + " set " + assistant.MailContent + " = REPLACE(" + assistant.MailContent + ",'[#OCTOPODID#]','" + path + "') where UserTableID =" + recordid, false);
 
         }
 

@@ -149,8 +149,7 @@ namespace Tellera.Manager.Service.ModelService
                                     val = string.IsNullOrEmpty(val) ? null : val;
                                     userTableId = val;
                                 }
-                                bool keyIs = rowdata.ContainsKey(key);
-                                if (!keyIs)
+                                if (!rowdata.ContainsKey(key))
                                 {
                                     rowdata.Add(key, val);
                                 }
@@ -249,15 +248,12 @@ namespace Tellera.Manager.Service.ModelService
                             if (!string.IsNullOrEmpty(fileField.FieldEditFormName))
                             {
                                 fileForm = fileField.FieldEditFormName;
-                                int fileFormType = rpt.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + fileField.FieldEditFormName.Replace("'", "''") + "'", false).ResultInt;
-                                fileFormTypeId = fileFormType;
+                                fileFormTypeId = rpt.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID + " and FormName = '" + fileField.FieldEditFormName.Replace("'", "''") + "'", false).ResultInt;
                             }
                         }
 
-                        foreach (var upfile in forminfo.FormUploadFile)
+                        foreach (var uploadFileList in forminfo.FormUploadFile)
                         {
-                            var uploadFileList = upfile;
-
                             uploadFileList.FormName = fileForm;
                             uploadFileList.ProjectID = forminfo.ExtraProjectID;
                             uploadFileList.TableID = Convert.ToInt32(ids);
@@ -281,9 +277,8 @@ namespace Tellera.Manager.Service.ModelService
                                 var copyfileids = string.Join(",", copyfileid.Split(',').Select(x => Convert.ToInt32(x)));
                                 var uploadRepository = new Repository<UploadFileList>(forminfo.Connection, ProviderType.MsSqlProvider);
                                 var copyfileLit = uploadRepository.GetAll("", "FileID in (" + copyfileids + ")", "", "", null).ResultList;
-                                foreach (var upfile in copyfileLit)
+                                foreach (var uploadFileList in copyfileLit)
                                 {
-                                    var uploadFileList = upfile;
                                         uploadFileList.FormTypeID = form.FormFormType;
                                         uploadFileList.ProjectID = forminfo.ExtraProjectID;
                                         uploadFileList.TableID = Convert.ToInt32(ids);

@@ -171,7 +171,7 @@ namespace Tellera.Manager.Service.ModelService
                                     var whcol = hdtype == "Header" ? "UserTableID" : "UserDetailTableID";
                                     if (integration.IntegrationDataSourceID > 0) { mytable= orgform.TableName; whcol = "UserTableID"; }
                                     var updateOcto = "UPDATE " + mytable + " SET IntegrationID = " + obj + " WHERE "+ whcol+" = " + orgid;
-                                    var r1 = repository.Update(updateOcto, rrep, null);
+                                    repository.Update(updateOcto, rrep, null);
                                 }
                             }
                         }

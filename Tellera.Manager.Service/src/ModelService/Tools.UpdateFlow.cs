@@ -272,7 +272,7 @@ namespace Tellera.Manager.Service.ModelService
 
         private static BasicHttpBinding GetDefaultBinding()
         {
-            var binding = new BasicHttpBinding()
+            return new BasicHttpBinding()
             {
                 AllowCookies = true,
                 MaxBufferPoolSize = 2147483647,
@@ -287,7 +287,6 @@ namespace Tellera.Manager.Service.ModelService
                     MaxBytesPerRead = 2147483647
                 }
             };
-            return binding;
         }
 
         public static string GetMACAddress()

@@ -18,16 +18,16 @@ namespace Tellera.Manager.Service.ModelService
             try
             {
                 var conex = System.Configuration.ConfigurationManager.AppSettings["connection"];
-                SqlConnectionStringBuilder str = new SqlConnectionStringBuilder(conex);
+                SqlConnectionStringBuilder configuredBuilder = new SqlConnectionStringBuilder(conex);
 
                 // An empty customer url maps to the base name without suffix; null takes the
                 // suffixed branch.
                 var dbname = customerurl == "" ? "TELLERA_OCTOPOD" : "TELLERA_OCTOPOD_" + customerurl;
                 SqlConnectionStringBuilder masterBuilder = new SqlConnectionStringBuilder();
-                masterBuilder.DataSource = str.DataSource;
+                masterBuilder.DataSource = configuredBuilder.DataSource;
                 masterBuilder.InitialCatalog = "master";
-                masterBuilder.UserID = str.UserID;
-                masterBuilder.Password = str.Password;
+                masterBuilder.UserID = configuredBuilder.UserID;
+                masterBuilder.Password = configuredBuilder.Password;
                 masterBuilder.ConnectTimeout = 100000;
                 masterBuilder.Pooling = false;
                 conex = masterBuilder.ConnectionString;
@@ -55,10 +55,10 @@ namespace Tellera.Manager.Service.ModelService
                 // Only server and credentials are copied, so other settings in the configured
                 // string are dropped.
                 SqlConnectionStringBuilder dbBuilder = new SqlConnectionStringBuilder();
-                dbBuilder.DataSource = str.DataSource;
+                dbBuilder.DataSource = configuredBuilder.DataSource;
                 dbBuilder.InitialCatalog = dbname;
-                dbBuilder.UserID = str.UserID;
-                dbBuilder.Password = str.Password;
+                dbBuilder.UserID = configuredBuilder.UserID;
+                dbBuilder.Password = configuredBuilder.Password;
                 dbBuilder.ConnectTimeout = 100000;
                 dbBuilder.Pooling = false;
                 conex = dbBuilder.ConnectionString;

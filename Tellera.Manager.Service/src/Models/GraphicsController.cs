@@ -46,7 +46,7 @@ namespace Tellera.Manager.Service.Models
                     Pen pen = new Pen(Color.Black, 2);
                     pen.DashCap = DashCap.Round;
                     Point start = new Point();
-                    bool first = false;
+                    bool hasStart = false;
                     foreach (List<List<double>> stroke in lineGraphic.lines)
                     {
                         foreach (List<double> loc in stroke)
@@ -54,17 +54,17 @@ namespace Tellera.Manager.Service.Models
                             int x = (int) Math.Round(loc[0]);
                             int y = (int) Math.Round(loc[1]);
 
-                            if (first)
+                            if (hasStart)
                             {
                                 graphic.DrawLine(pen, start, new Point(x, y));
                             }
 
                             start.X = x;
                             start.Y = y;
-                            first = true;
+                            hasStart = true;
                         }
 
-                        first = false;
+                        hasStart = false;
                     }
                     pen.Dispose();
                 }

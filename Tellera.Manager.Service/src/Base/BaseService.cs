@@ -38,15 +38,15 @@ namespace Tellera.Manager.Service.Base
             Thread.CurrentThread.CurrentCulture = ci;
 
 
-            var connections = System.Configuration.ConfigurationManager.AppSettings["connection"];
+            var managerConnection = System.Configuration.ConfigurationManager.AppSettings["connection"];
             var safeTicket = (authTicket ?? string.Empty).Replace("'", "''");
             var query = "Select UserID from " + (loginType == global::LoginType.Manager ? "OCTOPOD_MANAGER_USERS  WITH (NOLOCK) " : "OCTOPOD_CLIENT_USERS  WITH (NOLOCK) ") + " where UserOnline = 1 and  UserAuthTicket = '" + safeTicket + "'";
 
-            var repository = new Repository<OctopusClientUsers>(loginType == global::LoginType.Manager ? connections : connection, ProviderType.MsSql);
+            var repository = new Repository<OctopusClientUsers>(loginType == global::LoginType.Manager ? managerConnection : connection, ProviderType.MsSql);
 
-            var val = repository.GetByInt(query, true).ResultInt;
+            var onlineUserId = repository.GetByInt(query, true).ResultInt;
 
-            if (val == 0)
+            if (onlineUserId == 0)
             {
                 throw new System.Security.SecurityException("Yetkisiz kullanıcı erişimi. Sistem yöneticisi sizi sistemden atmış olabilir.");
             }

@@ -53,21 +53,21 @@ namespace Tellera.Manager.Service.Base
 
         }
 
-        internal void WriteLog(string message, string connections, int customerid, int userid)
+        internal void WriteLog(string message, string connection, int customerid, int userid)
         {
             try
             {
-                var repository = new Repository<OctopusServiceLogs>(connections, ProviderType.MsSql);
+                var repository = new Repository<OctopusServiceLogs>(connection, ProviderType.MsSql);
 
 
-                var u = new OctopusServiceLogs
+                var log = new OctopusServiceLogs
                 {
                     CreateDate = DateTime.Now,
                     UserID = userid,
                     CustomerID = customerid,
                     Methods = message
                 };
-                repository.Save(u, true, true, "");
+                repository.Save(log, true, true, "");
             }
             catch (Exception)
             {

@@ -110,17 +110,17 @@ namespace Tellera.Manager.Service.Base
             }
         }
 
-        private object result;
+        private object item;
         [DataMember]
         public object Item
         {
             get
             {
-                return result;
+                return item;
             }
             set
             {
-                result = value;
+                item = value;
             }
         }
 

@@ -11,8 +11,7 @@ namespace TELLERA.Repository.DbMapping
 
         public DbMapping<T> AdDbMap<TProperty>(Expression<Func<T, TProperty>> propertyname, MapList mp)
         {
-            var xx = GetPropertyInfo(propertyname);
-            mp.ColumnName = xx.Name;
+            mp.ColumnName = GetPropertyInfo(propertyname).Name;
             liste.Add(mp);
             return this;
         }

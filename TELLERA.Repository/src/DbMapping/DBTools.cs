@@ -109,12 +109,12 @@ namespace TELLERA.Repository.DbMapping
                 // maps to nvarchar(0), and nullable.
                 var datamap = map.FirstOrDefault(c => c.ColumnName.Equals(cp.Name)) ?? new MapList();
 
-                string type1 = cp.PropertyType.FullName;
+                string typeName = cp.PropertyType.FullName;
                 if (cp.PropertyType.IsGenericType && cp.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
-                    type1 = cp.PropertyType.GetGenericArguments()[0].FullName;
+                    typeName = cp.PropertyType.GetGenericArguments()[0].FullName;
                 }
-                switch (type1)
+                switch (typeName)
                 {
                     case "System.String":
                         // IsDbNull true produces NOT NULL, so the flag means "not nullable"

@@ -300,7 +300,7 @@ namespace TELLERA.Repository.Classes
 
                 SetParameters(paramlist);
                 if (dbTransaction != null) dbCommand.Transaction = dbTransaction;
-                var cnt = dbCommand.ExecuteScalar();
+                var value = dbCommand.ExecuteScalar();
                 if (state)
                 {
                     myConnectionState(false);
@@ -309,8 +309,8 @@ namespace TELLERA.Repository.Classes
 
                 // Null becomes "", and DBNull also converts to "" in Convert.ToString. Errors are
                 // returned but not logged.
-                cnt = cnt ?? "";
-                result.ResultStr = Convert.ToString(cnt);
+                value = value ?? "";
+                result.ResultStr = Convert.ToString(value);
 
                 return result;
             }

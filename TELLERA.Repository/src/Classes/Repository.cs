@@ -122,14 +122,14 @@ namespace TELLERA.Repository.Classes
 
                 sqlTextUpdate.Append("update " + tableName + " set ");
 
-                var pimaryKeyName = "";
-                var pimaryKeyValue = 0;
+                var primaryKeyName = "";
+                var primaryKeyValue = 0;
                 foreach (var property in properties.Where(property => AtributeControl(property, true, 0, true)))
                 {
                     if (property.GetCustomAttributes(typeof(PrimaryKey), true).Length > 0)
                     {
-                        pimaryKeyName = property.Name;
-                        pimaryKeyValue = (int)property.GetValue(entity, null);
+                        primaryKeyName = property.Name;
+                        primaryKeyValue = (int)property.GetValue(entity, null);
                     }
                     else
                     {
@@ -138,7 +138,7 @@ namespace TELLERA.Repository.Classes
                 }
 
                 sqlTextUpdate = sqlTextUpdate.Remove(sqlTextUpdate.Length - 1, 1);
-                sqlTextUpdate.Append(" where " + pimaryKeyName + "=" + pimaryKeyValue);
+                sqlTextUpdate.Append(" where " + primaryKeyName + "=" + primaryKeyValue);
 
                 return dbprovider.RunExecuteNonQuery(sqlTextUpdate.ToString(), TransactionState);
             }

@@ -22,9 +22,9 @@ namespace TELLERA.Repository.Classes
 
         #region "Yardımcı" Metotlar
 
-        private bool AtributeControl(PropertyInfo property, bool PrimaryKeyConrol, int nerden, bool update = false)
+        private bool AttributeControl(PropertyInfo property, bool PrimaryKeyControl, int nerden, bool update = false)
         {
-            if (!PrimaryKeyConrol && property.GetCustomAttributes(typeof(PrimaryKey), true).Length > 0) return false;
+            if (!PrimaryKeyControl && property.GetCustomAttributes(typeof(PrimaryKey), true).Length > 0) return false;
             if (property.GetCustomAttributes(typeof(VisibleFalse), true).Length > 0) return false;
 
             if (update && property.GetCustomAttributes(typeof(NotUpdate), true).Length > 0) return false;
@@ -58,7 +58,7 @@ namespace TELLERA.Repository.Classes
 
                 sqlTextInsert.Append("insert into " + tableName + "(");
 
-                foreach (var property in properties.Where(property => AtributeControl(property, false, 0)))
+                foreach (var property in properties.Where(property => AttributeControl(property, false, 0)))
                 {
                     sqlTextInsert.Append(property.Name + ",");
                     var value = property.GetValue(entity, null);
@@ -124,7 +124,7 @@ namespace TELLERA.Repository.Classes
 
                 var primaryKeyName = "";
                 var primaryKeyValue = 0;
-                foreach (var property in properties.Where(property => AtributeControl(property, true, 0, true)))
+                foreach (var property in properties.Where(property => AttributeControl(property, true, 0, true)))
                 {
                     if (property.GetCustomAttributes(typeof(PrimaryKey), true).Length > 0)
                     {
@@ -223,7 +223,7 @@ namespace TELLERA.Repository.Classes
                 }
                 else
                 {
-                    foreach (var property in properties.Where(property => AtributeControl(property, true, 1, false)))
+                    foreach (var property in properties.Where(property => AttributeControl(property, true, 1, false)))
                     {
                         sbColumns.Append(property.Name + ",");
                     }
@@ -248,7 +248,7 @@ namespace TELLERA.Repository.Classes
                     {
                         var verilertipmodelx = (T)Activator.CreateInstance(typeof(T));
 
-                        foreach (var property in properties.Where(property => AtributeControl(property, true, 1, false)))
+                        foreach (var property in properties.Where(property => AttributeControl(property, true, 1, false)))
                         {
                             object valuer = "";
                             try
@@ -339,7 +339,7 @@ namespace TELLERA.Repository.Classes
 
                 var sbColumns = new StringBuilder();
 
-                foreach (var property in properties.Where(property => AtributeControl(property, true, 1, false)))
+                foreach (var property in properties.Where(property => AttributeControl(property, true, 1, false)))
                 {
                     sbColumns.Append(property.Name + ",");
                 }
@@ -363,7 +363,7 @@ namespace TELLERA.Repository.Classes
                     {
                         var verilertipmodelx = (T)Activator.CreateInstance(typeof(T));
 
-                        foreach (var property in properties.Where(property => AtributeControl(property, true, 1, false)))
+                        foreach (var property in properties.Where(property => AttributeControl(property, true, 1, false)))
                         {
                             var valuer = r.Reader[property.Name];
                             var dataType = property.GetCustomAttributes(typeof(DataType_Mikro_V14), true);
@@ -420,7 +420,7 @@ namespace TELLERA.Repository.Classes
                 }
                 else
                 {
-                    foreach (var property in properties.Where(property => AtributeControl(property, true, 1, false)))
+                    foreach (var property in properties.Where(property => AttributeControl(property, true, 1, false)))
                     {
                         sbColumns.Append(property.Name + ",");
                     }
@@ -441,7 +441,7 @@ namespace TELLERA.Repository.Classes
                 }
                 while (r.Reader.Read())
                 {
-                    foreach (var property in properties.Where(property => AtributeControl(property, true, 1, false)))
+                    foreach (var property in properties.Where(property => AttributeControl(property, true, 1, false)))
                     {
                         var valuer = r.Reader[property.Name];
                         var dataType = property.GetCustomAttributes(typeof(DataType_Mikro_V14), true);

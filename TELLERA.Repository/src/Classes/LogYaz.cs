@@ -19,7 +19,7 @@ namespace TELLERA.Repository.Classes
             {
                 // Any failure while saving the log is swallowed, so logging never throws to the
                 // caller.
-                var rslt = new Repository<HataGunluguRpt>(connection, DbProvider.ProviderType.SqlClient).Save(log, true, false, "");
+                new Repository<HataGunluguRpt>(connection, DbProvider.ProviderType.SqlClient).Save(log, true, false, "");
             }
             catch 
             {}

@@ -26,8 +26,8 @@ namespace TELLERA.Repository.DbMapping
             {
                 // When the database did not exist, every table is created without an existence
                 // check, because a fresh database has none.
-                bool result = DbControl(dbname, connection);
-                if (!result)
+                bool dbExists = DbControl(dbname, connection);
+                if (!dbExists)
                 {
                     DbCreate(dbname, connection);
                 }
@@ -46,7 +46,7 @@ namespace TELLERA.Repository.DbMapping
                     TableProperty attribute = type.GetCustomAttributes(typeof(TableProperty), true)[0] as TableProperty;
                     if (!attribute.IsDbCreate)
                         continue;
-                    if (result)
+                    if (dbExists)
                     {
                         if (!TableControl(type, dbname, connection))
                         {

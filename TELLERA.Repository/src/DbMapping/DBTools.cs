@@ -243,7 +243,7 @@ namespace TELLERA.Repository.DbMapping
                 // valid without it.
                 cmd.Append("CREATE TABLE " + commandtable + " ( ");
                 cmd.Append("\r");
-                string PcCommand = "";
+                string primaryKeyConstraint = "";
 
                 MethodInfo method = type.GetMethod("DbMap", BindingFlags.Static | BindingFlags.NonPublic);
 
@@ -273,8 +273,8 @@ namespace TELLERA.Repository.DbMapping
                     {
                         // Only the first primary-key property gets a constraint; a composite key
                         // is not produced.
-                        if (string.IsNullOrEmpty(PcCommand) && datamap.IsPrimaryKey)
-                            PcCommand = " CONSTRAINT [PK_" + Attribute.Name + "] PRIMARY KEY CLUSTERED (" + cp.Name + " ASC)";
+                        if (string.IsNullOrEmpty(primaryKeyConstraint) && datamap.IsPrimaryKey)
+                            primaryKeyConstraint = " CONSTRAINT [PK_" + Attribute.Name + "] PRIMARY KEY CLUSTERED (" + cp.Name + " ASC)";
                     }
 
 
@@ -287,7 +287,7 @@ namespace TELLERA.Repository.DbMapping
                 // dangling comma.
                 cmd = cmd.Remove(cmd.Length - 1, 1);
                 cmd.Append("\r");
-                cmd.Append(PcCommand + ")");
+                cmd.Append(primaryKeyConstraint + ")");
                 return cmd.ToString();
 
             }

@@ -26,8 +26,8 @@ namespace TELLERA.Repository.DbMapping
             {
                 // When the database did not exist, every table is created without an existence
                 // check, because a fresh database has none.
-                bool result = DbControl(dbname, connection);
-                if (!result)
+                bool dbExists = DbControl(dbname, connection);
+                if (!dbExists)
                 {
                     DbCreate(dbname, connection);
                 }
@@ -46,7 +46,7 @@ namespace TELLERA.Repository.DbMapping
                     TableProperty attribute = type.GetCustomAttributes(typeof(TableProperty), true)[0] as TableProperty;
                     if (!attribute.IsDbCreate)
                         continue;
-                    if (result)
+                    if (dbExists)
                     {
                         if (!TableControl(type, dbname, connection))
                         {
@@ -109,12 +109,12 @@ namespace TELLERA.Repository.DbMapping
                 // maps to nvarchar(0), and nullable.
                 var datamap = map.FirstOrDefault(c => c.ColumnName.Equals(cp.Name)) ?? new MapList();
 
-                string type1 = cp.PropertyType.FullName;
+                string typeName = cp.PropertyType.FullName;
                 if (cp.PropertyType.IsGenericType && cp.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
-                    type1 = cp.PropertyType.GetGenericArguments()[0].FullName;
+                    typeName = cp.PropertyType.GetGenericArguments()[0].FullName;
                 }
-                switch (type1)
+                switch (typeName)
                 {
                     case "System.String":
                         // IsDbNull true produces NOT NULL, so the flag means "not nullable"
@@ -243,7 +243,7 @@ namespace TELLERA.Repository.DbMapping
                 // valid without it.
                 cmd.Append("CREATE TABLE " + commandtable + " ( ");
                 cmd.Append("\r");
-                string PcCommand = "";
+                string primaryKeyConstraint = "";
 
                 MethodInfo method = type.GetMethod("DbMap", BindingFlags.Static | BindingFlags.NonPublic);
 
@@ -273,8 +273,8 @@ namespace TELLERA.Repository.DbMapping
                     {
                         // Only the first primary-key property gets a constraint; a composite key
                         // is not produced.
-                        if (string.IsNullOrEmpty(PcCommand) && datamap.IsPrimaryKey)
-                            PcCommand = " CONSTRAINT [PK_" + Attribute.Name + "] PRIMARY KEY CLUSTERED (" + cp.Name + " ASC)";
+                        if (string.IsNullOrEmpty(primaryKeyConstraint) && datamap.IsPrimaryKey)
+                            primaryKeyConstraint = " CONSTRAINT [PK_" + Attribute.Name + "] PRIMARY KEY CLUSTERED (" + cp.Name + " ASC)";
                     }
 
 
@@ -287,7 +287,7 @@ namespace TELLERA.Repository.DbMapping
                 // dangling comma.
                 cmd = cmd.Remove(cmd.Length - 1, 1);
                 cmd.Append("\r");
-                cmd.Append(PcCommand + ")");
+                cmd.Append(primaryKeyConstraint + ")");
                 return cmd.ToString();
 
             }

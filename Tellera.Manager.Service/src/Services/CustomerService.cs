@@ -108,7 +108,7 @@ namespace Tellera.Manager.Service.Services
                                             sqlUserLiteral + "'";
 
                                 var curepo = new Repository<OctopusCustomers>(connstr);
-                                var result = curepo.Save(query, true);
+                                curepo.Save(query, true);
                             }
                         }
                     }
@@ -194,7 +194,7 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, connstr);
                 WriteLog(GetType().Name + "." + MethodInfo.GetCurrentMethod().Name, connstr, request.CustomerID, request.UserId);
                 var mOctopusCustomers = new Repository<OctopusCustomers>(connstr);
-                response.Item = (object)mOctopusCustomers.Delete("Delete From OCTOPOD_CUSTOMERS Where CustomerID = " + request.Id, true).ResultInt;
+                response.Item = mOctopusCustomers.Delete("Delete From OCTOPOD_CUSTOMERS Where CustomerID = " + request.Id, true).ResultInt;
             }
             catch (Exception ex)
             {
@@ -277,8 +277,8 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, connstr);
                 WriteLog(GetType().Name + "." + MethodInfo.GetCurrentMethod().Name, connstr, request.CustomerID, request.UserId);
-                var mOctopusCustomers = new Repository<OctopodAssistant>(connstr);
-                var list = mOctopusCustomers.GetAll().ResultList;
+                var massistant = new Repository<OctopodAssistant>(connstr);
+                var list = massistant.GetAll().ResultList;
                 response.AssistantsList = list.ToList();
             }
             catch (Exception ex)
@@ -315,8 +315,8 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, connstr);
                 WriteLog(GetType().Name + "." + MethodInfo.GetCurrentMethod().Name, connstr, request.CustomerID, request.UserId);
-                var mOctopusCustomers = new Repository<OctopodAssistant>(connstr);
-                response.Id = mOctopusCustomers.Delete("Delete From OCTOPOD_ASSISTANT Where AssistantID = " + request.Id, true).ResultInt;
+                var massistant = new Repository<OctopodAssistant>(connstr);
+                response.Id = massistant.Delete("Delete From OCTOPOD_ASSISTANT Where AssistantID = " + request.Id, true).ResultInt;
             }
             catch (Exception ex)
             {
@@ -335,11 +335,11 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, connstr);
                 WriteLog(GetType().Name + "." + MethodInfo.GetCurrentMethod().Name, connstr, request.CustomerID, request.UserId);
-                var mOctopusCustomers = new Repository<OctopodAssistant>(connstr);
+                var massistant = new Repository<OctopodAssistant>(connstr);
                 var sqlquery = @"select isnull(MAX(AssistantID),0) from OCTOPOD_ASSISTANT WITH (NOLOCK) where AssistantID < " + request.Id;
                 if (request.Type == 1)
                     sqlquery = @"select isnull(MIN(AssistantID),0) from OCTOPOD_ASSISTANT WITH (NOLOCK) where AssistantID > " + request.Id;
-                response.Item = mOctopusCustomers.GetByInt(sqlquery, true).ResultInt;
+                response.Item = massistant.GetByInt(sqlquery, true).ResultInt;
             }
             catch (Exception ex)
             {

@@ -85,11 +85,9 @@ namespace Tellera.Manager.Service.Services
                   
                 }
                 var muser = new Repository<OctopusClientUsers>(connstr);
-                var mprovider = "";
                 var param1 = new Dictionary<string, object>();
-                mprovider = "UserName = @UserName";
                 param1.Add("@UserName", username);
-                var cuser = muser.GetById("", mprovider, 0, true, param1).ResultT;
+                var cuser = muser.GetById("", "UserName = @UserName", 0, true, param1).ResultT;
 
                 if (cuser.UserID == 0 || cuser.UserPassword != userpsw)
                 {

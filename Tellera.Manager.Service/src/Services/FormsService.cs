@@ -319,8 +319,7 @@ namespace Tellera.Manager.Service.Services
                 if (request.type == 1)
                     query = "select isnull(MIN(UserTableID),0) from " + DbTools.SqlName(request.tablename) + " where UserTableID > " + request.Id + newwhere;
 
-                var resint = rep.GetByInt(query).ResultInt;
-                model.Id = resint;
+                model.Id = rep.GetByInt(query).ResultInt;
             }
             catch (Exception e)
             {
@@ -344,8 +343,7 @@ namespace Tellera.Manager.Service.Services
                     request.query = request.query.Replace("$PEntDb$", request.EntDb);
                     request.query = request.query.Replace("$PEntDb", request.EntDb);
                 }
-                string query7 = "SET FMTONLY ON; " + request.query + " SET FMTONLY OFF;";
-                request.query = query7;
+                request.query = "SET FMTONLY ON; " + request.query + " SET FMTONLY OFF;";
                 SqlCommand cmd = new SqlCommand(request.query, Connection);
                 cmd.CommandTimeout = 0;
                 using (cmd)
@@ -361,10 +359,10 @@ namespace Tellera.Manager.Service.Services
                     {
                         DataRow dr = dt.NewRow();
 
-                        var hh = reader.GetName(i);
+                        var columnName = reader.GetName(i);
 
-                        dr["Text"] = hh;
-                        dr["Value"] = hh;
+                        dr["Text"] = columnName;
+                        dr["Value"] = columnName;
 
                         dt.Rows.Add(dr);
                     }
@@ -622,13 +620,13 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, conn);
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 var rep = new Repository<UploadFileList>(conn, ProviderType.SqlServer);
-                OctopusProject projectid = Tools.GetProjectID(request.projectid, false, request.UserId, conn);
+                OctopusProject project = Tools.GetProjectID(request.projectid, false, request.UserId, conn);
 
                 int formtypemain = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", (object)request.formname ?? "" } }).ResultInt;
                 int formtypeextra = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", (object)request.extraformname ?? "" } }).ResultInt;
-                OctopusActions action = projectid.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
-                string fileid = projectid.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
-                string fileformtype = projectid.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
+                OctopusActions action = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
+                string fileid = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
+                string fileformtype = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
                 string mainidfrom = "Select top 1 UserTableID from " + DbTools.SqlName(request.tablename) + " WITH (NOLOCK) where " + fileid + " = " + request.Id + " and " + fileformtype + " = " + formtypemain + " and FormTypeID="+formtypeextra;
                 model.Id = rep.GetByInt(mainidfrom).ResultInt;
 
@@ -832,12 +830,12 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, conn);
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
-                string userid = request.formdata["UserTableID"];
+                string masterid = request.formdata["UserTableID"];
                 string formtypeid = request.formdata["FormTypeID"];
                 rep.dbprovider.ConTranOpen();
-                var repformctypes = new Repository<OctopusFormTypes>(conn, ProviderType.SqlServer);
+                var repformtypes = new Repository<OctopusFormTypes>(conn, ProviderType.SqlServer);
                 Dictionary<string, object> parameters = new Dictionary<string, object> { { "@FormTypeID", (object)formtypeid ?? "" } };
-                OctopusFormTypes formtype = repformctypes.GetById("select * from OCTOPOD_FORM_TYPES WITH (NOLOCK) where FormTypeID = @FormTypeID", "",1,true, parameters).ResultT;
+                OctopusFormTypes formtype = repformtypes.GetById("select * from OCTOPOD_FORM_TYPES WITH (NOLOCK) where FormTypeID = @FormTypeID", "",1,true, parameters).ResultT;
                 if (formtype.FormTypeID > 0)
                 {
                     int projectid = formtype.ProjectID ?? 0;
@@ -845,7 +843,7 @@ namespace Tellera.Manager.Service.Services
 
                     OctopusForms projectform = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formtype.FormName));
 
-                    var resultint = Tools.IntegrationSave(project, projectform.TableName, projectform.Name, userid, request.UserId, rep, conn, projectform.FormReportQuery,request.EntDb,request.lang);
+                    var resultint = Tools.IntegrationSave(project, projectform.TableName, projectform.Name, masterid, request.UserId, rep, conn, projectform.FormReportQuery,request.EntDb,request.lang);
 
                     if (resultint.HasError)
                     {

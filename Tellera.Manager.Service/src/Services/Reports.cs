@@ -99,15 +99,15 @@ namespace Tellera.Manager.Service.Services
                     {
                         var text = response.DataTable.Columns.Count > 1 ? response.DataTable.Rows[i].ItemArray[1] : response.DataTable.Rows[i].ItemArray[0];
 
-                        var obj = new object();
-                        obj = response.DataTable.Rows[i].ItemArray[0];
+                        var value = new object();
+                        value = response.DataTable.Rows[i].ItemArray[0];
                         if (response.DataTable.Columns[0].DataType == typeof(byte[]))
-                            obj = Encoding.UTF8.GetString((byte[])obj);
+                            value = Encoding.UTF8.GetString((byte[])value);
 
                         var item = new SelectListItemTellera()
                         {
                             Text = text.ToString(),
-                            Value = obj.ToString()
+                            Value = value.ToString()
                         };
                         response.SelectListItemEmses.Add(item);
                     }
@@ -730,8 +730,7 @@ namespace Tellera.Manager.Service.Services
                 if (request.LoginType == LoginType.ClientMobil)
                 {
                     var ser = new JavaScriptSerializer();
-                    var deser = ser.Deserialize<Dictionary<string, string>>(request.formdatamobile);
-                    request.formdata = deser;
+                    request.formdata = ser.Deserialize<Dictionary<string, string>>(request.formdatamobile);
 
                     if (!string.IsNullOrEmpty(request.query))
                         request.query = ser.Deserialize<string>(request.query);
@@ -818,24 +817,24 @@ namespace Tellera.Manager.Service.Services
                 if (request.LoginType == LoginType.ClientMobil)
                 {
                     var ser = new JavaScriptSerializer();
-                    var deser = ser.Deserialize<Dictionary<string, string>>(request.formdatamobile);
+                    var formData = ser.Deserialize<Dictionary<string, string>>(request.formdatamobile);
                     if (!string.IsNullOrEmpty(request.griddata) && request.griddata != "undefined")
                     {
-                        var deser2 = ser.Deserialize<Dictionary<string, string>>(request.griddata);
-                        foreach (var item in deser2)
+                        var gridData = ser.Deserialize<Dictionary<string, string>>(request.griddata);
+                        foreach (var item in gridData)
                         {
                             if (item.Key == "UserTableID")
                             {
-                                if (deser.ContainsKey("UserTableID"))
-                                    deser["UserTableID"] = item.Value;
+                                if (formData.ContainsKey("UserTableID"))
+                                    formData["UserTableID"] = item.Value;
                             }
 
-                            if (!deser.ContainsKey(item.Key))
-                                deser.Add(item.Key, item.Value);
+                            if (!formData.ContainsKey(item.Key))
+                                formData.Add(item.Key, item.Value);
                         }
                     }
 
-                    request.formdata = deser;
+                    request.formdata = formData;
 
                     if (!string.IsNullOrEmpty(request.query))
                         request.query = ser.Deserialize<string>(request.query);
@@ -863,16 +862,16 @@ namespace Tellera.Manager.Service.Services
                     {
                         var text = result.ResultTable.Columns[j].ColumnName;
 
-                        var obj = new object();
-                        obj = result.ResultTable.Rows.Count > 0 ? result.ResultTable.Rows[i][j] : "";
+                        var value = new object();
+                        value = result.ResultTable.Rows.Count > 0 ? result.ResultTable.Rows[i][j] : "";
 
                         if (result.ResultTable.Columns[j].DataType == typeof(byte[]))
-                            obj = Encoding.UTF8.GetString((byte[])obj);
+                            value = Encoding.UTF8.GetString((byte[])value);
 
                         var item = new SelectListItemTellera()
                         {
                             Text = text,
-                            Value = obj.ToString()
+                            Value = value.ToString()
                         };
                         response.SelectListItemEmses.Add(item);
                     }
@@ -1134,9 +1133,9 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, database, request.CustomerID, request.UserId);
                 response.SelectListItemEmses = null;
                 var ser = new JavaScriptSerializer();
-                var deser = ser.Deserialize<string>(request.sql);
+                var csv = ser.Deserialize<string>(request.sql);
 
-                var lines = deser.Split('\n');
+                var lines = csv.Split('\n');
                 if (lines.Length > 0)
                 {
                     var query = "CREATE TABLE #OCTOPOD_CSV_TABLE (ID INT IDENTITY(1, 1) primary key , ";
@@ -1144,8 +1143,7 @@ namespace Tellera.Manager.Service.Services
                     for (var i = 0; i < columns.Length; i++)
                     {
                         query = query + "Col" + (i + 1);
-                        var eq = " varchar(MAX) , ";
-                        query = query + eq;
+                        query = query + " varchar(MAX) , ";
                     }
 
                     query = query.Substring(0, query.Length - 2);
@@ -1175,23 +1173,23 @@ namespace Tellera.Manager.Service.Services
 
                 if (request.LoginType == LoginType.ClientMobil)
                 {
-                    var deser1 = ser.Deserialize<Dictionary<string, string>>(request.formdatamobile);
+                    var formData = ser.Deserialize<Dictionary<string, string>>(request.formdatamobile);
                     if (!string.IsNullOrEmpty(request.griddata) && request.griddata != "undefined")
                     {
-                        var deser2 = ser.Deserialize<Dictionary<string, string>>(request.griddata);
-                        foreach (var item in deser2)
+                        var gridData = ser.Deserialize<Dictionary<string, string>>(request.griddata);
+                        foreach (var item in gridData)
                         {
                             if (item.Key == "UserTableID")
                             {
-                                if (deser1.ContainsKey("UserTableID"))
-                                    deser1["UserTableID"] = item.Value;
+                                if (formData.ContainsKey("UserTableID"))
+                                    formData["UserTableID"] = item.Value;
                             }
 
-                            if (!deser1.ContainsKey(item.Key))
-                                deser1.Add(item.Key, item.Value);
+                            if (!formData.ContainsKey(item.Key))
+                                formData.Add(item.Key, item.Value);
                         }
                     }
-                    request.formdata = deser1;
+                    request.formdata = formData;
 
                 }
 

@@ -32,7 +32,7 @@ namespace Tellera.Manager.Service.Services
             string nameSpace = Tools.GetConnnectionString(request.Base, false);
             var _repository = new Repository<OctopusProject>(nameSpace, 0);
             var project = request.Project;
-            var recordid = new OctopusProject();
+            var oldProject = new OctopusProject();
 
 
             try
@@ -83,12 +83,12 @@ namespace Tellera.Manager.Service.Services
                     if (project.GridColList.Count > 0)
                     {
                         var collist = detail.GridColList.GroupBy(g => g.FieldID);
-                        foreach (var xg in collist)
+                        foreach (var fieldColumns in collist)
                         {
-                            var guntbl = detail.Items.FirstOrDefault(p => p.FieldName.Equals(xg.Key));
-                            if (guntbl == null)
+                            var field = detail.Items.FirstOrDefault(p => p.FieldName.Equals(fieldColumns.Key));
+                            if (field == null)
                             {
-                                detail.GridColList.RemoveAll(t => t.FieldID.Equals(xg.Key));
+                                detail.GridColList.RemoveAll(t => t.FieldID.Equals(fieldColumns.Key));
                             }
                         }
                     }
@@ -139,10 +139,10 @@ namespace Tellera.Manager.Service.Services
                     project.CreateUser = request.UserId;
                     project.UpdateUser = request.UserId;
 
-                    recordid = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
-                    if (recordid != null)
+                    oldProject = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                    if (oldProject != null)
                     {
-                        var projectBck = new OctopusProjectBackup { ProjectIDOld = project.ProjectID, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, CreateUser = request.UserId, UpdateUser = request.UserId, Versiyon = 0, ProjectData = recordid.ProjectData, ProjectWorkFlow = recordid.ProjectWorkFlow, ProjectName = recordid.ProjectName };
+                        var projectBck = new OctopusProjectBackup { ProjectIDOld = project.ProjectID, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, CreateUser = request.UserId, UpdateUser = request.UserId, Versiyon = 0, ProjectData = oldProject.ProjectData, ProjectWorkFlow = oldProject.ProjectWorkFlow, ProjectName = oldProject.ProjectName };
                         _repository.Save(projectBck);
                     }
                     
@@ -201,8 +201,7 @@ namespace Tellera.Manager.Service.Services
                 {
                     foreach (var form in detail.Forms.Where(p => p.Visible && p.FormType.Equals(0)))
                     {
-                        var atablename = form.TableName;
-                        var res = DatabaseService.CreateAndUpdateTable(atablename, detail.Items.Where(p => p.FormID.Equals(form.Name)).ToList(), detail.GridColList, _repository, nameSpace, request.UserId);
+                        var res = DatabaseService.CreateAndUpdateTable(form.TableName, detail.Items.Where(p => p.FormID.Equals(form.Name)).ToList(), detail.GridColList, _repository, nameSpace, request.UserId);
                         if (res.HasError)
                         {
                             response.AddError(res.Error);
@@ -210,9 +209,9 @@ namespace Tellera.Manager.Service.Services
                             return response;
                         }
                         //Delete Indexes
-                        if (recordid.Detail != null && recordid.Detail.FormIndex != null)
+                        if (oldProject.Detail != null && oldProject.Detail.FormIndex != null)
                         {
-                            var delindexes = recordid.Detail.FormIndex.Where(p => p.IndexFormID.Equals(form.Name));
+                            var delindexes = oldProject.Detail.FormIndex.Where(p => p.IndexFormID.Equals(form.Name));
 
                             foreach (var delitem in delindexes)
                             {
@@ -322,12 +321,12 @@ namespace Tellera.Manager.Service.Services
                     if (project.GridColList.Count > 0)
                     {
                         var collist = detail.GridColList.GroupBy(g => g.FieldID);
-                        foreach (var xg in collist)
+                        foreach (var fieldColumns in collist)
                         {
-                            var guntbl = detail.Items.FirstOrDefault(p => p.FieldName.Equals(xg.Key));
-                            if (guntbl == null)
+                            var field = detail.Items.FirstOrDefault(p => p.FieldName.Equals(fieldColumns.Key));
+                            if (field == null)
                             {
-                                detail.GridColList.RemoveAll(t => t.FieldID.Equals(xg.Key));
+                                detail.GridColList.RemoveAll(t => t.FieldID.Equals(fieldColumns.Key));
                             }
                         }
                     }
@@ -347,28 +346,28 @@ namespace Tellera.Manager.Service.Services
                 }
                 var comdata = Tools.Compress(data);
 
-                var recordid = _repository.GetById("", "CustomerID = " + request.recordid + " and ProjectIDOld = " + project.ProjectID, 0, false, null).ResultT;
+                var backup = _repository.GetById("", "CustomerID = " + request.recordid + " and ProjectIDOld = " + project.ProjectID, 0, false, null).ResultT;
 
-                if (recordid == null)
+                if (backup == null)
                 {
-                    recordid = new OctopusCustomersProjectBackup();
+                    backup = new OctopusCustomersProjectBackup();
                 }
 
-                recordid.ProjectData = comdata;
-                recordid.ProjectWorkFlow = Encoding.UTF8.GetBytes(project.ProjectWorkFlowHtml);
-                recordid.ProjectID = recordid.ProjectID;
+                backup.ProjectData = comdata;
+                backup.ProjectWorkFlow = Encoding.UTF8.GetBytes(project.ProjectWorkFlowHtml);
+                backup.ProjectID = backup.ProjectID;
 
                 int result = 0;
-                if (recordid.ProjectID == 0)
+                if (backup.ProjectID == 0)
                 {
-                    recordid.CustomerID = request.recordid;
-                    recordid.ProjectIDOld = project.ProjectID;
-                    recordid.ProjectName = project.ProjectName;
-                    recordid.CreateDate = DateTime.Now;
-                    recordid.UpdateDate = DateTime.Now;
-                    recordid.CreateUser = request.UserId;
-                    recordid.UpdateUser = request.UserId;
-                    var res = _repository.Save(recordid);
+                    backup.CustomerID = request.recordid;
+                    backup.ProjectIDOld = project.ProjectID;
+                    backup.ProjectName = project.ProjectName;
+                    backup.CreateDate = DateTime.Now;
+                    backup.UpdateDate = DateTime.Now;
+                    backup.CreateUser = request.UserId;
+                    backup.UpdateUser = request.UserId;
+                    var res = _repository.Save(backup);
                     if (res.HasError)
                     {
                         response.AddError(res.Error);
@@ -379,10 +378,10 @@ namespace Tellera.Manager.Service.Services
                 }
                 else
                 {
-                    recordid.UpdateDate = DateTime.Now;
-                    recordid.CreateUser = request.UserId;
-                    recordid.UpdateUser = request.UserId;
-                    var res = _repository.Update(recordid);
+                    backup.UpdateDate = DateTime.Now;
+                    backup.CreateUser = request.UserId;
+                    backup.UpdateUser = request.UserId;
+                    var res = _repository.Update(backup);
                     if (res.HasError)
                     {
                         response.AddError(res.Error);
@@ -390,7 +389,7 @@ namespace Tellera.Manager.Service.Services
                         return response;
                     }
                     result = res.ResultInt;
-                    if (result > 0) result = recordid.ProjectID;
+                    if (result > 0) result = backup.ProjectID;
                 }
 
                 if (result == 0)
@@ -647,8 +646,7 @@ namespace Tellera.Manager.Service.Services
                             var ClientHost = request.ClientHost;
 
                             var _repfrmtype = new Repository<OctopusFormTypes>(nameSpace, 0);
-                            var result1 = _repfrmtype.GetById("", "FormTypeID = " + Convert.ToInt32(formtypeid), 0, true, null);
-                            var frmrecord = result1.ResultT;
+                            var frmrecord = _repfrmtype.GetById("", "FormTypeID = " + Convert.ToInt32(formtypeid), 0, true, null).ResultT;
                             if (frmrecord.FormTypeID > 0)
                             {
                                 var mresponse = MailService.SendEmail(request.actionid, Convert.ToInt32(mastertbl), request.projectid, frmrecord.FormName, null, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, nameSpace, 0, false, "", command.ActionOpeningSave);

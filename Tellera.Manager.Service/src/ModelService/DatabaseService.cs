@@ -968,9 +968,8 @@ namespace Tellera.Manager.Service.ModelService
                     sql.Append("insert into " + tablename + " (");
                     List<string> fieldnames = new List<string>();
 
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1021,9 +1020,8 @@ namespace Tellera.Manager.Service.ModelService
                     #region Guncelleme
 
                     sql.Append("update " + tablename + " set ");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1070,9 +1068,8 @@ namespace Tellera.Manager.Service.ModelService
                 StringBuilder addquery = new StringBuilder();
                 tablename += "_DETAIL";
                 bool control = false;
-                foreach (var r in field)
+                foreach (var item in field)
                 {
-                    var item = r;
                     if (string.IsNullOrEmpty(item.ColumnFilterValue))
                         continue;
                     control = true;
@@ -1095,9 +1092,8 @@ namespace Tellera.Manager.Service.ModelService
                     addquery.Append(0 + ",");
                     sql.Append("LineNumber,");
                     addquery.Append(linenumber + ",");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         if (!form.ContainsKey(item.ColumnName))
@@ -1132,9 +1128,8 @@ namespace Tellera.Manager.Service.ModelService
                     #region Guncelleme
 
                     sql.Append("update " + tablename + " set ");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         var value = form[item.ColumnName];
@@ -1257,9 +1252,8 @@ namespace Tellera.Manager.Service.ModelService
                         sql.Append("LineNumber" + ",");
                         addquery.Append(linenumber + ",");
                     }
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1268,9 +1262,8 @@ namespace Tellera.Manager.Service.ModelService
                         addquery.Append((form.ContainsKey(item.FieldName) ? ConvertToDbValue(form[item.FieldName], item.FieldType, lang) : GetDbDefaultValue(item.FieldType)) + ",");
                         fieldnames.Add(item.FieldUserName);
                     }
-                    foreach (var r in gridfield)
+                    foreach (var item in gridfield)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         if (field.FirstOrDefault(p => p.FieldUserName.Equals(item.ColumnName)) != null)
@@ -1314,9 +1307,8 @@ namespace Tellera.Manager.Service.ModelService
                     #region Guncelleme
 
                     sql.Append("update " + tablename + " set ");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1326,9 +1318,8 @@ namespace Tellera.Manager.Service.ModelService
                         var value = form[item.FieldName];
                         sql.Append(item.FieldUserName + " = " + ConvertToDbValue(value, item.FieldType, lang) + ",");
                     }
-                    foreach (var r in gridfield)
+                    foreach (var item in gridfield)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         if (field.FirstOrDefault(p => p.FieldUserName.Equals(item.ColumnName)) != null)

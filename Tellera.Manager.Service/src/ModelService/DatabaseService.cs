@@ -87,7 +87,7 @@ namespace Tellera.Manager.Service.ModelService
                     gridfields = new List<TemplateDetailList>();
 
                 var gridmaster = false;
-                var grid = fields.FirstOrDefault(p => p.FieldType.Equals(8)) ?? new OctopusItems();
+                var grid = fields.FirstOrDefault(p => p.FieldType.Equals((int)FormItemType.MasterDetail)) ?? new OctopusItems();
                 gridmaster = grid.GridMaster;
                 string tabledetailname = tablename + "_DETAIL";
                 #region Ana Tablo
@@ -112,7 +112,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     if (!TableControl(tabledetailname, connection, userid))
                     {
-                        foreach (var f in fields.Where(p => p.FieldType.Equals(8)))
+                        foreach (var f in fields.Where(p => p.FieldType.Equals((int)FormItemType.MasterDetail)))
                         {
                             var tableQuery = TableDetailQuery(tabledetailname, gridfields.Where(p => p.FieldID.Equals(f.FieldName)).ToList(), f.FieldTableWidth, f.FieldFontSize);
                             var resultQuery = rpt.Save(tableQuery);
@@ -122,7 +122,7 @@ namespace Tellera.Manager.Service.ModelService
                     }
                     else
                     {
-                        foreach (var f in fields.Where(p => p.FieldType.Equals(8)))
+                        foreach (var f in fields.Where(p => p.FieldType.Equals((int)FormItemType.MasterDetail)))
                         {
                             TableDetailColumnControl(tabledetailname, gridfields.Where(p => p.FieldID.Equals(f.FieldName)).ToList(), f.FieldTableWidth, f.FieldFontSize, rpt, connection);
                         }

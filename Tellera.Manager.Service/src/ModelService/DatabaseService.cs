@@ -680,7 +680,7 @@ namespace Tellera.Manager.Service.ModelService
                     case 6:
                     case 17:
                     case 18:
-                        return "'" + Convert.ToDateTime(new DateTime(1899, 12, 30)).ToString("yyyyMMdd HH:mm:ss") + "'";
+                        return "'" + new DateTime(1899, 12, 30).ToString("yyyyMMdd HH:mm:ss") + "'";
                     case 3:
                     case 4:
                     case 25:
@@ -710,7 +710,7 @@ namespace Tellera.Manager.Service.ModelService
                     case 4:
                     case 5:
                     case 6:
-                        return "'" + Convert.ToDateTime(new DateTime(1899, 12, 30)).ToString("yyyyMMdd HH:mm:ss") + "'";
+                        return "'" + new DateTime(1899, 12, 30).ToString("yyyyMMdd HH:mm:ss") + "'";
                     case 2:
                     case 3:
                     case 7:

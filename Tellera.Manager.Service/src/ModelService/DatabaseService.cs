@@ -1404,8 +1404,8 @@ namespace Tellera.Manager.Service.ModelService
             //tablo bizim tablo, oldcolumnname tipini degsitireceimiz bizim colon adimiz, newcoltype yeni tipimiz.  
             if (!table.Columns.Contains(columnname))
                 return false;  //eger columnlar icerisinde tipini degistireceimiz yo varsa method cagiracagimiz yerde false donecek.  
-            DataColumn oldcoloumn = table.Columns[columnname];
-            if (oldcoloumn.DataType == newtype) return true; //zaten ayni tip gidiyoruz.  
+            DataColumn oldcolumn = table.Columns[columnname];
+            if (oldcolumn.DataType == newtype) return true; //zaten ayni tip gidiyoruz.  
             //Diger line lari da once yeni bir column olusturup datalari kopyaladiktan sonra eski columnu silip name ini yine verebiliriz.  
             try
             {

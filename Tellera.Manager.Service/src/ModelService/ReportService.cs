@@ -31,8 +31,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (onlyheader)
                 {
-                    string newsql = "SET FMTONLY ON; " + sql + " SET FMTONLY OFF;";
-                    sql = newsql;
+                    sql = "SET FMTONLY ON; " + sql + " SET FMTONLY OFF;";
                 }
                 sql = sql.Replace("\"", "");
                 using (_conn)

@@ -229,7 +229,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(action.ActionQuery4))
                 {
-                    var quer2 = action.ActionQuery4;
+                    var reportname = action.ActionQuery4;
 
                     if (query4params != null)
                     {
@@ -241,7 +241,7 @@ namespace Tellera.Manager.Service.ModelService
                             if (string.IsNullOrEmpty(dh.Rows[i][0].ToString()))
                                 continue;
 
-                            quer2 = dh.Rows[i][0].ToString();
+                            reportname = dh.Rows[i][0].ToString();
 
 
                         }
@@ -249,7 +249,7 @@ namespace Tellera.Manager.Service.ModelService
 
                     }
 
-                    var attach = GetAttachFile(project, formname, id, quer2, action.ActionValueElem, entdb, connection, userid, reportDataSet, null,actionid);
+                    var attach = GetAttachFile(project, formname, id, reportname, action.ActionValueElem, entdb, connection, userid, reportDataSet, null,actionid);
 
 
 

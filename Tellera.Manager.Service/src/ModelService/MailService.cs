@@ -293,16 +293,16 @@ namespace Tellera.Manager.Service.ModelService
                         if (string.IsNullOrEmpty(dh.Rows[i][0].ToString()))
                             continue;
 
-                        var mailist = dh.Rows[i][0].ToString().Trim();
+                        var mailaddress = dh.Rows[i][0].ToString().Trim();
 
-                        if (IsValidEmail(mailist))
+                        if (IsValidEmail(mailaddress))
                         {
-                            message.To.Add(mailist);
-                            mailislist += mailist + ";";
+                            message.To.Add(mailaddress);
+                            mailislist += mailaddress + ";";
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailist };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailaddress };
                             return res;
                         }
                     }
@@ -349,20 +349,20 @@ namespace Tellera.Manager.Service.ModelService
                         if (string.IsNullOrEmpty(dh.Rows[i][0].ToString()))
                             continue;
 
-                        var mailist = dh.Rows[i][0].ToString();
+                        var mailaddress = dh.Rows[i][0].ToString();
 
-                        if (IsValidEmail(mailist))
+                        if (IsValidEmail(mailaddress))
                         {
                             if (!cc)
-                            message.Bcc.Add(mailist);
+                            message.Bcc.Add(mailaddress);
                             else
-                            message.CC.Add(mailist);
+                            message.CC.Add(mailaddress);
 
-                            mailislist += mailist + ";";
+                            mailislist += mailaddress + ";";
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailist };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailaddress };
                             return res;
                         }
                     }

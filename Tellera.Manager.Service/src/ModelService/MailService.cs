@@ -313,20 +313,19 @@ namespace Tellera.Manager.Service.ModelService
                     mailislist += action.ActionQuery;
                     foreach (var ad in adlist)
                     {
-                        var ad2 = ad;
-                        if (string.IsNullOrEmpty(ad2))
+                        if (string.IsNullOrEmpty(ad))
                             continue;
 
-                        var ad3 = ad2.Trim();
+                        var mailaddress = ad.Trim();
 
 
-                        if (IsValidEmail(ad3))
+                        if (IsValidEmail(mailaddress))
                         {
-                            message.To.Add(ad3);
+                            message.To.Add(mailaddress);
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = ad3 };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailaddress };
                             return res;
                         }
                     }
@@ -376,20 +375,19 @@ namespace Tellera.Manager.Service.ModelService
                     mailislist += action.ActionQuery2;
                     foreach (var ad in adlist)
                     {
-                        var ad2 = ad;
-                        if (string.IsNullOrEmpty(ad2))
+                        if (string.IsNullOrEmpty(ad))
                             continue;
 
-                        if (IsValidEmail(ad2))
+                        if (IsValidEmail(ad))
                         {
                             if (!cc)
-                            message.Bcc.Add(ad2);
+                            message.Bcc.Add(ad);
                             else
-                            message.CC.Add(ad2);
+                            message.CC.Add(ad);
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = ad2 };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = ad };
                             return res;
                         }
                     }
@@ -1055,12 +1053,11 @@ namespace Tellera.Manager.Service.ModelService
 
                 foreach (var bccad in bcclist)
                 {
-                    var ad2 = bccad;
-                    if (string.IsNullOrEmpty(ad2))
+                    if (string.IsNullOrEmpty(bccad))
                         continue;
 
 
-                    message.Bcc.Add(ad2);
+                    message.Bcc.Add(bccad);
                 }
 
 

@@ -794,52 +794,50 @@ namespace Tellera.Manager.Service.ModelService
                         {
                             foreach (var item in field)
                             {
-                                var item2 = item;
-                                var data2 = formlist.ContainsKey(item2.FieldName)
-                                    ? formlist[item2.FieldName]
-                                    : DatabaseService.GetDbDefaultValue(item2.FieldType);
+                                var value = formlist.ContainsKey(item.FieldName)
+                                    ? formlist[item.FieldName]
+                                    : DatabaseService.GetDbDefaultValue(item.FieldType);
 
-                                if (item2.FieldType == 7)
+                                if (item.FieldType == 7)
                                 {
-                                    if (formlist.ContainsKey(item2.FieldName + "_Text"))
+                                    if (formlist.ContainsKey(item.FieldName + "_Text"))
                                     {
-                                        data2 = formlist[item2.FieldName + "_Text"];
+                                        value = formlist[item.FieldName + "_Text"];
 
 
-                                        query = query.Replace("$P" + item2.FieldUserName + "_Text$",
-                                            DatabaseService.ConvertToDbValue(data2, 2, lang, false));
+                                        query = query.Replace("$P" + item.FieldUserName + "_Text$",
+                                            DatabaseService.ConvertToDbValue(value, 2, lang, false));
 
                                     }
 
                                 }
 
-                                query = query.Replace("$P" + item2.FieldUserName + "$",
-                                    DatabaseService.ConvertToDbValue(data2, item2.FieldType,lang,false));
+                                query = query.Replace("$P" + item.FieldUserName + "$",
+                                    DatabaseService.ConvertToDbValue(value, item.FieldType,lang,false));
                             }
 
                             foreach (var item in field)
                             {
-                                var item2 = item;
-                                var data2 = formlist.ContainsKey(item2.FieldName)
-                                    ? formlist[item2.FieldName]
-                                    : DatabaseService.GetDbDefaultValue(item2.FieldType);
+                                var value = formlist.ContainsKey(item.FieldName)
+                                    ? formlist[item.FieldName]
+                                    : DatabaseService.GetDbDefaultValue(item.FieldType);
 
-                                if (item2.FieldType == 7)
+                                if (item.FieldType == 7)
                                 {
-                                    if (formlist.ContainsKey(item2.FieldName + "_Text"))
+                                    if (formlist.ContainsKey(item.FieldName + "_Text"))
                                     {
-                                        data2 = formlist[item2.FieldName + "_Text"];
+                                        value = formlist[item.FieldName + "_Text"];
 
 
-                                        query = query.Replace("$P" + item2.FieldUserName + "_Text",
-                                            DatabaseService.ConvertToDbValue(data2, 2, lang, false));
+                                        query = query.Replace("$P" + item.FieldUserName + "_Text",
+                                            DatabaseService.ConvertToDbValue(value, 2, lang, false));
 
                                     }
 
                                 }
 
-                                query = query.Replace("$P" + item2.FieldUserName + "_Text",
-                                    DatabaseService.ConvertToDbValue(data2, item2.FieldType, lang, false));
+                                query = query.Replace("$P" + item.FieldUserName + "_Text",
+                                    DatabaseService.ConvertToDbValue(value, item.FieldType, lang, false));
                             }
 
 

@@ -993,9 +993,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                var bccMail = mailbcc;
-
-                var mailTo = bccMail.Split(';')[0];
+                var mailTo = mailbcc.Split(';')[0];
 
 
 
@@ -1064,17 +1062,17 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (attach)
                 {
-                    var attaciment = GetAttachFile(project, formname, DocumentID, filename, attachformat,entdb, connection, userid);
+                    var attachment = GetAttachFile(project, formname, DocumentID, filename, attachformat,entdb, connection, userid);
 
 
 
 
 
-                    if (attaciment != null)
+                    if (attachment != null)
                     {
                         if (attachformat == "6")
                         {
-                            StreamReader sr2 = new StreamReader(attaciment.ContentStream);
+                            StreamReader sr2 = new StreamReader(attachment.ContentStream);
                             string bodyad = sr2.ReadToEnd();
                             bodyad = bodyad.Replace("$PMailLink$", confirmlink);
                             bodyad = bodyad.Replace("$PMailLink", confirmlink);
@@ -1082,7 +1080,7 @@ namespace Tellera.Manager.Service.ModelService
 
                         }
                         else
-                            message.Attachments.Add(attaciment);
+                            message.Attachments.Add(attachment);
                     }
                 }
 

@@ -47,7 +47,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 var approot = ConfigurationManager.AppSettings["ClientPath"];
 
-                XtraReport reportts = new XtraReport();
+                XtraReport report = new XtraReport();
 
                 var reportpath = approot + "\\Uploads\\ReportFiles\\" + project.ProjectID + "\\" + action.ActionQuery4 +
                                  ".repx";
@@ -56,11 +56,11 @@ namespace Tellera.Manager.Service.ModelService
                 if (File.Exists(reportpath))
                 {
 
-                    reportts.LoadLayout(reportpath);
+                    report.LoadLayout(reportpath);
 
-                    if (!string.IsNullOrEmpty(reportts.Tag?.ToString()))
+                    if (!string.IsNullOrEmpty(report.Tag?.ToString()))
                     {
-                        var rdetail = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(reportts.Tag));
+                        var rdetail = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(report.Tag));
 
                         if (rdetail != null && rdetail.ActionQuery != "")
                         {
@@ -199,7 +199,7 @@ namespace Tellera.Manager.Service.ModelService
                             cl = "http://" + confirmationlink +"/";
 
                         var linktr = "id=" + projectid + "&formname=" + action.ActioOpenFormName + "&formidelem=" +
-                                     action.ActionFormElemName + "&recordid=" + Convert.ToInt32(id) + "&user=" +
+                                     action.ActionFormElemName + "&recordid=" + id + "&user=" +
                                      action.ActionCalculate + "&psw=" + action.ActionValidation;
 
                         var linktreng = linktr + "&lang=eng";
@@ -210,12 +210,12 @@ namespace Tellera.Manager.Service.ModelService
                         var linktr2 = cl + "/Forms/EmailConfirmation?q=" + tkntr;
                         var linkeng2 = cl + "/Forms/EmailConfirmation?q=" + tkteng;
 
-                        var lndmtxt = string.IsNullOrEmpty(action.ActionLinkText)
+                        var linktext = string.IsNullOrEmpty(action.ActionLinkText)
                             ? "Onaylamak İçin Tıklayınız."
                             : action.ActionLinkText;
 
-                        confirmationlink = "<br/> <br/> <a href='" + linktr2 + "'>" + lndmtxt + "</a>";
-                        emaillinktext = "<br/> <br/> <a href='" + linkeng2 + "'>" + lndmtxt + "</a>";
+                        confirmationlink = "<br/> <br/> <a href='" + linktr2 + "'>" + linktext + "</a>";
+                        emaillinktext = "<br/> <br/> <a href='" + linkeng2 + "'>" + linktext + "</a>";
 
                     }
 

@@ -1193,8 +1193,8 @@ namespace Tellera.Manager.Service.ModelService
         {
             var re = new Regex(@"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$");
 
-            var mail = re.Match(InputEmail);
-            return mail.Success;
+            var match = re.Match(InputEmail);
+            return match.Success;
 
         }
 

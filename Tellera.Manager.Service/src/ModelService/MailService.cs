@@ -516,7 +516,7 @@ namespace Tellera.Manager.Service.ModelService
                 var dt = result.Tables.Add("Statik Alanlar");
 
 
-                var userfilelist = ReportService.GetReportsUserColumns(project.ProjectID, formname, connection, userid);
+                var userfields = ReportService.GetReportsUserColumns(project.ProjectID, formname, connection, userid);
 
 
 
@@ -532,7 +532,7 @@ namespace Tellera.Manager.Service.ModelService
                     foreach (DataColumn col in detaildata.Columns)
                         dkolons.Add(col.ColumnName);
 
-                    var useridata = ReportService.GetReportsUserData(userfilelist.Where(p => p.FiledType.Equals(1)).ToList(),
+                    var masteruserdata = ReportService.GetReportsUserData(userfields.Where(p => p.FiledType.Equals(1)).ToList(),
                         masterdict,
                         mkolons, entdb, connection, userid);
 
@@ -540,7 +540,7 @@ namespace Tellera.Manager.Service.ModelService
                     var dr = dt.NewRow();
 
                     //Master Data Statik
-                    foreach (DataTable masterdata in useridata.Tables)
+                    foreach (DataTable masterdata in masteruserdata.Tables)
                     {
                         for (int i = 0; i < masterdata.Columns.Count; i++)
                         {
@@ -557,7 +557,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                    if (userfilelist.Where(p => p.FiledType.Equals(0)).ToList().Count > 0)
+                    if (userfields.Where(p => p.FiledType.Equals(0)).ToList().Count > 0)
                     {
                         //Detail Data Dinamik
                         foreach (DataRow row in detaildata.Rows)
@@ -566,12 +566,12 @@ namespace Tellera.Manager.Service.ModelService
                             var dictionary = row.Table.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName,
                                 col => row[col.ColumnName].ToString());
 
-                            var useridata2 = ReportService.GetReportsUserData(userfilelist.Where(p => p.FiledType.Equals(0)).ToList(),
+                            var detailuserdata = ReportService.GetReportsUserData(userfields.Where(p => p.FiledType.Equals(0)).ToList(),
                                dictionary,
                                 dkolons, entdb, connection, userid);
 
 
-                            foreach (DataTable dtdd in useridata2.Tables)
+                            foreach (DataTable dtdd in detailuserdata.Tables)
                             {
                                 for (int i = 0; i < dtdd.Columns.Count; i++)
                                 {
@@ -592,16 +592,16 @@ namespace Tellera.Manager.Service.ModelService
 
                     //Master Data Statik Coklu Datagrid
 
-                    if (userfilelist.Where(p => p.FiledType.Equals(2)).ToList().Count > 0)
+                    if (userfields.Where(p => p.FiledType.Equals(2)).ToList().Count > 0)
                     {
 
-                        var useridata3 =
-                            ReportService.GetReportsUserData(userfilelist.Where(p => p.FiledType.Equals(2)).ToList(),
+                        var multigriduserdata =
+                            ReportService.GetReportsUserData(userfields.Where(p => p.FiledType.Equals(2)).ToList(),
                                 masterdict,
                                 mkolons, entdb, connection, userid);
 
                         //Multigrid Datatable
-                        foreach (DataTable multidt in useridata3.Tables)
+                        foreach (DataTable multidt in multigriduserdata.Tables)
                         {
                             result.Tables.Add(multidt.Copy());
                         }

@@ -87,7 +87,7 @@ namespace Tellera.Manager.Service.ModelService
                     gridfields = new List<TemplateDetailList>();
 
                 var gridmaster = false;
-                var grid = fields.FirstOrDefault(p => p.FieldType.Equals(8)) ?? new OctopusItems();
+                var grid = fields.FirstOrDefault(p => p.FieldType.Equals((int)FormItemType.MasterDetail)) ?? new OctopusItems();
                 gridmaster = grid.GridMaster;
                 string tabledetailname = tablename + "_DETAIL";
                 #region Ana Tablo
@@ -112,7 +112,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     if (!TableControl(tabledetailname, connection, userid))
                     {
-                        foreach (var f in fields.Where(p => p.FieldType.Equals(8)))
+                        foreach (var f in fields.Where(p => p.FieldType.Equals((int)FormItemType.MasterDetail)))
                         {
                             var tableQuery = TableDetailQuery(tabledetailname, gridfields.Where(p => p.FieldID.Equals(f.FieldName)).ToList(), f.FieldTableWidth, f.FieldFontSize);
                             var resultQuery = rpt.Save(tableQuery);
@@ -122,7 +122,7 @@ namespace Tellera.Manager.Service.ModelService
                     }
                     else
                     {
-                        foreach (var f in fields.Where(p => p.FieldType.Equals(8)))
+                        foreach (var f in fields.Where(p => p.FieldType.Equals((int)FormItemType.MasterDetail)))
                         {
                             TableDetailColumnControl(tabledetailname, gridfields.Where(p => p.FieldID.Equals(f.FieldName)).ToList(), f.FieldTableWidth, f.FieldFontSize, rpt, connection);
                         }
@@ -680,7 +680,7 @@ namespace Tellera.Manager.Service.ModelService
                     case 6:
                     case 17:
                     case 18:
-                        return "'" + Convert.ToDateTime(new DateTime(1899, 12, 30)).ToString("yyyyMMdd HH:mm:ss") + "'";
+                        return "'" + new DateTime(1899, 12, 30).ToString("yyyyMMdd HH:mm:ss") + "'";
                     case 3:
                     case 4:
                     case 25:
@@ -710,7 +710,7 @@ namespace Tellera.Manager.Service.ModelService
                     case 4:
                     case 5:
                     case 6:
-                        return "'" + Convert.ToDateTime(new DateTime(1899, 12, 30)).ToString("yyyyMMdd HH:mm:ss") + "'";
+                        return "'" + new DateTime(1899, 12, 30).ToString("yyyyMMdd HH:mm:ss") + "'";
                     case 2:
                     case 3:
                     case 7:
@@ -968,9 +968,8 @@ namespace Tellera.Manager.Service.ModelService
                     sql.Append("insert into " + tablename + " (");
                     List<string> fieldnames = new List<string>();
 
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1021,9 +1020,8 @@ namespace Tellera.Manager.Service.ModelService
                     #region Guncelleme
 
                     sql.Append("update " + tablename + " set ");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1070,9 +1068,8 @@ namespace Tellera.Manager.Service.ModelService
                 StringBuilder addquery = new StringBuilder();
                 tablename += "_DETAIL";
                 bool control = false;
-                foreach (var r in field)
+                foreach (var item in field)
                 {
-                    var item = r;
                     if (string.IsNullOrEmpty(item.ColumnFilterValue))
                         continue;
                     control = true;
@@ -1095,9 +1092,8 @@ namespace Tellera.Manager.Service.ModelService
                     addquery.Append(0 + ",");
                     sql.Append("LineNumber,");
                     addquery.Append(linenumber + ",");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         if (!form.ContainsKey(item.ColumnName))
@@ -1132,9 +1128,8 @@ namespace Tellera.Manager.Service.ModelService
                     #region Guncelleme
 
                     sql.Append("update " + tablename + " set ");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         var value = form[item.ColumnName];
@@ -1257,9 +1252,8 @@ namespace Tellera.Manager.Service.ModelService
                         sql.Append("LineNumber" + ",");
                         addquery.Append(linenumber + ",");
                     }
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1268,9 +1262,8 @@ namespace Tellera.Manager.Service.ModelService
                         addquery.Append((form.ContainsKey(item.FieldName) ? ConvertToDbValue(form[item.FieldName], item.FieldType, lang) : GetDbDefaultValue(item.FieldType)) + ",");
                         fieldnames.Add(item.FieldUserName);
                     }
-                    foreach (var r in gridfield)
+                    foreach (var item in gridfield)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         if (field.FirstOrDefault(p => p.FieldUserName.Equals(item.ColumnName)) != null)
@@ -1314,9 +1307,8 @@ namespace Tellera.Manager.Service.ModelService
                     #region Guncelleme
 
                     sql.Append("update " + tablename + " set ");
-                    foreach (var r in field)
+                    foreach (var item in field)
                     {
-                        var item = r;
                         if (item.FieldOnlyForm == true)
                             continue;
                         if (!FieldTypeControl(item.FieldType))
@@ -1326,9 +1318,8 @@ namespace Tellera.Manager.Service.ModelService
                         var value = form[item.FieldName];
                         sql.Append(item.FieldUserName + " = " + ConvertToDbValue(value, item.FieldType, lang) + ",");
                     }
-                    foreach (var r in gridfield)
+                    foreach (var item in gridfield)
                     {
-                        var item = r;
                         if (item.ColumnOnlyGrid == true)
                             continue;
                         if (field.FirstOrDefault(p => p.FieldUserName.Equals(item.ColumnName)) != null)
@@ -1413,8 +1404,8 @@ namespace Tellera.Manager.Service.ModelService
             //tablo bizim tablo, oldcolumnname tipini degsitireceimiz bizim colon adimiz, newcoltype yeni tipimiz.  
             if (!table.Columns.Contains(columnname))
                 return false;  //eger columnlar icerisinde tipini degistireceimiz yo varsa method cagiracagimiz yerde false donecek.  
-            DataColumn oldcoloumn = table.Columns[columnname];
-            if (oldcoloumn.DataType == newtype) return true; //zaten ayni tip gidiyoruz.  
+            DataColumn oldcolumn = table.Columns[columnname];
+            if (oldcolumn.DataType == newtype) return true; //zaten ayni tip gidiyoruz.  
             //Diger line lari da once yeni bir column olusturup datalari kopyaladiktan sonra eski columnu silip name ini yine verebiliriz.  
             try
             {

@@ -47,7 +47,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 var approot = ConfigurationManager.AppSettings["ClientPath"];
 
-                XtraReport reportts = new XtraReport();
+                XtraReport report = new XtraReport();
 
                 var reportpath = approot + "\\Uploads\\ReportFiles\\" + project.ProjectID + "\\" + action.ActionQuery4 +
                                  ".repx";
@@ -56,11 +56,11 @@ namespace Tellera.Manager.Service.ModelService
                 if (File.Exists(reportpath))
                 {
 
-                    reportts.LoadLayout(reportpath);
+                    report.LoadLayout(reportpath);
 
-                    if (!string.IsNullOrEmpty(reportts.Tag?.ToString()))
+                    if (!string.IsNullOrEmpty(report.Tag?.ToString()))
                     {
-                        var rdetail = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(reportts.Tag));
+                        var rdetail = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(report.Tag));
 
                         if (rdetail != null && rdetail.ActionQuery != "")
                         {
@@ -199,7 +199,7 @@ namespace Tellera.Manager.Service.ModelService
                             cl = "http://" + confirmationlink +"/";
 
                         var linktr = "id=" + projectid + "&formname=" + action.ActioOpenFormName + "&formidelem=" +
-                                     action.ActionFormElemName + "&recordid=" + Convert.ToInt32(id) + "&user=" +
+                                     action.ActionFormElemName + "&recordid=" + id + "&user=" +
                                      action.ActionCalculate + "&psw=" + action.ActionValidation;
 
                         var linktreng = linktr + "&lang=eng";
@@ -210,12 +210,12 @@ namespace Tellera.Manager.Service.ModelService
                         var linktr2 = cl + "/Forms/EmailConfirmation?q=" + tkntr;
                         var linkeng2 = cl + "/Forms/EmailConfirmation?q=" + tkteng;
 
-                        var lndmtxt = string.IsNullOrEmpty(action.ActionLinkText)
+                        var linktext = string.IsNullOrEmpty(action.ActionLinkText)
                             ? "Onaylamak İçin Tıklayınız."
                             : action.ActionLinkText;
 
-                        confirmationlink = "<br/> <br/> <a href='" + linktr2 + "'>" + lndmtxt + "</a>";
-                        emaillinktext = "<br/> <br/> <a href='" + linkeng2 + "'>" + lndmtxt + "</a>";
+                        confirmationlink = "<br/> <br/> <a href='" + linktr2 + "'>" + linktext + "</a>";
+                        emaillinktext = "<br/> <br/> <a href='" + linkeng2 + "'>" + linktext + "</a>";
 
                     }
 
@@ -229,7 +229,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(action.ActionQuery4))
                 {
-                    var quer2 = action.ActionQuery4;
+                    var reportname = action.ActionQuery4;
 
                     if (query4params != null)
                     {
@@ -241,7 +241,7 @@ namespace Tellera.Manager.Service.ModelService
                             if (string.IsNullOrEmpty(dh.Rows[i][0].ToString()))
                                 continue;
 
-                            quer2 = dh.Rows[i][0].ToString();
+                            reportname = dh.Rows[i][0].ToString();
 
 
                         }
@@ -249,7 +249,7 @@ namespace Tellera.Manager.Service.ModelService
 
                     }
 
-                    var attach = GetAttachFile(project, formname, id, quer2, action.ActionValueElem, entdb, connection, userid, reportDataSet, null,actionid);
+                    var attach = GetAttachFile(project, formname, id, reportname, action.ActionValueElem, entdb, connection, userid, reportDataSet, null,actionid);
 
 
 
@@ -293,16 +293,16 @@ namespace Tellera.Manager.Service.ModelService
                         if (string.IsNullOrEmpty(dh.Rows[i][0].ToString()))
                             continue;
 
-                        var mailist = dh.Rows[i][0].ToString().Trim();
+                        var mailaddress = dh.Rows[i][0].ToString().Trim();
 
-                        if (IsValidEmail(mailist))
+                        if (IsValidEmail(mailaddress))
                         {
-                            message.To.Add(mailist);
-                            mailislist += mailist + ";";
+                            message.To.Add(mailaddress);
+                            mailislist += mailaddress + ";";
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailist };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailaddress };
                             return res;
                         }
                     }
@@ -313,20 +313,19 @@ namespace Tellera.Manager.Service.ModelService
                     mailislist += action.ActionQuery;
                     foreach (var ad in adlist)
                     {
-                        var ad2 = ad;
-                        if (string.IsNullOrEmpty(ad2))
+                        if (string.IsNullOrEmpty(ad))
                             continue;
 
-                        var ad3 = ad2.Trim();
+                        var mailaddress = ad.Trim();
 
 
-                        if (IsValidEmail(ad3))
+                        if (IsValidEmail(mailaddress))
                         {
-                            message.To.Add(ad3);
+                            message.To.Add(mailaddress);
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = ad3 };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailaddress };
                             return res;
                         }
                     }
@@ -349,20 +348,20 @@ namespace Tellera.Manager.Service.ModelService
                         if (string.IsNullOrEmpty(dh.Rows[i][0].ToString()))
                             continue;
 
-                        var mailist = dh.Rows[i][0].ToString();
+                        var mailaddress = dh.Rows[i][0].ToString();
 
-                        if (IsValidEmail(mailist))
+                        if (IsValidEmail(mailaddress))
                         {
                             if (!cc)
-                            message.Bcc.Add(mailist);
+                            message.Bcc.Add(mailaddress);
                             else
-                            message.CC.Add(mailist);
+                            message.CC.Add(mailaddress);
 
-                            mailislist += mailist + ";";
+                            mailislist += mailaddress + ";";
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailist };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = mailaddress };
                             return res;
                         }
                     }
@@ -376,20 +375,19 @@ namespace Tellera.Manager.Service.ModelService
                     mailislist += action.ActionQuery2;
                     foreach (var ad in adlist)
                     {
-                        var ad2 = ad;
-                        if (string.IsNullOrEmpty(ad2))
+                        if (string.IsNullOrEmpty(ad))
                             continue;
 
-                        if (IsValidEmail(ad2))
+                        if (IsValidEmail(ad))
                         {
                             if (!cc)
-                            message.Bcc.Add(ad2);
+                            message.Bcc.Add(ad);
                             else
-                            message.CC.Add(ad2);
+                            message.CC.Add(ad);
                         }
                         else
                         {
-                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = ad2 };
+                            var res = new RecordResult { Result = false, Error = "Hatalı Mail Adresi", Value = ad };
                             return res;
                         }
                     }
@@ -518,7 +516,7 @@ namespace Tellera.Manager.Service.ModelService
                 var dt = result.Tables.Add("Statik Alanlar");
 
 
-                var userfilelist = ReportService.GetReportsUserColumns(project.ProjectID, formname, connection, userid);
+                var userfields = ReportService.GetReportsUserColumns(project.ProjectID, formname, connection, userid);
 
 
 
@@ -534,7 +532,7 @@ namespace Tellera.Manager.Service.ModelService
                     foreach (DataColumn col in detaildata.Columns)
                         dkolons.Add(col.ColumnName);
 
-                    var useridata = ReportService.GetReportsUserData(userfilelist.Where(p => p.FiledType.Equals(1)).ToList(),
+                    var masteruserdata = ReportService.GetReportsUserData(userfields.Where(p => p.FiledType.Equals(1)).ToList(),
                         masterdict,
                         mkolons, entdb, connection, userid);
 
@@ -542,7 +540,7 @@ namespace Tellera.Manager.Service.ModelService
                     var dr = dt.NewRow();
 
                     //Master Data Statik
-                    foreach (DataTable masterdata in useridata.Tables)
+                    foreach (DataTable masterdata in masteruserdata.Tables)
                     {
                         for (int i = 0; i < masterdata.Columns.Count; i++)
                         {
@@ -559,7 +557,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                    if (userfilelist.Where(p => p.FiledType.Equals(0)).ToList().Count > 0)
+                    if (userfields.Where(p => p.FiledType.Equals(0)).ToList().Count > 0)
                     {
                         //Detail Data Dinamik
                         foreach (DataRow row in detaildata.Rows)
@@ -568,12 +566,12 @@ namespace Tellera.Manager.Service.ModelService
                             var dictionary = row.Table.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName,
                                 col => row[col.ColumnName].ToString());
 
-                            var useridata2 = ReportService.GetReportsUserData(userfilelist.Where(p => p.FiledType.Equals(0)).ToList(),
+                            var detailuserdata = ReportService.GetReportsUserData(userfields.Where(p => p.FiledType.Equals(0)).ToList(),
                                dictionary,
                                 dkolons, entdb, connection, userid);
 
 
-                            foreach (DataTable dtdd in useridata2.Tables)
+                            foreach (DataTable dtdd in detailuserdata.Tables)
                             {
                                 for (int i = 0; i < dtdd.Columns.Count; i++)
                                 {
@@ -594,16 +592,16 @@ namespace Tellera.Manager.Service.ModelService
 
                     //Master Data Statik Coklu Datagrid
 
-                    if (userfilelist.Where(p => p.FiledType.Equals(2)).ToList().Count > 0)
+                    if (userfields.Where(p => p.FiledType.Equals(2)).ToList().Count > 0)
                     {
 
-                        var useridata3 =
-                            ReportService.GetReportsUserData(userfilelist.Where(p => p.FiledType.Equals(2)).ToList(),
+                        var multigriduserdata =
+                            ReportService.GetReportsUserData(userfields.Where(p => p.FiledType.Equals(2)).ToList(),
                                 masterdict,
                                 mkolons, entdb, connection, userid);
 
                         //Multigrid Datatable
-                        foreach (DataTable multidt in useridata3.Tables)
+                        foreach (DataTable multidt in multigriduserdata.Tables)
                         {
                             result.Tables.Add(multidt.Copy());
                         }
@@ -796,52 +794,50 @@ namespace Tellera.Manager.Service.ModelService
                         {
                             foreach (var item in field)
                             {
-                                var item2 = item;
-                                var data2 = formlist.ContainsKey(item2.FieldName)
-                                    ? formlist[item2.FieldName]
-                                    : DatabaseService.GetDbDefaultValue(item2.FieldType);
+                                var value = formlist.ContainsKey(item.FieldName)
+                                    ? formlist[item.FieldName]
+                                    : DatabaseService.GetDbDefaultValue(item.FieldType);
 
-                                if (item2.FieldType == 7)
+                                if (item.FieldType == 7)
                                 {
-                                    if (formlist.ContainsKey(item2.FieldName + "_Text"))
+                                    if (formlist.ContainsKey(item.FieldName + "_Text"))
                                     {
-                                        data2 = formlist[item2.FieldName + "_Text"];
+                                        value = formlist[item.FieldName + "_Text"];
 
 
-                                        query = query.Replace("$P" + item2.FieldUserName + "_Text$",
-                                            DatabaseService.ConvertToDbValue(data2, 2, lang, false));
+                                        query = query.Replace("$P" + item.FieldUserName + "_Text$",
+                                            DatabaseService.ConvertToDbValue(value, 2, lang, false));
 
                                     }
 
                                 }
 
-                                query = query.Replace("$P" + item2.FieldUserName + "$",
-                                    DatabaseService.ConvertToDbValue(data2, item2.FieldType,lang,false));
+                                query = query.Replace("$P" + item.FieldUserName + "$",
+                                    DatabaseService.ConvertToDbValue(value, item.FieldType,lang,false));
                             }
 
                             foreach (var item in field)
                             {
-                                var item2 = item;
-                                var data2 = formlist.ContainsKey(item2.FieldName)
-                                    ? formlist[item2.FieldName]
-                                    : DatabaseService.GetDbDefaultValue(item2.FieldType);
+                                var value = formlist.ContainsKey(item.FieldName)
+                                    ? formlist[item.FieldName]
+                                    : DatabaseService.GetDbDefaultValue(item.FieldType);
 
-                                if (item2.FieldType == 7)
+                                if (item.FieldType == 7)
                                 {
-                                    if (formlist.ContainsKey(item2.FieldName + "_Text"))
+                                    if (formlist.ContainsKey(item.FieldName + "_Text"))
                                     {
-                                        data2 = formlist[item2.FieldName + "_Text"];
+                                        value = formlist[item.FieldName + "_Text"];
 
 
-                                        query = query.Replace("$P" + item2.FieldUserName + "_Text",
-                                            DatabaseService.ConvertToDbValue(data2, 2, lang, false));
+                                        query = query.Replace("$P" + item.FieldUserName + "_Text",
+                                            DatabaseService.ConvertToDbValue(value, 2, lang, false));
 
                                     }
 
                                 }
 
-                                query = query.Replace("$P" + item2.FieldUserName + "_Text",
-                                    DatabaseService.ConvertToDbValue(data2, item2.FieldType, lang, false));
+                                query = query.Replace("$P" + item.FieldUserName + "_Text",
+                                    DatabaseService.ConvertToDbValue(value, item.FieldType, lang, false));
                             }
 
 
@@ -997,9 +993,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                var bccMail = mailbcc;
-
-                var mailTo = bccMail.Split(';')[0];
+                var mailTo = mailbcc.Split(';')[0];
 
 
 
@@ -1055,12 +1049,11 @@ namespace Tellera.Manager.Service.ModelService
 
                 foreach (var bccad in bcclist)
                 {
-                    var ad2 = bccad;
-                    if (string.IsNullOrEmpty(ad2))
+                    if (string.IsNullOrEmpty(bccad))
                         continue;
 
 
-                    message.Bcc.Add(ad2);
+                    message.Bcc.Add(bccad);
                 }
 
 
@@ -1069,17 +1062,17 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (attach)
                 {
-                    var attaciment = GetAttachFile(project, formname, DocumentID, filename, attachformat,entdb, connection, userid);
+                    var attachment = GetAttachFile(project, formname, DocumentID, filename, attachformat,entdb, connection, userid);
 
 
 
 
 
-                    if (attaciment != null)
+                    if (attachment != null)
                     {
                         if (attachformat == "6")
                         {
-                            StreamReader sr2 = new StreamReader(attaciment.ContentStream);
+                            StreamReader sr2 = new StreamReader(attachment.ContentStream);
                             string bodyad = sr2.ReadToEnd();
                             bodyad = bodyad.Replace("$PMailLink$", confirmlink);
                             bodyad = bodyad.Replace("$PMailLink", confirmlink);
@@ -1087,7 +1080,7 @@ namespace Tellera.Manager.Service.ModelService
 
                         }
                         else
-                            message.Attachments.Add(attaciment);
+                            message.Attachments.Add(attachment);
                     }
                 }
 
@@ -1200,8 +1193,8 @@ namespace Tellera.Manager.Service.ModelService
         {
             var re = new Regex(@"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$");
 
-            var mail = re.Match(InputEmail);
-            return mail.Success;
+            var match = re.Match(InputEmail);
+            return match.Success;
 
         }
 

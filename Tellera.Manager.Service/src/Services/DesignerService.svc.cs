@@ -17,6 +17,7 @@ using System.Data;
 using System.Configuration;
 using System.Linq;
 using TELLERA.Repository.Classes;
+using static TELLERA.Repository.Classes.DbProvider;
 using TELLERA.Repository.DbMapping;
 using System.ServiceModel.Activation;
 using Tellera.Manager.Service.Contracts;
@@ -29,16 +30,16 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse SaveProject(DesignerRequest request)
         {
             var response = new DesignerResponse() { Project = new OctopusProject(), OctopusProjectLists = new OctopusProjectList[0], MailLogses = new OctopusMailLogs[0] };
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
-            var _repository = new Repository<OctopusProject>(nameSpace, 0);
+            string connection = Tools.GetConnnectionString(request.Base, false);
+            var _repository = new Repository<OctopusProject>(connection, ProviderType.SqlServer);
             var project = request.Project;
             var oldProject = new OctopusProject();
 
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
                 _repository.dbprovider.ConTranOpen();
 
@@ -66,7 +67,7 @@ namespace Tellera.Manager.Service.Services
                         if (project.GridColList.Count == 0)
                         {
                             request.projectid = project.ProjectID;
-                            var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                            var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
                             if (updatedproject.Detail.GridColList.Count > 0)
                                 detail.GridColList.AddRange(updatedproject.Detail.GridColList);
                         }
@@ -139,7 +140,7 @@ namespace Tellera.Manager.Service.Services
                     project.CreateUser = request.UserId;
                     project.UpdateUser = request.UserId;
 
-                    oldProject = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                    oldProject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
                     if (oldProject != null)
                     {
                         var projectBck = new OctopusProjectBackup { ProjectIDOld = project.ProjectID, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, CreateUser = request.UserId, UpdateUser = request.UserId, Versiyon = 0, ProjectData = oldProject.ProjectData, ProjectWorkFlow = oldProject.ProjectWorkFlow, ProjectName = oldProject.ProjectName };
@@ -201,7 +202,7 @@ namespace Tellera.Manager.Service.Services
                 {
                     foreach (var form in detail.Forms.Where(p => p.Visible && p.FormType.Equals(0)))
                     {
-                        var res = DatabaseService.CreateAndUpdateTable(form.TableName, detail.Items.Where(p => p.FormID.Equals(form.Name)).ToList(), detail.GridColList, _repository, nameSpace, request.UserId);
+                        var res = DatabaseService.CreateAndUpdateTable(form.TableName, detail.Items.Where(p => p.FormID.Equals(form.Name)).ToList(), detail.GridColList, _repository, connection, request.UserId);
                         if (res.HasError)
                         {
                             response.AddError(res.Error);
@@ -263,7 +264,7 @@ namespace Tellera.Manager.Service.Services
             {
                 _repository.dbprovider.ConTranRollBack();
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -272,14 +273,14 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse SaveCustomerProject(DesignerRequest request)
         {
             var response = new DesignerResponse() { Project = new OctopusProject(), OctopusProjectLists = new OctopusProjectList[0], MailLogses = new OctopusMailLogs[0] };
-            string nameSpace = System.Configuration.ConfigurationManager.AppSettings["connection"];
-            var _repository = new Repository<OctopusCustomersProjectBackup>(nameSpace, 0);
+            string connection = System.Configuration.ConfigurationManager.AppSettings["connection"];
+            var _repository = new Repository<OctopusCustomersProjectBackup>(connection, ProviderType.SqlServer);
             var project = request.Project;
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
                 _repository.dbprovider.ConTranOpen();
 
@@ -304,7 +305,7 @@ namespace Tellera.Manager.Service.Services
                         if (project.GridColList.Count == 0)
                         {
                             request.projectid = project.ProjectID;
-                             var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, nameSpace);
+                             var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
                              if (updatedproject.Detail.GridColList.Count > 0)
                                  detail.GridColList.AddRange(updatedproject.Detail.GridColList);
                         }
@@ -407,7 +408,7 @@ namespace Tellera.Manager.Service.Services
             {
                 _repository.dbprovider.ConTranRollBack();
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -416,20 +417,20 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectList(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusProjectList>(nameSpace, 0);
+                var _repository = new Repository<OctopusProjectList>(connection, ProviderType.SqlServer);
                 var query = "select ProjectID,ProjectNumber,ProjectName,CreateDate,CreateUser,UpdateDate,UpdateUser,Active,'' as CreateUserName,'' as UpdateUserName from OCTOPOD_PROJECTS  WITH (NOLOCK)";
                 response.OctopusProjectLists = _repository.GetAll(query).ResultList;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -438,21 +439,21 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectUpdateDate(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusProjectList>(nameSpace, 0);
+                var _repository = new Repository<OctopusProjectList>(connection, ProviderType.SqlServer);
                 var query = "select UpdateDate from OCTOPOD_PROJECTS WITH (NOLOCK) where ProjectID = " + request.projectid;
                 response.DataTableMobile = _repository.GetByString(query, true, null).ResultStr;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -461,14 +462,14 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectID(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var record = Tools.GetProjectID(request.projectid, request.OnlyCount, request.UserId, nameSpace);
+                var record = Tools.GetProjectID(request.projectid, request.OnlyCount, request.UserId, connection);
 
                 if (!string.IsNullOrEmpty(request.formname))
                 {
@@ -493,7 +494,7 @@ namespace Tellera.Manager.Service.Services
 
                 if (request.OpenForm)
                 {
-                    WriteLog("Open Form :" + request.projectid + "_" + request.formname, nameSpace, request.CustomerID, request.UserId);
+                    WriteLog("Open Form :" + request.projectid + "_" + request.formname, connection, request.CustomerID, request.UserId);
                 }
 
                 if (request.LoginType == LoginType.ClientMobil)
@@ -505,7 +506,7 @@ namespace Tellera.Manager.Service.Services
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -514,20 +515,20 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectCount(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                var _repository = new Repository<OctopusProject>(connection, ProviderType.SqlServer);
                 response.Id = _repository.GetByInt("select COUNT(*) from OCTOPOD_PROJECTS WITH (NOLOCK)", true).ResultInt;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -536,20 +537,20 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse RemoveProject(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                var _repository = new Repository<OctopusProject>(connection, ProviderType.SqlServer);
                 response.Id = _repository.Delete("Delete From OCTOPOD_PROJECTS where ProjectID = " + request.projectid, true).ResultInt;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -558,14 +559,14 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse CopyProject(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                var _repository = new Repository<OctopusProject>(connection, ProviderType.SqlServer);
                 var record = _repository.GetById("", "ProjectID = " + request.projectid, 0, true, null).ResultT;
 
                 if (record.ProjectID > 0)
@@ -579,7 +580,7 @@ namespace Tellera.Manager.Service.Services
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -588,22 +589,22 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetWorkFlowActionList(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
                 var query = "select FlowID,FlowProses,FlowUserID,FlowDateTime,FlowEndDateTime,FlowState,FlowItemName,isnull(UserFullName,'Sistem') as UserName,FlowUserDescription,FlowItemText from OCTOPOD_WORK_FLOWS WITH (NOLOCK) LEFT OUTER JOIN OCTOPOD_CLIENT_USERS WITH (NOLOCK) on UserID = FlowUserID where FlowProjectID = " + request.projectid + " and FlowFormName = @FormName and FlowDocumentID = " + request.recordid + " order by FlowID";
 
-                var _repository = new Repository<OctopusWorkFlowList>(nameSpace, 0);
+                var _repository = new Repository<OctopusWorkFlowList>(connection, ProviderType.SqlServer);
                 response.WorkFlowLists = _repository.GetAll(query, "", "", "", new Dictionary<string, object> { { "@FormName", request.formname ?? string.Empty } }).ResultList;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -612,14 +613,14 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse SendEmail(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var record = Tools.GetProjectID(request.projectid, false, request.UserId, nameSpace);
+                var record = Tools.GetProjectID(request.projectid, false, request.UserId, connection);
                 var command = record.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
 
                 var maillogs = new List<OctopusMailLogs>();
@@ -645,11 +646,11 @@ namespace Tellera.Manager.Service.Services
                         {
                             var ClientHost = request.ClientHost;
 
-                            var _repfrmtype = new Repository<OctopusFormTypes>(nameSpace, 0);
+                            var _repfrmtype = new Repository<OctopusFormTypes>(connection, ProviderType.SqlServer);
                             var frmrecord = _repfrmtype.GetById("", "FormTypeID = " + Convert.ToInt32(formtypeid), 0, true, null).ResultT;
                             if (frmrecord.FormTypeID > 0)
                             {
-                                var mresponse = MailService.SendEmail(request.actionid, Convert.ToInt32(mastertbl), request.projectid, frmrecord.FormName, null, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, nameSpace, 0, false, "", command.ActionOpeningSave);
+                                var mresponse = MailService.SendEmail(request.actionid, Convert.ToInt32(mastertbl), request.projectid, frmrecord.FormName, null, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, connection, 0, false, "", command.ActionOpeningSave);
                                 maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = Convert.ToInt32(mastertbl), DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
                                 if (!string.IsNullOrEmpty(mresponse.Error))
                                 {
@@ -659,15 +660,15 @@ namespace Tellera.Manager.Service.Services
                             }
                         }
                     }
-                    MailService.SaveLog(maillogs, nameSpace, request.UserId);
+                    MailService.SaveLog(maillogs, connection, request.UserId);
                 }
                 else
                 {
                     var ClientHost = request.ClientHost;
 
-                    var mresponse = MailService.SendEmail(request.actionid, request.Id, request.projectid, request.formname, request.griddata, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, nameSpace, 0, false, "", command.ActionOpeningSave);
+                    var mresponse = MailService.SendEmail(request.actionid, request.Id, request.projectid, request.formname, request.griddata, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, connection, 0, false, "", command.ActionOpeningSave);
                     maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = request.Id, DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
-                    MailService.SaveLog(maillogs, nameSpace, request.UserId);
+                    MailService.SaveLog(maillogs, connection, request.UserId);
 
                     if (!string.IsNullOrEmpty(mresponse.Error))
                     {
@@ -681,7 +682,7 @@ namespace Tellera.Manager.Service.Services
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -690,19 +691,19 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetMailLogs(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusMailLogs>(nameSpace, 0);
+                var _repository = new Repository<OctopusMailLogs>(connection, ProviderType.SqlServer);
                 response.MailLogses = _repository.GetAll("", "ProjectID = " + request.projectid + " and FormName = @FormName and MasterID = " + request.Id, "", "", new Dictionary<string, object> { { "@FormName", request.formname ?? string.Empty } }).ResultList;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -711,13 +712,13 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse DeleteMailLog(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusMailLogs>(nameSpace, 0);
+                var _repository = new Repository<OctopusMailLogs>(connection, ProviderType.SqlServer);
                 int parsedId;
                 var safeIds = string.Join(",", (request.ids ?? string.Empty).Split(',').Select(i => i.Trim()).Where(i => int.TryParse(i, out parsedId)));
                 response.Id = _repository.Delete("Delete OCTOPOD_MAIL_LOGS where LID in (" + safeIds + ")", true).ResultInt;
@@ -725,7 +726,7 @@ namespace Tellera.Manager.Service.Services
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -734,20 +735,20 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse ChangeProject(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
 
-                var _repository = new Repository<OctopusMailLogs>(nameSpace, 0);
+                var _repository = new Repository<OctopusMailLogs>(connection, ProviderType.SqlServer);
                 var query = "update OCTOPOD_PROJECTS set ProjectData = (select top 1 ProjectData from OCTOPOD_PROJECTS_BACKUP BP WITH (NOLOCK) where BP.ProjectID = " + request.projectid + ") , ProjectWorkFlow = (select top 1 ProjectWorkFlow from OCTOPOD_PROJECTS_BACKUP BP WITH (NOLOCK) where BP.ProjectID = " + request.projectid + ")  where ProjectID = " + request.Id;
                 response.Id = _repository.Save(query, true).ResultInt;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;
@@ -756,19 +757,19 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectIDofNumber(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string nameSpace = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnnectionString(request.Base, false);
 
             try
             {
-                SetContextUser(request, nameSpace);
-                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, nameSpace, request.CustomerID, request.UserId);
-                var _repository = new Repository<OctopusProject>(nameSpace, 0);
+                SetContextUser(request, connection);
+                WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, connection, request.CustomerID, request.UserId);
+                var _repository = new Repository<OctopusProject>(connection, ProviderType.SqlServer);
                 response.Id = _repository.GetByInt("select ProjectID from OCTOPOD_PROJECTS WITH (NOLOCK) where ProjectNumber = @ProjectNumber", true, new Dictionary<string, object> { { "@ProjectNumber", request.formname ?? string.Empty } }).ResultInt;
             }
             catch (Exception ex)
             {
                 response.AddError(ex);
-                Tools.LogYaz(ex.Message, nameSpace, request.UserId);
+                Tools.LogYaz(ex.Message, connection, request.UserId);
             }
 
             return response;

@@ -28,10 +28,10 @@ namespace Tellera.Manager.Service.ModelService
             myTimer.Elapsed += OnTimedEvent;
         }
 
-        public void Start(int Miniutes,string connection)
+        public void Start(int minutes,string connection)
         {
             // The interval is in milliseconds; 5 minutes gives 300000.
-            myTimer.Interval = 60000 * Miniutes;
+            myTimer.Interval = 60000 * minutes;
             myTimer.Enabled = true;
             con = connection;
         }
@@ -367,7 +367,7 @@ namespace Tellera.Manager.Service.ModelService
                     }
                 }
 
-                if (assist.AssistantType == 0) AssintantMailListening(assist, connection);
+                if (assist.AssistantType == 0) AssistantMailListening(assist, connection);
                 else if (assist.AssistantType == 1)
                 {
                     var dt = ReportService.ReportResult(assist.SqlQuery2, false, "", connection).ResultTable;
@@ -401,7 +401,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        public void AssintantMailListening(OctopodAssistant assistant, string connection)
+        public void AssistantMailListening(OctopodAssistant assistant, string connection)
         {
             var rptform = new Repository<OctopusWorkFlows>(connection);
             try

@@ -47,17 +47,17 @@ namespace Tellera.Manager.Service.Services
             {
                 var repository = new Repository<OctopusClientUsers>(connStr);
                 var tempGuid = System.Guid.NewGuid().ToString();
-                var tmpUsers = repository.GetById("", "UserID = " + request.UserId, 0, true, null).ResultT;
+                var user = repository.GetById("", "UserID = " + request.UserId, 0, true, null).ResultT;
                 var userOnlineErrorMessage = "Kullanıcı şu anda sistemde görünüyor.";
                 var userOnlineErrorMessage2 = "Yinede giriş yapmak istiyormusunuz?";
-                var tmpmessage3 = "Yinede giriş yapmak istiyormusunuz?";
+                var unauthorizedMessage = "Yinede giriş yapmak istiyormusunuz?";
                 if (request.lang == "en-US")
                 {
                     userOnlineErrorMessage = "The user looks at the moment the system.";
                     userOnlineErrorMessage2 = "Do you want to log in again?";
-                    tmpmessage3 = "Unauthorized user access. The system administrator could have taken you from the system.";
+                    unauthorizedMessage = "Unauthorized user access. The system administrator could have taken you from the system.";
                 }
-                if (tmpUsers.UserOnline && request.Type == 0 && request.LoginType != LoginType.EmailConfirmation)
+                if (user.UserOnline && request.Type == 0 && request.LoginType != LoginType.EmailConfirmation)
                 {
                     response.AddResponseMessage(userOnlineErrorMessage, RestResponseMessageType.UserOnline);
                     response.AddResponseMessage(userOnlineErrorMessage2, RestResponseMessageType.UserOnline);
@@ -65,10 +65,10 @@ namespace Tellera.Manager.Service.Services
                 }
                 if (request.LoginType == LoginType.EmailConfirmation && request.manageruserid>0)
                 {
-                    var tmpmanaconnn = ConfigurationManager.AppSettings["connection"];
-                    var tmpmanageruser = new Repository<OctopusManagerUsers>(tmpmanaconnn);
-                    var tmpmanagerusers = tmpmanageruser.GetById("", "UserID = " + request.manageruserid, 0, true, null).ResultT;
-                    if (tmpmanagerusers == null || !tmpmanagerusers.UserOnline) throw new System.Security.SecurityException(tmpmessage3);
+                    var managerConnStr = ConfigurationManager.AppSettings["connection"];
+                    var managerUserRepository = new Repository<OctopusManagerUsers>(managerConnStr);
+                    var managerUser = managerUserRepository.GetById("", "UserID = " + request.manageruserid, 0, true, null).ResultT;
+                    if (managerUser == null || !managerUser.UserOnline) throw new System.Security.SecurityException(unauthorizedMessage);
                 }
                
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);

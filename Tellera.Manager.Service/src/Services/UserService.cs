@@ -294,30 +294,30 @@ namespace Tellera.Manager.Service.Services
                 var repository = new Repository<OctopusClientUsers>(connStr);
                 var tmplogin = new OctopusClientUsers();
                 var tmpusers = repository.GetAll().ResultList;
-                const string tmpStr = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAADIAAAAyBAMAAADsEZWCAAAAElBMVEXR0dGqqqrCwsKysrK5ubnKysqGpJ8RAAAAtUlEQVQ4y72TMQ7CMAxFTaAH+CnsKRI7QepOBvZWgvtfBaESSv1jKRKob32K/W238iOP40lKuATAC9NEvLiy6TBxoSdvwa+2WVCrER+USbMJSxNhNcLMeW3D2UwTzEkHWnXG3FsrtdVg760qdW22nXltSRSNyolmVIPyZ+XJNOo6HGEQo9xeLOP/ZDZmH9t0VmqHiZ5WkNThWKBdKBfxxa1wUP3n34GycmD6vH4m5CbEIc/OyBPDUSvwZuB80QAAAABJRU5ErkJggg==";
+                const string defaultUserImage = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAADIAAAAyBAMAAADsEZWCAAAAElBMVEXR0dGqqqrCwsKysrK5ubnKysqGpJ8RAAAAtUlEQVQ4y72TMQ7CMAxFTaAH+CnsKRI7QepOBvZWgvtfBaESSv1jKRKob32K/W238iOP40lKuATAC9NEvLiy6TBxoSdvwa+2WVCrER+USbMJSxNhNcLMeW3D2UwTzEkHWnXG3FsrtdVg760qdW22nXltSRSNyolmVIPyZ+XJNOo6HGEQo9xeLOP/ZDZmH9t0VmqHiZ5WkNThWKBdKBfxxa1wUP3n34GycmD6vH4m5CbEIc/OyBPDUSvwZuB80QAAAABJRU5ErkJggg==";
                 if (tmpusers.Count == 0)
                 {
-                    var newuser = new OctopusClientUsers { CreateDate = DateTime.Now, UserName = "admin", UserFullName = "admin", UserManager = true, UserActive = true, UserImage = System.Text.Encoding.UTF8.GetBytes(tmpStr), UserMenu = new byte[] { }, UserPassword = "admin" };
+                    var newuser = new OctopusClientUsers { CreateDate = DateTime.Now, UserName = "admin", UserFullName = "admin", UserManager = true, UserActive = true, UserImage = System.Text.Encoding.UTF8.GetBytes(defaultUserImage), UserMenu = new byte[] { }, UserPassword = "admin" };
                     repository.Save(newuser, true);
                 }
-                var tmpUserName = "";
+                var userCondition = "";
                 var tmpdic = new Dictionary<string, object>();
                 if (request.UserId > 0)
                 {
-                    tmpUserName = "UserID = " + request.Id;
+                    userCondition = "UserID = " + request.Id;
                     tmpdic.Add("@UserID", request.Id);
                 }
                 else if (!string.IsNullOrEmpty(request.mail))
                 {
-                    tmpUserName = "UserEmail = @UserEmail";
+                    userCondition = "UserEmail = @UserEmail";
                     tmpdic.Add("@UserEmail", request.mail);
                 }
                 else
                 {
-                    tmpUserName = "UserName = @UserName";
+                    userCondition = "UserName = @UserName";
                     tmpdic.Add("@UserName", request.Name);
                 }
-                tmplogin = repository.GetById("", tmpUserName, 0, true, tmpdic).ResultT;
+                tmplogin = repository.GetById("", userCondition, 0, true, tmpdic).ResultT;
                 if (tmplogin.UserID > 0 && !string.IsNullOrEmpty(request.mail))
                     MailService.MailGonderYeni("Kullanıcı Bilgileri",
                         "Octopod kullanıcı bilgileri aşağıdaki gibidir:" + "<br/>" + "<br/>" + "Kullanıcı Adı :" +
@@ -334,7 +334,7 @@ namespace Tellera.Manager.Service.Services
                 }
                 if (tmplogin.UserMenu!=null) tmplogin.UserMenuStr = System.Text.Encoding.UTF8.GetString(tmplogin.UserMenu);
                 if (tmplogin.UserImage != null) tmplogin.UserImageBase64 = System.Text.Encoding.UTF8.GetString(tmplogin.UserImage);
-                if (string.IsNullOrEmpty(tmplogin.UserImageBase64)) tmplogin.UserImageBase64 = tmpStr;
+                if (string.IsNullOrEmpty(tmplogin.UserImageBase64)) tmplogin.UserImageBase64 = defaultUserImage;
                 tmplogin.UserLastEntrDate = DateTime.Now;
                 response.Users = tmplogin;
             }

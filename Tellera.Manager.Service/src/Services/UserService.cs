@@ -1352,7 +1352,7 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 repository.dbprovider.ConTranOpen();
-                var tmpview = new OctopodChats
+                var chat = new OctopodChats
                 {
                     UserID = request.UserId,
                     FromUserID = request.Id,
@@ -1363,7 +1363,7 @@ namespace Tellera.Manager.Service.Services
                     GroupID = request.documentid,
 
                 };
-                var tmpresult2 = repository.Save(tmpview, false, true, "");
+                var tmpresult2 = repository.Save(chat, false, true, "");
                 if (tmpresult2.HasError)
                 {
                     repository.dbprovider.ConTranRollBack();
@@ -1403,8 +1403,8 @@ namespace Tellera.Manager.Service.Services
                 };
                 //request.Type 0 ise f2f =1 İse Grup.
                 repository2.Update(request.Type == 0 ? "Update OCTOPOD_CHATS set MessageState = 1 where FromUserID = @UserID and UserID = @FromUserID" : "Update OCTOPOD_CHATS set MessageState = 1 where GroupID = @GroupID", true, tmpparam);
-                var tmpview = request.Type > 0 ? "GroupID = @GroupID order by CreateDate" : "(UserID = @UserID and FromUserID = @FromUserID) or (FromUserID = @UserID and UserID = @FromUserID) order by CreateDate";
-                var tmpresult = repository.GetAll("", tmpview, "", "", tmpparam).ResultList;
+                var condition = request.Type > 0 ? "GroupID = @GroupID order by CreateDate" : "(UserID = @UserID and FromUserID = @FromUserID) or (FromUserID = @UserID and UserID = @FromUserID) order by CreateDate";
+                var tmpresult = repository.GetAll("", condition, "", "", tmpparam).ResultList;
                 response.OctopodChatList = tmpresult;
             }
             catch (Exception exc)
@@ -1430,8 +1430,7 @@ namespace Tellera.Manager.Service.Services
                 {
                     {"@ChatID",request.Id},
                 };
-                var tmpviewres = repository.GetById("", "ChatID = @ChatID", 0, true, tmpparam).ResultT;
-                response.OctopodChatItem = tmpviewres;
+                response.OctopodChatItem = repository.GetById("", "ChatID = @ChatID", 0, true, tmpparam).ResultT;
             }
             catch (Exception exc)
             {
@@ -1479,7 +1478,7 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 repository.dbprovider.ConTranOpen();
-                var tmpview = new OctopodChatsGroups();
+                var existingGroup = new OctopodChatsGroups();
                 //Kayıt geldiğinde şu kontrol yapılır
                 //Eğer projenin gönderdiği forma bağlı mesajlaşma bu mesajlardan varsa Eski kayıtda devam edilir.
                 if (request.projectid > 0 && request.Type > 0)
@@ -1490,11 +1489,11 @@ namespace Tellera.Manager.Service.Services
                     {"@FormTypeID",request.Type},
                     {"@RecordID",request.Id},
                 };
-                    tmpview = repository.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, false, tmpparam).ResultT;
-                    if (tmpview.GroupID > 0)
+                    existingGroup = repository.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, false, tmpparam).ResultT;
+                    if (existingGroup.GroupID > 0)
                     {
-                        response.Id = tmpview.GroupID;
-                        request.documentid = tmpview.GroupID;
+                        response.Id = existingGroup.GroupID;
+                        request.documentid = existingGroup.GroupID;
                         repository.dbprovider.ConTranCommit();
                         return response;
                     }
@@ -1518,7 +1517,7 @@ namespace Tellera.Manager.Service.Services
                 }
                 else
                 {
-                    var tmpview2 = new OctopodChatsGroups()
+                    var newGroup = new OctopodChatsGroups()
                     {
                         CreateDate = DateTime.Now,
                         CreateUserID = request.UserId,
@@ -1528,7 +1527,7 @@ namespace Tellera.Manager.Service.Services
                         FormTypeID = request.Type,
                         RecordID = request.Id,
                     };
-                    var tmpresult = repository.Save(tmpview2, false, true, "");
+                    var tmpresult = repository.Save(newGroup, false, true, "");
                     if (tmpresult.HasError)
                     {
                         repository.dbprovider.ConTranRollBack();

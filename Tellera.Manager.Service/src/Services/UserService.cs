@@ -906,12 +906,12 @@ namespace Tellera.Manager.Service.Services
                 var tmpUser = "";
                 var tmpPsw = "";
                 var conn = new System.Data.SqlClient.SqlConnection(connStr);
-                var tmpconndb = connStr.Split(';');
+                var connParts = connStr.Split(';');
                 var tmplist = new List<TableColumnList>();
-                foreach (var tmptmpconndb in tmpconndb)
+                foreach (var connPart in connParts)
                 {
-                    if (tmptmpconndb.ToLower().Contains("uid")) tmpUser = tmptmpconndb.Split('=')[1];
-                    if (tmptmpconndb.ToLower().Contains("password") || tmptmpconndb.ToLower().Contains("psw")) tmpPsw = tmptmpconndb.Split('=')[1];
+                    if (connPart.ToLower().Contains("uid")) tmpUser = connPart.Split('=')[1];
+                    if (connPart.ToLower().Contains("password") || connPart.ToLower().Contains("psw")) tmpPsw = connPart.Split('=')[1];
                 }
                 var integrationService = new ErpEntegration.Mikro.v15.MikroAppService();
                 var service = new ErpEntegration.Mikro.v15.EntObjects.MikroEntService(integrationService);
@@ -951,12 +951,12 @@ namespace Tellera.Manager.Service.Services
                 var tmpUser = "";
                 var tmpPsw = "";
                 var conn = new System.Data.SqlClient.SqlConnection(connStr);
-                var tmpconndb = connStr.Split(';');
+                var connParts = connStr.Split(';');
                 var tmplist = new List<OctopusIntegrationDetail>();
-                foreach (var tmptmpconndb in tmpconndb)
+                foreach (var connPart in connParts)
                 {
-                    if (tmptmpconndb.ToLower().Contains("uid")) tmpUser = tmptmpconndb.Split('=')[1];
-                    if (tmptmpconndb.ToLower().Contains("password") || tmptmpconndb.ToLower().Contains("psw")) tmpPsw = tmptmpconndb.Split('=')[1];
+                    if (connPart.ToLower().Contains("uid")) tmpUser = connPart.Split('=')[1];
+                    if (connPart.ToLower().Contains("password") || connPart.ToLower().Contains("psw")) tmpPsw = connPart.Split('=')[1];
                 }
                 var integrationService = new ErpEntegration.Mikro.v15.MikroAppService();
                 var service = new ErpEntegration.Mikro.v15.EntObjects.MikroEntService(integrationService);

@@ -1796,13 +1796,13 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
-                var tmpfile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEST");
-                if (!Directory.Exists(tmpfile))
-                    Directory.CreateDirectory(tmpfile);
+                var testFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEST");
+                if (!Directory.Exists(testFolder))
+                    Directory.CreateDirectory(testFolder);
 
-                var tmpbackupfilename = tmpfile + "\\" + connectionDbName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
-                var tmpmovedatapath = (tmpfile + "\\" + connectionDbName + "_TEST.MDF");
-                var tmpmovedatapathldf = (tmpfile + "\\" + connectionDbName + "_TEST.LDF");
+                var tmpbackupfilename = testFolder + "\\" + connectionDbName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
+                var tmpmovedatapath = (testFolder + "\\" + connectionDbName + "_TEST.MDF");
+                var tmpmovedatapathldf = (testFolder + "\\" + connectionDbName + "_TEST.LDF");
 
                 var sqlconn = new System.Data.SqlClient.SqlConnection(connStr);
                 var backUpCmd = new System.Data.SqlClient.SqlCommand("BACKUP DATABASE [" + connectionDbName + "] TO DISK = N'" + tmpbackupfilename + "'", sqlconn) { CommandTimeout = 0 };

@@ -30,27 +30,27 @@ namespace Tellera.Manager.Service.Services
 
                 var UserModel = _sqlOctopod.GetById("", "UserID = " + request.UserId, 0, true).ResultT;
 
-                string Lang = "Kullanıcı şu anda sistemde görünüyor.";
-                string Lang2 = "Yinede giriş yapmak istiyormusunuz?";
-                string Lang3 = "Son Giriş Zamanı : ";
+                string userOnlineMessage = "Kullanıcı şu anda sistemde görünüyor.";
+                string loginAgainMessage = "Yinede giriş yapmak istiyormusunuz?";
+                string lastLoginLabel = "Son Giriş Zamanı : ";
 
                 if (request.lang == "en-US")
                 {
 
-                    Lang = "The user looks at the moment the system.";
-                    Lang2 = "Do you want to log in again?";
-                    Lang3 = "Last Active : ";
+                    userOnlineMessage = "The user looks at the moment the system.";
+                    loginAgainMessage = "Do you want to log in again?";
+                    lastLoginLabel = "Last Active : ";
 
                 }
 
                 if (UserModel.UserOnline && request.Type == 0)
                 {
-                    response.AddResponseMessage(Lang, RestResponseMessageType.UserOnline);
-                    response.AddResponseMessage(Lang2, RestResponseMessageType.UserOnline);
+                    response.AddResponseMessage(userOnlineMessage, RestResponseMessageType.UserOnline);
+                    response.AddResponseMessage(loginAgainMessage, RestResponseMessageType.UserOnline);
 
                     var LastServicesLogs = new Repository<OctopusServiceLogs>(conStr, ProviderType.SqlServer).GetById("select top 1 * from OCTOPOD_SERVICES_LOGS WITH (NOLOCK) where UserID = " + request.UserId + " and CustomerID = " + request.CustomerID + " and Methods = 'ManagerUserService.Login' order by CreateDate desc", "").ResultT;
 
-                    response.AddResponseMessage(Lang3 + LastServicesLogs.CreateDate, RestResponseMessageType.UserOnline);
+                    response.AddResponseMessage(lastLoginLabel + LastServicesLogs.CreateDate, RestResponseMessageType.UserOnline);
 
                     return response;
 

@@ -47,17 +47,17 @@ namespace Tellera.Manager.Service.Services
             {
                 var repository = new Repository<OctopusClientUsers>(connStr);
                 var tempGuid = System.Guid.NewGuid().ToString();
-                var tmpUsers = repository.GetById("", "UserID = " + request.UserId, 0, true, null).ResultT;
+                var user = repository.GetById("", "UserID = " + request.UserId, 0, true, null).ResultT;
                 var userOnlineErrorMessage = "Kullanıcı şu anda sistemde görünüyor.";
                 var userOnlineErrorMessage2 = "Yinede giriş yapmak istiyormusunuz?";
-                var tmpmessage3 = "Yinede giriş yapmak istiyormusunuz?";
+                var unauthorizedMessage = "Yinede giriş yapmak istiyormusunuz?";
                 if (request.lang == "en-US")
                 {
                     userOnlineErrorMessage = "The user looks at the moment the system.";
                     userOnlineErrorMessage2 = "Do you want to log in again?";
-                    tmpmessage3 = "Unauthorized user access. The system administrator could have taken you from the system.";
+                    unauthorizedMessage = "Unauthorized user access. The system administrator could have taken you from the system.";
                 }
-                if (tmpUsers.UserOnline && request.Type == 0 && request.LoginType != LoginType.EmailConfirmation)
+                if (user.UserOnline && request.Type == 0 && request.LoginType != LoginType.EmailConfirmation)
                 {
                     response.AddResponseMessage(userOnlineErrorMessage, RestResponseMessageType.UserOnline);
                     response.AddResponseMessage(userOnlineErrorMessage2, RestResponseMessageType.UserOnline);
@@ -65,10 +65,10 @@ namespace Tellera.Manager.Service.Services
                 }
                 if (request.LoginType == LoginType.EmailConfirmation && request.manageruserid>0)
                 {
-                    var tmpmanaconnn = ConfigurationManager.AppSettings["connection"];
-                    var tmpmanageruser = new Repository<OctopusManagerUsers>(tmpmanaconnn);
-                    var tmpmanagerusers = tmpmanageruser.GetById("", "UserID = " + request.manageruserid, 0, true, null).ResultT;
-                    if (tmpmanagerusers == null || !tmpmanagerusers.UserOnline) throw new System.Security.SecurityException(tmpmessage3);
+                    var managerConnStr = ConfigurationManager.AppSettings["connection"];
+                    var managerUserRepository = new Repository<OctopusManagerUsers>(managerConnStr);
+                    var managerUser = managerUserRepository.GetById("", "UserID = " + request.manageruserid, 0, true, null).ResultT;
+                    if (managerUser == null || !managerUser.UserOnline) throw new System.Security.SecurityException(unauthorizedMessage);
                 }
                
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
@@ -294,30 +294,30 @@ namespace Tellera.Manager.Service.Services
                 var repository = new Repository<OctopusClientUsers>(connStr);
                 var tmplogin = new OctopusClientUsers();
                 var tmpusers = repository.GetAll().ResultList;
-                const string tmpStr = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAADIAAAAyBAMAAADsEZWCAAAAElBMVEXR0dGqqqrCwsKysrK5ubnKysqGpJ8RAAAAtUlEQVQ4y72TMQ7CMAxFTaAH+CnsKRI7QepOBvZWgvtfBaESSv1jKRKob32K/W238iOP40lKuATAC9NEvLiy6TBxoSdvwa+2WVCrER+USbMJSxNhNcLMeW3D2UwTzEkHWnXG3FsrtdVg760qdW22nXltSRSNyolmVIPyZ+XJNOo6HGEQo9xeLOP/ZDZmH9t0VmqHiZ5WkNThWKBdKBfxxa1wUP3n34GycmD6vH4m5CbEIc/OyBPDUSvwZuB80QAAAABJRU5ErkJggg==";
+                const string defaultUserImage = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAADIAAAAyBAMAAADsEZWCAAAAElBMVEXR0dGqqqrCwsKysrK5ubnKysqGpJ8RAAAAtUlEQVQ4y72TMQ7CMAxFTaAH+CnsKRI7QepOBvZWgvtfBaESSv1jKRKob32K/W238iOP40lKuATAC9NEvLiy6TBxoSdvwa+2WVCrER+USbMJSxNhNcLMeW3D2UwTzEkHWnXG3FsrtdVg760qdW22nXltSRSNyolmVIPyZ+XJNOo6HGEQo9xeLOP/ZDZmH9t0VmqHiZ5WkNThWKBdKBfxxa1wUP3n34GycmD6vH4m5CbEIc/OyBPDUSvwZuB80QAAAABJRU5ErkJggg==";
                 if (tmpusers.Count == 0)
                 {
-                    var newuser = new OctopusClientUsers { CreateDate = DateTime.Now, UserName = "admin", UserFullName = "admin", UserManager = true, UserActive = true, UserImage = System.Text.Encoding.UTF8.GetBytes(tmpStr), UserMenu = new byte[] { }, UserPassword = "admin" };
+                    var newuser = new OctopusClientUsers { CreateDate = DateTime.Now, UserName = "admin", UserFullName = "admin", UserManager = true, UserActive = true, UserImage = System.Text.Encoding.UTF8.GetBytes(defaultUserImage), UserMenu = new byte[] { }, UserPassword = "admin" };
                     repository.Save(newuser, true);
                 }
-                var tmpUserName = "";
+                var userCondition = "";
                 var tmpdic = new Dictionary<string, object>();
                 if (request.UserId > 0)
                 {
-                    tmpUserName = "UserID = " + request.Id;
+                    userCondition = "UserID = " + request.Id;
                     tmpdic.Add("@UserID", request.Id);
                 }
                 else if (!string.IsNullOrEmpty(request.mail))
                 {
-                    tmpUserName = "UserEmail = @UserEmail";
+                    userCondition = "UserEmail = @UserEmail";
                     tmpdic.Add("@UserEmail", request.mail);
                 }
                 else
                 {
-                    tmpUserName = "UserName = @UserName";
+                    userCondition = "UserName = @UserName";
                     tmpdic.Add("@UserName", request.Name);
                 }
-                tmplogin = repository.GetById("", tmpUserName, 0, true, tmpdic).ResultT;
+                tmplogin = repository.GetById("", userCondition, 0, true, tmpdic).ResultT;
                 if (tmplogin.UserID > 0 && !string.IsNullOrEmpty(request.mail))
                     MailService.MailGonderYeni("Kullanıcı Bilgileri",
                         "Octopod kullanıcı bilgileri aşağıdaki gibidir:" + "<br/>" + "<br/>" + "Kullanıcı Adı :" +
@@ -334,7 +334,7 @@ namespace Tellera.Manager.Service.Services
                 }
                 if (tmplogin.UserMenu!=null) tmplogin.UserMenuStr = System.Text.Encoding.UTF8.GetString(tmplogin.UserMenu);
                 if (tmplogin.UserImage != null) tmplogin.UserImageBase64 = System.Text.Encoding.UTF8.GetString(tmplogin.UserImage);
-                if (string.IsNullOrEmpty(tmplogin.UserImageBase64)) tmplogin.UserImageBase64 = tmpStr;
+                if (string.IsNullOrEmpty(tmplogin.UserImageBase64)) tmplogin.UserImageBase64 = defaultUserImage;
                 tmplogin.UserLastEntrDate = DateTime.Now;
                 response.Users = tmplogin;
             }
@@ -906,12 +906,12 @@ namespace Tellera.Manager.Service.Services
                 var tmpUser = "";
                 var tmpPsw = "";
                 var conn = new System.Data.SqlClient.SqlConnection(connStr);
-                var tmpconndb = connStr.Split(';');
+                var connParts = connStr.Split(';');
                 var tmplist = new List<TableColumnList>();
-                foreach (var tmptmpconndb in tmpconndb)
+                foreach (var connPart in connParts)
                 {
-                    if (tmptmpconndb.ToLower().Contains("uid")) tmpUser = tmptmpconndb.Split('=')[1];
-                    if (tmptmpconndb.ToLower().Contains("password") || tmptmpconndb.ToLower().Contains("psw")) tmpPsw = tmptmpconndb.Split('=')[1];
+                    if (connPart.ToLower().Contains("uid")) tmpUser = connPart.Split('=')[1];
+                    if (connPart.ToLower().Contains("password") || connPart.ToLower().Contains("psw")) tmpPsw = connPart.Split('=')[1];
                 }
                 var integrationService = new ErpEntegration.Mikro.v15.MikroAppService();
                 var service = new ErpEntegration.Mikro.v15.EntObjects.MikroEntService(integrationService);
@@ -951,12 +951,12 @@ namespace Tellera.Manager.Service.Services
                 var tmpUser = "";
                 var tmpPsw = "";
                 var conn = new System.Data.SqlClient.SqlConnection(connStr);
-                var tmpconndb = connStr.Split(';');
+                var connParts = connStr.Split(';');
                 var tmplist = new List<OctopusIntegrationDetail>();
-                foreach (var tmptmpconndb in tmpconndb)
+                foreach (var connPart in connParts)
                 {
-                    if (tmptmpconndb.ToLower().Contains("uid")) tmpUser = tmptmpconndb.Split('=')[1];
-                    if (tmptmpconndb.ToLower().Contains("password") || tmptmpconndb.ToLower().Contains("psw")) tmpPsw = tmptmpconndb.Split('=')[1];
+                    if (connPart.ToLower().Contains("uid")) tmpUser = connPart.Split('=')[1];
+                    if (connPart.ToLower().Contains("password") || connPart.ToLower().Contains("psw")) tmpPsw = connPart.Split('=')[1];
                 }
                 var integrationService = new ErpEntegration.Mikro.v15.MikroAppService();
                 var service = new ErpEntegration.Mikro.v15.EntObjects.MikroEntService(integrationService);
@@ -1352,7 +1352,7 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 repository.dbprovider.ConTranOpen();
-                var tmpview = new OctopodChats
+                var chat = new OctopodChats
                 {
                     UserID = request.UserId,
                     FromUserID = request.Id,
@@ -1363,7 +1363,7 @@ namespace Tellera.Manager.Service.Services
                     GroupID = request.documentid,
 
                 };
-                var tmpresult2 = repository.Save(tmpview, false, true, "");
+                var tmpresult2 = repository.Save(chat, false, true, "");
                 if (tmpresult2.HasError)
                 {
                     repository.dbprovider.ConTranRollBack();
@@ -1403,8 +1403,8 @@ namespace Tellera.Manager.Service.Services
                 };
                 //request.Type 0 ise f2f =1 İse Grup.
                 repository2.Update(request.Type == 0 ? "Update OCTOPOD_CHATS set MessageState = 1 where FromUserID = @UserID and UserID = @FromUserID" : "Update OCTOPOD_CHATS set MessageState = 1 where GroupID = @GroupID", true, tmpparam);
-                var tmpview = request.Type > 0 ? "GroupID = @GroupID order by CreateDate" : "(UserID = @UserID and FromUserID = @FromUserID) or (FromUserID = @UserID and UserID = @FromUserID) order by CreateDate";
-                var tmpresult = repository.GetAll("", tmpview, "", "", tmpparam).ResultList;
+                var condition = request.Type > 0 ? "GroupID = @GroupID order by CreateDate" : "(UserID = @UserID and FromUserID = @FromUserID) or (FromUserID = @UserID and UserID = @FromUserID) order by CreateDate";
+                var tmpresult = repository.GetAll("", condition, "", "", tmpparam).ResultList;
                 response.OctopodChatList = tmpresult;
             }
             catch (Exception exc)
@@ -1430,8 +1430,7 @@ namespace Tellera.Manager.Service.Services
                 {
                     {"@ChatID",request.Id},
                 };
-                var tmpviewres = repository.GetById("", "ChatID = @ChatID", 0, true, tmpparam).ResultT;
-                response.OctopodChatItem = tmpviewres;
+                response.OctopodChatItem = repository.GetById("", "ChatID = @ChatID", 0, true, tmpparam).ResultT;
             }
             catch (Exception exc)
             {
@@ -1479,7 +1478,7 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 repository.dbprovider.ConTranOpen();
-                var tmpview = new OctopodChatsGroups();
+                var existingGroup = new OctopodChatsGroups();
                 //Kayıt geldiğinde şu kontrol yapılır
                 //Eğer projenin gönderdiği forma bağlı mesajlaşma bu mesajlardan varsa Eski kayıtda devam edilir.
                 if (request.projectid > 0 && request.Type > 0)
@@ -1490,11 +1489,11 @@ namespace Tellera.Manager.Service.Services
                     {"@FormTypeID",request.Type},
                     {"@RecordID",request.Id},
                 };
-                    tmpview = repository.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, false, tmpparam).ResultT;
-                    if (tmpview.GroupID > 0)
+                    existingGroup = repository.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, false, tmpparam).ResultT;
+                    if (existingGroup.GroupID > 0)
                     {
-                        response.Id = tmpview.GroupID;
-                        request.documentid = tmpview.GroupID;
+                        response.Id = existingGroup.GroupID;
+                        request.documentid = existingGroup.GroupID;
                         repository.dbprovider.ConTranCommit();
                         return response;
                     }
@@ -1518,7 +1517,7 @@ namespace Tellera.Manager.Service.Services
                 }
                 else
                 {
-                    var tmpview2 = new OctopodChatsGroups()
+                    var newGroup = new OctopodChatsGroups()
                     {
                         CreateDate = DateTime.Now,
                         CreateUserID = request.UserId,
@@ -1528,7 +1527,7 @@ namespace Tellera.Manager.Service.Services
                         FormTypeID = request.Type,
                         RecordID = request.Id,
                     };
-                    var tmpresult = repository.Save(tmpview2, false, true, "");
+                    var tmpresult = repository.Save(newGroup, false, true, "");
                     if (tmpresult.HasError)
                     {
                         repository.dbprovider.ConTranRollBack();
@@ -1797,13 +1796,13 @@ namespace Tellera.Manager.Service.Services
             {
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
-                var tmpfile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEST");
-                if (!Directory.Exists(tmpfile))
-                    Directory.CreateDirectory(tmpfile);
+                var testFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TEST");
+                if (!Directory.Exists(testFolder))
+                    Directory.CreateDirectory(testFolder);
 
-                var tmpbackupfilename = tmpfile + "\\" + connectionDbName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
-                var tmpmovedatapath = (tmpfile + "\\" + connectionDbName + "_TEST.MDF");
-                var tmpmovedatapathldf = (tmpfile + "\\" + connectionDbName + "_TEST.LDF");
+                var tmpbackupfilename = testFolder + "\\" + connectionDbName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
+                var tmpmovedatapath = (testFolder + "\\" + connectionDbName + "_TEST.MDF");
+                var tmpmovedatapathldf = (testFolder + "\\" + connectionDbName + "_TEST.LDF");
 
                 var sqlconn = new System.Data.SqlClient.SqlConnection(connStr);
                 var backUpCmd = new System.Data.SqlClient.SqlCommand("BACKUP DATABASE [" + connectionDbName + "] TO DISK = N'" + tmpbackupfilename + "'", sqlconn) { CommandTimeout = 0 };

@@ -48,7 +48,7 @@ namespace Tellera.Manager.Service.Tests
 
         private static Repository<T> Repo<T>() where T : class, new()
         {
-            return new Repository<T>(Tools.GetConnnectionString(Req(), false));
+            return new Repository<T>(Tools.GetConnectionString(Req(), false));
         }
 
         private static void Ok(BaseResponse r)
@@ -250,7 +250,7 @@ namespace Tellera.Manager.Service.Tests
         public void ATestCopyOfTheCustomerDatabaseIsMade()
         {
             Ok(service.CreateTestDatabase(Req()));
-            var test = Tools.GetConnnectionString(Req(r => r.TestDb = true), false);
+            var test = Tools.GetConnectionString(Req(r => r.TestDb = true), false);
             Assert.Contains(Db + "_TEST;", test);
             Assert.Equal(adminId, new Repository<OctopusClientUsers>(test).GetById("", "UserName = 'admin'", 0, true, null).ResultT.UserID);
         }

@@ -51,7 +51,7 @@ namespace Tellera.Manager.Service.ModelService
             }
         }
 
-        public static string GetConnnectionString(Tellera.Manager.Service.Base.BaseRequest request, bool reportuser=false)
+        public static string GetConnectionString(Tellera.Manager.Service.Base.BaseRequest request, bool reportuser=false)
         {
             string connection = System.Configuration.ConfigurationManager.AppSettings["connection"];
             string ReportBuilderName = System.Configuration.ConfigurationManager.AppSettings["ReportBuilderName"] ?? "";
@@ -85,7 +85,7 @@ namespace Tellera.Manager.Service.ModelService
             return connection;
         }
 
-        public static string GetConnnectionDbName(Tellera.Manager.Service.Base.BaseRequest request)
+        public static string GetConnectionDbName(Tellera.Manager.Service.Base.BaseRequest request)
         {
             string database = "TELLERA_OCTOPOD";
             try

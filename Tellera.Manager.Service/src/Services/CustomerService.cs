@@ -40,7 +40,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse SaveCustomers(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             var mOctopusCustomers = new Repository<OctopusCustomers>(connstr);
             try
             {
@@ -188,7 +188,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse DeleteCustomers(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             try
             {
                 SetContextUser(request, connstr);
@@ -208,7 +208,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse PreviousNextCustomer(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             try
             {
                 SetContextUser(request, connstr);
@@ -235,7 +235,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse SaveAssistant(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             var massistant = new Repository<OctopodAssistant>(connstr);
             try
             {
@@ -272,7 +272,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse GetAssistants(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             try
             {
                 SetContextUser(request, connstr);
@@ -292,7 +292,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse GetAssistantID(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             try
             {
                 WriteLog(GetType().Name + "." + MethodInfo.GetCurrentMethod().Name, connstr, request.CustomerID, request.UserId);
@@ -310,7 +310,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse DeleteAssistant(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             try
             {
                 SetContextUser(request, connstr);
@@ -330,7 +330,7 @@ namespace Tellera.Manager.Service.Services
         public CustomerResponse PreviousNextAssistant(CustomerRequest request)
         {
             var response = new CustomerResponse();
-            var connstr = Tools.GetConnnectionString(request.Base);
+            var connstr = Tools.GetConnectionString(request.Base);
             try
             {
                 SetContextUser(request, connstr);

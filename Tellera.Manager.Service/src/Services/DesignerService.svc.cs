@@ -30,7 +30,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse SaveProject(DesignerRequest request)
         {
             var response = new DesignerResponse() { Project = new OctopusProject(), OctopusProjectLists = new OctopusProjectList[0], MailLogses = new OctopusMailLogs[0] };
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
             var _repository = new Repository<OctopusProject>(connection, ProviderType.SqlServer);
             var project = request.Project;
             var oldProject = new OctopusProject();
@@ -417,7 +417,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectList(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connection);
@@ -439,7 +439,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectUpdateDate(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -462,7 +462,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectID(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -515,7 +515,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectCount(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -537,7 +537,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse RemoveProject(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -559,7 +559,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse CopyProject(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -589,7 +589,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetWorkFlowActionList(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -613,7 +613,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse SendEmail(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -691,7 +691,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetMailLogs(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connection);
@@ -712,7 +712,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse DeleteMailLog(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connection);
@@ -735,7 +735,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse ChangeProject(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connection);
@@ -757,7 +757,7 @@ namespace Tellera.Manager.Service.Services
         public DesignerResponse GetProjectIDofNumber(DesignerRequest request)
         {
             var response = new DesignerResponse();
-            string connection = Tools.GetConnnectionString(request.Base, false);
+            string connection = Tools.GetConnectionString(request.Base, false);
 
             try
             {

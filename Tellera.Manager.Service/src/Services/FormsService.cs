@@ -40,7 +40,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse SaveAndUpdateDataNewForm(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             var rep = new Repository<OctopusItems>(conn, ProviderType.SqlServer);
 
             try
@@ -117,7 +117,7 @@ namespace Tellera.Manager.Service.Services
             {
                 DataTable = Tools.GetDefaultDataTable()
             };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, conn);
@@ -197,7 +197,7 @@ namespace Tellera.Manager.Service.Services
                 DataTable = Tools.GetDefaultDataTable()
             };
 
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -239,7 +239,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse RemoveDataNewForm(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             var rep = new Repository<OctopusItems>(conn, ProviderType.SqlServer);
             try
             {
@@ -294,7 +294,7 @@ namespace Tellera.Manager.Service.Services
             {
                 DataTable = Tools.GetDefaultDataTable()
             };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, conn);
@@ -331,7 +331,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse GetQueryCollList(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -384,7 +384,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse StartWorkFlow(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             var rep = new Repository<OctopusWorkFlows>(conn, ProviderType.SqlServer);
 
             try
@@ -422,7 +422,7 @@ namespace Tellera.Manager.Service.Services
             {
                 DataTable = Tools.GetDefaultDataTable()
             };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -441,7 +441,7 @@ namespace Tellera.Manager.Service.Services
         {
 
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             var rep = new Repository<OctopusItems>(conn, ProviderType.SqlServer);
 
             try
@@ -476,7 +476,7 @@ namespace Tellera.Manager.Service.Services
             {
                 DataTable = Tools.GetDefaultDataTable()
             };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -498,7 +498,7 @@ namespace Tellera.Manager.Service.Services
         {
 
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -518,7 +518,7 @@ namespace Tellera.Manager.Service.Services
         {
 
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -542,7 +542,7 @@ namespace Tellera.Manager.Service.Services
             {
                 DataTable = Tools.GetDefaultDataTable()
             };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -613,7 +613,7 @@ namespace Tellera.Manager.Service.Services
             {
                 DataTable = Tools.GetDefaultDataTable()
             };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             try
             {
@@ -642,7 +642,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse GetProjectReportFileList(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, conn);
@@ -675,7 +675,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse GetDllList(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, conn);
@@ -715,7 +715,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse GetDllClassList(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
 
@@ -743,7 +743,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse GetDllClassMethodList(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
 
@@ -771,7 +771,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse GetDllClassMethodRun(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
             try
             {
 
@@ -822,7 +822,7 @@ namespace Tellera.Manager.Service.Services
         public FormResponse RunIntegration(FormsRequest request)
         {
             FormResponse Model = new FormResponse { DataTable = Tools.GetDefaultDataTable() };
-            string conn = Tools.GetConnnectionString(request.Base, false);
+            string conn = Tools.GetConnectionString(request.Base, false);
 
             var rep = new Repository<OctopusItems>(conn, ProviderType.SqlServer);
 

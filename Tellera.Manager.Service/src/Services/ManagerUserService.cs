@@ -21,7 +21,7 @@ namespace Tellera.Manager.Service.Services
         {
             var response = new ManagerUserResponse();
 
-            string conStr = Tools.GetConnnectionString(request.Base);
+            string conStr = Tools.GetConnectionString(request.Base);
             try
             {
                 var _sqlOctopod = new Repository<OctopusManagerUsers>(conStr, ProviderType.SqlServer);

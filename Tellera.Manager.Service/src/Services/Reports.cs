@@ -38,7 +38,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ReportResult(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, request.ReportUser);
+            var database = Tools.GetConnectionString(request.Base, request.ReportUser);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -136,7 +136,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse TablesList(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -181,7 +181,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ViewsList(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -226,7 +226,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse TableColList(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -272,7 +272,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse TablesCount(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -314,7 +314,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ViewsCount(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -355,7 +355,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetFormReportsColumns(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -391,7 +391,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetFormDetailReportsColumns(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -427,7 +427,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetReportsUserColumns(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -463,7 +463,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetReportsUserColumnsAndData(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -530,7 +530,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetReportsUserData(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -567,7 +567,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ReportFieldID(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -605,7 +605,7 @@ namespace Tellera.Manager.Service.Services
         {
 
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -642,7 +642,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ReportFieldRemove(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -680,7 +680,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ReportFieldControl(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -721,7 +721,7 @@ namespace Tellera.Manager.Service.Services
 
             };
             #region global
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, database);
@@ -807,7 +807,7 @@ namespace Tellera.Manager.Service.Services
 
             };
             #region global
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, database);
@@ -898,7 +898,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse ReportFileList(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -954,7 +954,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse SaveAndUpdateData(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -1013,7 +1013,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetIfStateValue(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -1047,7 +1047,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetIntegrationDbName(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -1080,7 +1080,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetLastErrorList(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -1116,7 +1116,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse CreateTempTable(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),
@@ -1225,7 +1225,7 @@ namespace Tellera.Manager.Service.Services
         public ReportResponse GetProjectOldDateList(ReportRequest request)
         {
             #region initilaze
-            var database = Tools.GetConnnectionString(request.Base, false);
+            var database = Tools.GetConnectionString(request.Base, false);
             var response = new ReportResponse
             {
                 DataSet = new System.Data.DataSet(),

@@ -42,7 +42,7 @@ namespace Tellera.Manager.Service.Services
                 request.CustomerSqlUser = tmpCustomer.CustomerSqlUserName;
                 request.CustomerSqlUserPsw = tmpCustomer.CustomerSqlUserPsw;
             }
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopusClientUsers>(connStr);
@@ -102,7 +102,7 @@ namespace Tellera.Manager.Service.Services
                 request.CustomerSqlUser = tmpCustomer.CustomerSqlUserName;
                 request.CustomerSqlUserPsw = tmpCustomer.CustomerSqlUserPsw;
             }
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
@@ -126,7 +126,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveUsers(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopusClientUsers>(connStr);
             try
             {
@@ -176,7 +176,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetUsers(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -211,7 +211,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetUserList(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -245,7 +245,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse ChangeUserPsw(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -288,7 +288,7 @@ namespace Tellera.Manager.Service.Services
                 request.CustomerSqlUserPsw = tmpcus.CustomerSqlUserPsw;
             }
             Tools.GetUserDbControl(tmpdbname);
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopusClientUsers>(connStr);
@@ -373,7 +373,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetActiveUserCount(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -396,7 +396,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse UsersOutOfSistem(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -429,7 +429,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse DeleteUsers(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -452,7 +452,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse PreviousNextUser(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -477,7 +477,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetUserInformationList(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -514,7 +514,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetWorkFlowActionID(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -537,7 +537,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveFormType(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopusFormTypes>(connStr);
             try
             {
@@ -585,7 +585,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetFormType(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -610,7 +610,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetFormTypeID(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -637,7 +637,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetFormTypeIDProject(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -667,7 +667,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse DeleteFormType(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -692,7 +692,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse PreviousNextFormType(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -717,7 +717,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveIntegration(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopusIntegration>(connStr);
             try
             {
@@ -772,7 +772,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetIntegration(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -808,7 +808,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetIntegrationID(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -830,7 +830,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse DeleteIntegration(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -854,7 +854,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse PreviousNextIntegration(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -879,7 +879,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetDbList(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<TableColumnList>(connStr);
@@ -900,7 +900,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetIntegrationDocumentList(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var tmpUser = "";
@@ -945,7 +945,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetDocumentColList(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var tmpUser = "";
@@ -1007,7 +1007,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetServiceVersion(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 response.Version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
@@ -1028,7 +1028,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse UpdateClientLicense(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 response.OctopusParams = new OctopusParams { Detail = new OctopusParamsDetail() };
@@ -1080,7 +1080,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetClientLicense(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 response.OctopusParams = new OctopusParams { Detail = new OctopusParamsDetail() };
@@ -1148,7 +1148,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetUserActivity(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopusServiceLogs>(connStr);
@@ -1170,7 +1170,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetManagerUserService(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var tmpManagerService = System.Configuration.ConfigurationManager.AppSettings["ManagerService"] ?? "";
@@ -1191,7 +1191,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SystemStartStop(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopusParams>(connStr);
@@ -1218,7 +1218,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveView(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopodViews>(connStr);
             try
             {
@@ -1290,7 +1290,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetViewID(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now } };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopodViews>(connStr);
@@ -1321,7 +1321,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse DeleteView(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now } };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopodViews>(connStr);
@@ -1345,7 +1345,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveChat(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopodChats>(connStr);
             try
             {
@@ -1390,7 +1390,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetChatList(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now }, OctopodChatList = new List<OctopodChatsList>() };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopodChatsList>(connStr);
@@ -1422,7 +1422,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetChatID(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now }, OctopodChatList = new List<OctopodChatsList>() };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopodChats>(connStr);
@@ -1447,7 +1447,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetChatState(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now }, OctopodChatStates = new List<OctopodChatUserState>() };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 using (var repository = new Repository<OctopodChatUserState>(connStr))
@@ -1471,7 +1471,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveChatGroup(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopodChatsGroups>(connStr);
             try
             {
@@ -1557,7 +1557,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetChatGroupList(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now }, OctopodChatList = new List<OctopodChatsList>() };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopodChatsGroups>(connStr);
@@ -1591,7 +1591,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetChatGroupID(UserRequest request)
         {
             var response = new UserResponse { Users = new OctopusClientUsers { UserLastEntrDate = DateTime.Now }, OctopodChatList = new List<OctopodChatsList>() };
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 var repository = new Repository<OctopodChatsGroups>(connStr);
@@ -1617,7 +1617,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse ChangeChateState(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopodViews>(connStr);
             try
             {
@@ -1645,7 +1645,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse SaveWebApi(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             var repository = new Repository<OctopodWebApi>(connStr);
             try
             {
@@ -1693,7 +1693,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetWebApi(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -1718,7 +1718,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse GetWebApiID(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -1741,7 +1741,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse DeleteWebApi(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -1765,7 +1765,7 @@ namespace Tellera.Manager.Service.Services
         public UserResponse PreviousNextWebApi(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
+            var connStr = Tools.GetConnectionString(request.Base, false);
             try
             {
                 SetContextUser(request, connStr);
@@ -1790,8 +1790,8 @@ namespace Tellera.Manager.Service.Services
         public UserResponse CreateTestDatabase(UserRequest request)
         {
             var response = new UserResponse();
-            var connStr = Tools.GetConnnectionString(request.Base, false);
-            var connectionDbName = Tools.GetConnnectionDbName(request.Base);
+            var connStr = Tools.GetConnectionString(request.Base, false);
+            var connectionDbName = Tools.GetConnectionDbName(request.Base);
             try
             {
                 SetContextUser(request, connStr);

@@ -26,9 +26,9 @@ namespace Tellera.Manager.Service.Tests.StandInSchemaA
         static IList<MapList> DbMap()
         {
             var db = new DbMapping<StandInItem>();
-            db.AdDbMap(p => p.ItemID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
-            db.AdDbMap(p => p.Name, new MapList { Length = 100 });
-            db.AdDbMap(p => p.Data, new MapList { Length = -1 });
+            db.AddDbMap(p => p.ItemID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.Name, new MapList { Length = 100 });
+            db.AddDbMap(p => p.Data, new MapList { Length = -1 });
             return db.liste;
         }
     }
@@ -46,8 +46,8 @@ namespace Tellera.Manager.Service.Tests.StandInSchemaB
         static IList<MapList> DbMap()
         {
             var db = new DbMapping<StandInItem>();
-            db.AdDbMap(p => p.ItemID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
-            db.AdDbMap(p => p.Note, new MapList { Length = 200 });
+            db.AddDbMap(p => p.ItemID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.Note, new MapList { Length = 200 });
             return db.liste;
         }
     }

@@ -9,7 +9,7 @@ namespace TELLERA.Repository.DbMapping
     {
         public IList<MapList> liste = new List<MapList>();
 
-        public DbMapping<T> AdDbMap<TProperty>(Expression<Func<T, TProperty>> propertyname, MapList mp)
+        public DbMapping<T> AddDbMap<TProperty>(Expression<Func<T, TProperty>> propertyname, MapList mp)
         {
             mp.ColumnName = GetPropertyInfo(propertyname).Name;
             liste.Add(mp);

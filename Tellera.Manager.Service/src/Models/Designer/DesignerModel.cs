@@ -168,15 +168,15 @@ namespace Tellera.Manager.Service.Models.Designer
             // mapping, separate from the attributes on the properties, and the pair must be kept
             // in agreement when a column changes.
             var ayarlar = new DbMapping<OctopusServiceLogs>();
-            // Each AdDbMap call returns the same mapping so calls can be chained; a second entry
+            // Each AddDbMap call returns the same mapping so calls can be chained; a second entry
             // for one property adds to the list rather than replacing the first.
-            ayarlar.AdDbMap(p => p.LogID, new MapList
+            ayarlar.AddDbMap(p => p.LogID, new MapList
             {
                 IsPrimaryKey = true,
                 IsDbNull = true,
                 IsIdentity = true
             })
-            .AdDbMap(p => p.Methods, new MapList() { Length = 500 });
+            .AddDbMap(p => p.Methods, new MapList() { Length = 500 });
             return ayarlar.liste;
         }
 

@@ -38,9 +38,9 @@ namespace Tellera.Manager.Service.Models.Designer
         private static IList<MapList> DbMap()
         {
             var dbMap = new DbMapping<HataGunluguRpt>();
-            dbMap.AdDbMap(p => p.LID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.Service, new MapList { Length = 25 })
-                .AdDbMap(p => p.HataMesaji, new MapList { Length = -1 });
+            dbMap.AddDbMap(p => p.LID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.Service, new MapList { Length = 25 })
+                .AddDbMap(p => p.HataMesaji, new MapList { Length = -1 });
             return dbMap.liste;
         }
     }

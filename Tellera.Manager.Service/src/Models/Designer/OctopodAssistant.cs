@@ -25,28 +25,28 @@ namespace Tellera.Manager.Service.Models.Designer
             // The key is flagged as an identity and as nullable at the same time, so the database
             // is expected to assign the ID on insert. Each chained call returns the mapping
             // object, so the order of the chain is the order of the list.
-            maps.AdDbMap(p => p.AssistantID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.AssistantName, new MapList { Length = 500 })
-                .AdDbMap(p => p.FormName, new MapList()
+            maps.AddDbMap(p => p.AssistantID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.AssistantName, new MapList { Length = 500 })
+                .AddDbMap(p => p.FormName, new MapList()
                 {
                     Length = 250
                 })
-                .AdDbMap(p => p.MailSubject, new MapList() { Length = 500 })
-                .AdDbMap(p => p.MailContent, new MapList { Length = -1 })
-                .AdDbMap(p => p.MailFiles, new MapList { Length = 250, })
-                .AdDbMap(p => p.MailFrom, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailTo, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailCc, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailBcc, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailAddress, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailUserName, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailPassword, new MapList { Length = 500, })
-                .AdDbMap(p => p.MailHost, new MapList { Length = 500, })
-                .AdDbMap(p => p.SqlQuery1, new MapList { Length = -1, })
-                .AdDbMap(p => p.SqlQuery2, new MapList { Length = -1, })
-                .AdDbMap(p => p.SqlQuery3, new MapList { Length = -1, })
-                .AdDbMap(p => p.WorkingCondition, new MapList { Length = -1, })
-                .AdDbMap(p => p.ErrorEmail, new MapList { Length = 500 })
+                .AddDbMap(p => p.MailSubject, new MapList() { Length = 500 })
+                .AddDbMap(p => p.MailContent, new MapList { Length = -1 })
+                .AddDbMap(p => p.MailFiles, new MapList { Length = 250, })
+                .AddDbMap(p => p.MailFrom, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailTo, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailCc, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailBcc, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailAddress, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailUserName, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailPassword, new MapList { Length = 500, })
+                .AddDbMap(p => p.MailHost, new MapList { Length = 500, })
+                .AddDbMap(p => p.SqlQuery1, new MapList { Length = -1, })
+                .AddDbMap(p => p.SqlQuery2, new MapList { Length = -1, })
+                .AddDbMap(p => p.SqlQuery3, new MapList { Length = -1, })
+                .AddDbMap(p => p.WorkingCondition, new MapList { Length = -1, })
+                .AddDbMap(p => p.ErrorEmail, new MapList { Length = 500 })
                 ;
 
             // The list built by the chain above is what the method hands back; adding a column

@@ -131,9 +131,9 @@ namespace Tellera.Manager.Service.Models.Designer
             DbMapping<OctopodChats> maps = new DbMapping<OctopodChats>();
             // Message is limited to 500 characters, while MessageData has no length limit for
             // binary content.
-            maps.AdDbMap(p => p.ChatID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.Message, new MapList { Length = 500 })
-                .AdDbMap(p => p.MessageData, new MapList { Length = -1 })
+            maps.AddDbMap(p => p.ChatID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.Message, new MapList { Length = 500 })
+                .AddDbMap(p => p.MessageData, new MapList { Length = -1 })
                 ;
 
             return maps.liste;

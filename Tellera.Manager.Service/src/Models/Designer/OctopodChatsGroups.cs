@@ -22,9 +22,9 @@ namespace Tellera.Manager.Service.Models.Designer
             // mapping layer's defaults.
             DbMapping<OctopodChatsGroups> maps = new DbMapping<OctopodChatsGroups>();
             // The group ID is an identity assigned by the database on insert.
-            maps.AdDbMap(p => p.GroupID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.GroupName, new MapList { Length = 500 })
-                .AdDbMap(p => p.UsersID, new MapList { Length = -1 })
+            maps.AddDbMap(p => p.GroupID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.GroupName, new MapList { Length = 500 })
+                .AddDbMap(p => p.UsersID, new MapList { Length = -1 })
                 ;
 
             return maps.liste;

@@ -82,7 +82,7 @@ namespace Tellera.Manager.Service.Models.Designer
 
             // Only the key is mapped explicitly, as an identity column assigned by the database;
             // the other properties use the mapper's defaults.
-            db.AdDbMap(p => p.InfoID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.InfoID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
 
             return db.liste;
         }

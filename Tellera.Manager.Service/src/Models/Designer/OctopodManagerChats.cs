@@ -151,11 +151,11 @@ namespace Tellera.Manager.Service.Models.Designer
             DbMapping<OctopodManagerChats> db = new DbMapping<OctopodManagerChats>();
 
             // ChatID is an identity value the database assigns on insert.
-            db.AdDbMap(p => p.ChatID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.ChatID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
             // Message is limited to 500 characters, while MessageData is unbounded (-1), so larger
             // content has to go in MessageData.
-            db.AdDbMap(p => p.Message, new MapList() { Length = 500 });
-            db.AdDbMap(p => p.MessageData, new MapList() { Length = -1 });
+            db.AddDbMap(p => p.Message, new MapList() { Length = 500 });
+            db.AddDbMap(p => p.MessageData, new MapList() { Length = -1 });
 
 
             return db.liste;
@@ -320,9 +320,9 @@ namespace Tellera.Manager.Service.Models.Designer
             DbMapping<OctopodManagerChatsGroups> db = new DbMapping<OctopodManagerChatsGroups>();
 
             // GroupID is an identity key; GroupName is capped at 500 characters.
-            db.AdDbMap(p => p.GroupID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
-            db.AdDbMap(p => p.GroupName, new MapList() { Length = 500 });
-            db.AdDbMap(p => p.UsersID, new MapList() { Length = -1 });
+            db.AddDbMap(p => p.GroupID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.GroupName, new MapList() { Length = 500 });
+            db.AddDbMap(p => p.UsersID, new MapList() { Length = -1 });
 
             return db.liste;
         }

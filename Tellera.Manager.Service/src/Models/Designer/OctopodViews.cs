@@ -223,11 +223,11 @@ namespace Tellera.Manager.Service.Models.Designer
 
             // ViewID is an identity key; FormName, ItemName and ActionID are each capped at 500
             // characters.
-            db.AdDbMap(p => p.ViewID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
-            db.AdDbMap(p => p.FormName, new MapList() { Length = 500 });
-            db.AdDbMap(p => p.ItemName, new MapList() { Length = 500 });
-            db.AdDbMap(p => p.ActionID, new MapList() { Length = 500 });
-            db.AdDbMap(p => p.ItemData, new MapList() { Length = -1 });
+            db.AddDbMap(p => p.ViewID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.FormName, new MapList() { Length = 500 });
+            db.AddDbMap(p => p.ItemName, new MapList() { Length = 500 });
+            db.AddDbMap(p => p.ActionID, new MapList() { Length = 500 });
+            db.AddDbMap(p => p.ItemData, new MapList() { Length = -1 });
 
 
 

@@ -140,21 +140,21 @@ namespace Tellera.Manager.Service.Models.Designer
         /// <returns>List<MapList></returns>
         static IList<MapList> DbMap()
         {
-            // Builds the column list from property expressions. A property with no AdDbMap call
+            // Builds the column list from property expressions. A property with no AddDbMap call
             // here is left to the mapper's default settings.
             DbMapping<OctopodWebApi> db = new DbMapping<OctopodWebApi>();
 
             // Identity primary key: the database assigns ApiID, so the value set before an insert
             // is not the one that gets stored.
-            db.AdDbMap(p => p.ApiID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
-            db.AdDbMap(p => p.ApiName, new MapList() { Length = 250 });
-            db.AdDbMap(p => p.AuthorizedUsers, new MapList() { Length = 250 });
-            db.AdDbMap(p => p.UserName, new MapList() { Length = 250 });
-            db.AdDbMap(p => p.UserPsw, new MapList() { Length = 250 });
+            db.AddDbMap(p => p.ApiID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true });
+            db.AddDbMap(p => p.ApiName, new MapList() { Length = 250 });
+            db.AddDbMap(p => p.AuthorizedUsers, new MapList() { Length = 250 });
+            db.AddDbMap(p => p.UserName, new MapList() { Length = 250 });
+            db.AddDbMap(p => p.UserPsw, new MapList() { Length = 250 });
             // A length of -1 asks for an unbounded column, so Params and Query have no fixed size
             // limit.
-            db.AdDbMap(p => p.Params, new MapList() { Length = -1 });
-            db.AdDbMap(p => p.Query, new MapList() { Length = -1 });
+            db.AddDbMap(p => p.Params, new MapList() { Length = -1 });
+            db.AddDbMap(p => p.Query, new MapList() { Length = -1 });
 
             return db.liste;
         }

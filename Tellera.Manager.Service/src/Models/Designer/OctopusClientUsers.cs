@@ -83,21 +83,21 @@ namespace Tellera.Manager.Service.Models.Designer
             DbMapping<OctopusClientUsers> mapping = new DbMapping<OctopusClientUsers>();
             // UserID is the only key and is flagged as an identity, so new rows should leave it at
             // 0 rather than choose a value.
-            mapping.AdDbMap<int>(p => p.UserID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                 .AdDbMap<string>(p => p.UserName, new MapList { Length = 50 })
-                 .AdDbMap<string>(p => p.UserFullName, new MapList { Length = 50 })
-                 .AdDbMap<string>(p => p.UserPassword, new MapList { Length = 50 })
-                 .AdDbMap<string>(p => p.UserEmail, new MapList { Length = 150 })
-                 .AdDbMap<string>(p => p.UserOpenForm, new MapList { Length = 250 })
-                 .AdDbMap<string>(p => p.UserColor, new MapList { Length = 50 })
-                 .AdDbMap<byte[]>(p => p.UserMenu, new MapList { Length = -1 })
-                 .AdDbMap<string>(p => p.UserAuthTicket, new MapList { Length = 250 })
-                 .AdDbMap<byte[]>(p => p.UserImage, new MapList { Length = -1 })
-                 .AdDbMap<string>(p => p.UserChatUsers, new MapList { Length = -1 })
+            mapping.AddDbMap<int>(p => p.UserID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                 .AddDbMap<string>(p => p.UserName, new MapList { Length = 50 })
+                 .AddDbMap<string>(p => p.UserFullName, new MapList { Length = 50 })
+                 .AddDbMap<string>(p => p.UserPassword, new MapList { Length = 50 })
+                 .AddDbMap<string>(p => p.UserEmail, new MapList { Length = 150 })
+                 .AddDbMap<string>(p => p.UserOpenForm, new MapList { Length = 250 })
+                 .AddDbMap<string>(p => p.UserColor, new MapList { Length = 50 })
+                 .AddDbMap<byte[]>(p => p.UserMenu, new MapList { Length = -1 })
+                 .AddDbMap<string>(p => p.UserAuthTicket, new MapList { Length = 250 })
+                 .AddDbMap<byte[]>(p => p.UserImage, new MapList { Length = -1 })
+                 .AddDbMap<string>(p => p.UserChatUsers, new MapList { Length = -1 })
                  ;
 
 
-            // The list built by the chain above is returned as is, one entry per AdDbMap call.
+            // The list built by the chain above is returned as is, one entry per AddDbMap call.
             return mapping.liste;
         }
     }

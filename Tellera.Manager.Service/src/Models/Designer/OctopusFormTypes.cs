@@ -67,10 +67,10 @@ namespace Tellera.Manager.Service.Models.Designer
         private static IList<MapList> DbMap()
         {
             DbMapping<OctopusFormTypes> dbMap = new DbMapping<OctopusFormTypes>();
-            dbMap.AdDbMap(p => p.FormTypeID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.FormName, new MapList { Length = 500 })
-                .AdDbMap(p => p.FormType, new MapList { Length = 500 })
-                 .AdDbMap(p => p.FormTableName, new MapList { Length = 500 });      
+            dbMap.AddDbMap(p => p.FormTypeID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.FormName, new MapList { Length = 500 })
+                .AddDbMap(p => p.FormType, new MapList { Length = 500 })
+                 .AddDbMap(p => p.FormTableName, new MapList { Length = 500 });      
             return dbMap.liste;
         }
 

@@ -90,12 +90,12 @@ namespace Tellera.Manager.Service.Models.Designer
             DbMapping<OctopusIntegration> dbMap = new DbMapping<OctopusIntegration>();
             // IntegrationID is an identity key, so the database assigns it on insert and any value
             // set beforehand is not what gets stored.
-            dbMap.AdDbMap(p => p.IntegrationID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.IntegrationName, new MapList { Length = 250 })             
-                .AdDbMap(p => p.IntegrationFormName, new MapList { Length = 250 })
-                .AdDbMap(p => p.IntegrationProjectFormName, new MapList { Length = 250 })             
-                .AdDbMap(p => p.IntegrationDBName, new MapList { Length = 250 })                 
-                .AdDbMap(p => p.IntegrationData, new MapList { Length = -1 });
+            dbMap.AddDbMap(p => p.IntegrationID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.IntegrationName, new MapList { Length = 250 })             
+                .AddDbMap(p => p.IntegrationFormName, new MapList { Length = 250 })
+                .AddDbMap(p => p.IntegrationProjectFormName, new MapList { Length = 250 })             
+                .AddDbMap(p => p.IntegrationDBName, new MapList { Length = 250 })                 
+                .AddDbMap(p => p.IntegrationData, new MapList { Length = -1 });
             return dbMap.liste;
         }
     }

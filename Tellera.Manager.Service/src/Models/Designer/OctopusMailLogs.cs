@@ -46,10 +46,10 @@ namespace Tellera.Manager.Service.Models.Designer
         {
             TELLERA.Repository.DbMapping.DbMapping<OctopusMailLogs> db = new DbMapping<OctopusMailLogs>();
             db
-                .AdDbMap(p => p.LID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.FormName, new MapList() { Length = 250 })
-                .AdDbMap(p => p.Mails, new MapList() { Length = -1 })
-                .AdDbMap(p => p.Error, new MapList() { Length = -1 });
+                .AddDbMap(p => p.LID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.FormName, new MapList() { Length = 250 })
+                .AddDbMap(p => p.Mails, new MapList() { Length = -1 })
+                .AddDbMap(p => p.Error, new MapList() { Length = -1 });
             return db.liste;
         }
     }

@@ -107,9 +107,9 @@ namespace Tellera.Manager.Service.Models.Designer
         private static IList<MapList> DbMap()
         {
             var dbMap = new DbMapping<OctopusParams>();
-            dbMap.AdDbMap(p => p.ParamID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.ParamData, new MapList { Length = -1 })
-                .AdDbMap(p => p.SystemStopMessage, new MapList { Length = 500 });
+            dbMap.AddDbMap(p => p.ParamID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.ParamData, new MapList { Length = -1 })
+                .AddDbMap(p => p.SystemStopMessage, new MapList { Length = 500 });
             return dbMap.liste;
         }
     }

@@ -154,11 +154,11 @@ namespace Tellera.Manager.Service.Models.Designer
         static IList<MapList> DbMap()
         {
             TELLERA.Repository.DbMapping.DbMapping<OctopusProject> db = new DbMapping<OctopusProject>();
-            db.AdDbMap(p => p.ProjectID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.ProjectNumber, new MapList() { Length = 250 })
-                .AdDbMap(p => p.ProjectName, new MapList() { Length = 250 })
-                .AdDbMap(p => p.ProjectData, new MapList() { Length = -1 })
-                .AdDbMap(p => p.ProjectWorkFlow, new MapList() { Length = -1 });
+            db.AddDbMap(p => p.ProjectID, new MapList() { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.ProjectNumber, new MapList() { Length = 250 })
+                .AddDbMap(p => p.ProjectName, new MapList() { Length = 250 })
+                .AddDbMap(p => p.ProjectData, new MapList() { Length = -1 })
+                .AddDbMap(p => p.ProjectWorkFlow, new MapList() { Length = -1 });
             return db.liste;
         }
     }

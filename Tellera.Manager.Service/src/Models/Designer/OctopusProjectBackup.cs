@@ -117,10 +117,10 @@ namespace Tellera.Manager.Service.Models.Designer
         private static IList<MapList> DbMap()
         {
             var dbMap = new DbMapping<OctopusProject>();
-            dbMap.AdDbMap(p => p.ProjectID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.ProjectName, new MapList { Length = 250 })
-                .AdDbMap(p => p.ProjectData, new MapList { Length = -1 })
-                .AdDbMap(p => p.ProjectWorkFlow, new MapList { Length = -1 });
+            dbMap.AddDbMap(p => p.ProjectID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.ProjectName, new MapList { Length = 250 })
+                .AddDbMap(p => p.ProjectData, new MapList { Length = -1 })
+                .AddDbMap(p => p.ProjectWorkFlow, new MapList { Length = -1 });
             return dbMap.liste;
         }
     }

@@ -184,15 +184,15 @@ namespace Tellera.Manager.Service.Models.Designer
         static IList<MapList> DbMap()
         {
             var db = new DbMapping<OctopusWorkFlows>();
-            return db.AdDbMap(p => p.FlowID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.FlowFormName, new MapList { Length = 250 })
-                .AdDbMap(p => p.FlowProses, new MapList { Length = 50 })
-                .AdDbMap(p => p.FlowDescription, new MapList { Length = 500 })
-                .AdDbMap(p => p.FlowUserDescription, new MapList { Length = 500 })
-                .AdDbMap(p => p.FlowTaskFormName, new MapList { Length = 500 })
-                .AdDbMap(p => p.FlowItemText, new MapList { Length = 500 })
-                .AdDbMap(p => p.FlowItemName, new MapList { Length = 250 })
-                .AdDbMap(p => p.FlowItemAndor, new MapList { Length = 5 }).liste;
+            return db.AddDbMap(p => p.FlowID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.FlowFormName, new MapList { Length = 250 })
+                .AddDbMap(p => p.FlowProses, new MapList { Length = 50 })
+                .AddDbMap(p => p.FlowDescription, new MapList { Length = 500 })
+                .AddDbMap(p => p.FlowUserDescription, new MapList { Length = 500 })
+                .AddDbMap(p => p.FlowTaskFormName, new MapList { Length = 500 })
+                .AddDbMap(p => p.FlowItemText, new MapList { Length = 500 })
+                .AddDbMap(p => p.FlowItemName, new MapList { Length = 250 })
+                .AddDbMap(p => p.FlowItemAndor, new MapList { Length = 5 }).liste;
         }
     }
 
@@ -255,10 +255,10 @@ namespace Tellera.Manager.Service.Models.Designer
         static IList<MapList> DbMap()
         {
             var db = new DbMapping<ReportFields>();
-            return db.AdDbMap(p => p.FID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.FieldFormID, new MapList { Length = 50 })
-                .AdDbMap(p => p.FieldName, new MapList { Length = 50 })
-                .AdDbMap(p => p.FieldQuery, new MapList { Length = -1 }).liste;
+            return db.AddDbMap(p => p.FID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.FieldFormID, new MapList { Length = 50 })
+                .AddDbMap(p => p.FieldName, new MapList { Length = 50 })
+                .AddDbMap(p => p.FieldQuery, new MapList { Length = -1 }).liste;
         }
     }
     /// <summary>
@@ -336,11 +336,11 @@ namespace Tellera.Manager.Service.Models.Designer
             var db = new DbMapping<UploadFileList>();
             // FileContent is mapped with length -1, so the file bytes are not held to the fixed
             // lengths used for the name columns.
-            return db.AdDbMap(p => p.FileID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
-                .AdDbMap(p => p.FormName, new MapList { Length = 250 })
-                .AdDbMap(p => p.FileName, new MapList { Length = 250 })
-                .AdDbMap(p => p.FileType, new MapList { Length = 500 })
-                .AdDbMap(p => p.FileContent, new MapList { Length = -1 }).liste;
+            return db.AddDbMap(p => p.FileID, new MapList { IsPrimaryKey = true, IsDbNull = true, IsIdentity = true })
+                .AddDbMap(p => p.FormName, new MapList { Length = 250 })
+                .AddDbMap(p => p.FileName, new MapList { Length = 250 })
+                .AddDbMap(p => p.FileType, new MapList { Length = 500 })
+                .AddDbMap(p => p.FileContent, new MapList { Length = -1 }).liste;
         }
     }
 

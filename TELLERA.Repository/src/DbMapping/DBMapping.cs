@@ -20,8 +20,7 @@ namespace TELLERA.Repository.DbMapping
         {
             var exp = propertyLambda.Body as MemberExpression;
 
-            var pri = exp.Member as PropertyInfo;
-            return pri;
+            return exp.Member as PropertyInfo;
         }
     }
 }

@@ -263,7 +263,7 @@ namespace Tellera.Manager.Service.Services
                 rep.Delete(querydetail,false);
 
                 string queryfile = "Delete from OCTOPOD_FILES Where ProjectID = " + request.projectid + " and FormName = @FormName and  TableID = " + request.Id;
-                rep.dbprovider.RunExecuteNonQuery(queryfile, false, new Dictionary<string, object> { { "@FormName", (object)request.formname ?? "" } });
+                rep.dbprovider.RunExecuteNonQuery(queryfile, false, new Dictionary<string, object> { { "@FormName", request.formname ?? "" } });
 
                 var res = Tools.RemoveExtraFormData(request.projectid, request.formname, request.UserId, request.Id, detailformid, false, conn, rep);
 
@@ -484,7 +484,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 var rep = new Repository<UploadFileList>(conn, ProviderType.SqlServer);
                 string query = "select FileID,FormName,TableID,FileName,FileType from OCTOPOD_FILES WITH (NOLOCK) Where ProjectID = " + request.projectid + " and FormName = @FormName and  TableID = " + request.Id;
-                Dictionary<string, object> parameters = new Dictionary<string, object> { { "@FormName", (object)request.formname ?? "" } };
+                Dictionary<string, object> parameters = new Dictionary<string, object> { { "@FormName", request.formname ?? "" } };
                 model.UploadFileLists = rep.GetAll(query, "", "", "", parameters).ResultList;
             }
             catch (Exception e)
@@ -622,8 +622,8 @@ namespace Tellera.Manager.Service.Services
                 var rep = new Repository<UploadFileList>(conn, ProviderType.SqlServer);
                 OctopusProject project = Tools.GetProjectID(request.projectid, false, request.UserId, conn);
 
-                int formtypemain = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", (object)request.formname ?? "" } }).ResultInt;
-                int formtypeextra = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", (object)request.extraformname ?? "" } }).ResultInt;
+                int formtypemain = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", request.formname ?? "" } }).ResultInt;
+                int formtypeextra = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", request.extraformname ?? "" } }).ResultInt;
                 OctopusActions action = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
                 string fileid = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
                 string fileformtype = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
@@ -834,7 +834,7 @@ namespace Tellera.Manager.Service.Services
                 string formtypeid = request.formdata["FormTypeID"];
                 rep.dbprovider.ConTranOpen();
                 var repformtypes = new Repository<OctopusFormTypes>(conn, ProviderType.SqlServer);
-                Dictionary<string, object> parameters = new Dictionary<string, object> { { "@FormTypeID", (object)formtypeid ?? "" } };
+                Dictionary<string, object> parameters = new Dictionary<string, object> { { "@FormTypeID", formtypeid ?? "" } };
                 OctopusFormTypes formtype = repformtypes.GetById("select * from OCTOPOD_FORM_TYPES WITH (NOLOCK) where FormTypeID = @FormTypeID", "",1,true, parameters).ResultT;
                 if (formtype.FormTypeID > 0)
                 {

@@ -592,8 +592,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 var repository = new Repository<OctopusFormTypes>(connStr);
                 var tmpsql = request.projectid == 0 ? "" : " ProjectID = " + request.projectid;
-                var tmpView = repository.GetAll("", tmpsql, "", "", null).ResultList;
-                response.OctopusFormTypeses = tmpView;
+                response.OctopusFormTypeses = repository.GetAll("", tmpsql, "", "", null).ResultList;
             }
             catch (Exception exc)
             {
@@ -778,20 +777,20 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, connStr);
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 var repository = new Repository<OctopusIntegration>(connStr);
-                var tmpView = repository.GetAll().ResultList;
-                foreach (var tmp in tmpView)
+                var integrations = repository.GetAll().ResultList;
+                foreach (var integration in integrations)
                 {
-                    tmp.Details = new List<OctopusIntegrationDetail>();
-                    using (var memoryStream = new MemoryStream(tmp.IntegrationData))
+                    integration.Details = new List<OctopusIntegrationDetail>();
+                    using (var memoryStream = new MemoryStream(integration.IntegrationData))
                     {
                         var bf = new BinaryFormatter();
                         bf.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
                         bf.Binder = new PreMergeToMergedDeserializationBinder();
-                        tmp.Details.AddRange((List<OctopusIntegrationDetail>)bf.Deserialize(memoryStream));
+                        integration.Details.AddRange((List<OctopusIntegrationDetail>)bf.Deserialize(memoryStream));
                     }
 
                 }
-                response.OctopusIntegrations = tmpView;
+                response.OctopusIntegrations = integrations;
             }
             catch (Exception exc)
             {
@@ -1700,8 +1699,7 @@ namespace Tellera.Manager.Service.Services
                 WriteLog(GetType().Name + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, connStr, request.CustomerID, request.UserId);
                 var repository = new Repository<OctopodWebApi>(connStr);
                 var tmpsql = request.CustomerID <= 0 ? "" : " CustomerID = " + request.CustomerID;
-                var tmpView = repository.GetAll("", tmpsql, "", "", null).ResultList;
-                response.WebApis = tmpView;
+                response.WebApis = repository.GetAll("", tmpsql, "", "", null).ResultList;
             }
             catch (Exception exc)
             {

@@ -600,14 +600,14 @@ namespace Tellera.Manager.Service.Services
 
             try
             {
-                var _sqlChatList = new Repository<OctopodManagerChats>(conStr, ProviderType.SqlServer);
+                var _sqlChat = new Repository<OctopodManagerChats>(conStr, ProviderType.SqlServer);
 
                 var _params = new Dictionary<string, object>()
                 {
                     {"@ChatID" , request.Id}
                 };
 
-                var model = _sqlChatList.GetById("", "ChatID = @ChatID", 0, true, _params).ResultT;
+                var model = _sqlChat.GetById("", "ChatID = @ChatID", 0, true, _params).ResultT;
 
                 response.OctopodManagerChatItem = model;
 
@@ -670,11 +670,11 @@ namespace Tellera.Manager.Service.Services
                         {"@ProjectID" , request.projectid} , {"@FormTypeID" , request.Type} , {"@RecordID" , request.Id},
                     };
 
-                    var findchat = _sqlChat.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, false, _params).ResultT;
+                    var existingGroup = _sqlChat.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, false, _params).ResultT;
 
-                    if (findchat.GroupID > 0)
+                    if (existingGroup.GroupID > 0)
                     {
-                        response.Id = findchat.GroupID;
+                        response.Id = existingGroup.GroupID;
                         _sqlChat.dbprovider.ConTranCommit();
                         return response;
                     }
@@ -703,7 +703,7 @@ namespace Tellera.Manager.Service.Services
                 else
                 {
 
-                    var chat = new OctopodManagerChatsGroups()
+                    var newGroup = new OctopodManagerChatsGroups()
                     {
                         CreateDate = DateTime.Now,
                         CreateUserID = request.UserId,
@@ -714,7 +714,7 @@ namespace Tellera.Manager.Service.Services
                         RecordID = request.Id,
                     };
 
-                    var result = _sqlChat.Save(chat, false);
+                    var result = _sqlChat.Save(newGroup, false);
 
                     if (result.HasError)
                     {
@@ -748,7 +748,7 @@ namespace Tellera.Manager.Service.Services
 
             try
             {
-                var _sqlChatList = new Repository<OctopodManagerChatsGroups>(conStr, ProviderType.SqlServer);
+                var _sqlChatGroups = new Repository<OctopodManagerChatsGroups>(conStr, ProviderType.SqlServer);
 
 
                 if (request.Id > 0)
@@ -757,12 +757,12 @@ namespace Tellera.Manager.Service.Services
                     {
                         {"@ProjectID" , request.projectid} , {"@FormTypeID" , request.Type} , {"@RecordID" , request.Id}
                     };
-                    response.OctopodManagerChatGroup = _sqlChatList.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, true, _params).ResultT;
+                    response.OctopodManagerChatGroup = _sqlChatGroups.GetById("", "ProjectID = @ProjectID and FormTypeID = @FormTypeID and RecordID = @RecordID", 0, true, _params).ResultT;
                 }
 
                 else
                 {
-                    response.OctopodManagerChatGroupList = _sqlChatList.GetAll().ResultList;
+                    response.OctopodManagerChatGroupList = _sqlChatGroups.GetAll().ResultList;
                 }
             }
             catch (Exception e)
@@ -784,14 +784,14 @@ namespace Tellera.Manager.Service.Services
 
             try
             {
-                var _sqlChatList = new Repository<OctopodManagerChatsGroups>(conStr, ProviderType.SqlServer);
+                var _sqlChatGroups = new Repository<OctopodManagerChatsGroups>(conStr, ProviderType.SqlServer);
 
                 var _params = new Dictionary<string, object>()
                 {
                     {"@GroupID" , request.Id}
                 };
 
-                var model = _sqlChatList.GetById("", "GroupID = @GroupID", 0, true, _params).ResultT;
+                var model = _sqlChatGroups.GetById("", "GroupID = @GroupID", 0, true, _params).ResultT;
 
                 response.OctopodManagerChatGroup = model;
 

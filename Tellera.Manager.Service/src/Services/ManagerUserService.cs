@@ -196,7 +196,7 @@ namespace Tellera.Manager.Service.Services
                 if (Users.Count == 0)
                 {
 
-                    OctopusManagerUsers users = new OctopusManagerUsers()
+                    OctopusManagerUsers newUser = new OctopusManagerUsers()
                     {
                         CreateDate = DateTime.Now,
                         UserAdmin = true,
@@ -213,7 +213,7 @@ namespace Tellera.Manager.Service.Services
                         UserPassword = "admin",
                     };
 
-                    _sqlOctopod.Save(users);
+                    _sqlOctopod.Save(newUser);
 
                 }
 

@@ -34,13 +34,13 @@ namespace Tellera.Manager.Service.Services
 
         public XElement GetDataXml(string username, string userpsw, int apiid, List<string> param = null, int customerid = -1)
         {
-            var list = GetData(username, userpsw, apiid, param,customerid);
-            if (list.HasError)
+            var response = GetData(username, userpsw, apiid, param,customerid);
+            if (response.HasError)
             {
                 var errTable = new DataTable("octopod");
                 errTable.Columns.Add("error");
 
-                foreach (var item in list.MessageList)
+                foreach (var item in response.MessageList)
                 {
                     var r = errTable.NewRow();
                     r["error"] = item.Message;
@@ -54,7 +54,7 @@ namespace Tellera.Manager.Service.Services
             else
             {
                 var strWriter = new StringWriter();
-                list.ResultData.WriteXml(strWriter);
+                response.ResultData.WriteXml(strWriter);
                 return XElement.Parse(strWriter.ToString());
             }
         }

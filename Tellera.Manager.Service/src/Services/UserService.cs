@@ -49,18 +49,18 @@ namespace Tellera.Manager.Service.Services
                 var tempGuid = System.Guid.NewGuid().ToString();
                 var user = repository.GetById("", "UserID = " + request.UserId, 0, true, null).ResultT;
                 var userOnlineErrorMessage = "Kullanıcı şu anda sistemde görünüyor.";
-                var userOnlineErrorMessage2 = "Yinede giriş yapmak istiyormusunuz?";
+                var loginAgainMessage = "Yinede giriş yapmak istiyormusunuz?";
                 var unauthorizedMessage = "Yinede giriş yapmak istiyormusunuz?";
                 if (request.lang == "en-US")
                 {
                     userOnlineErrorMessage = "The user looks at the moment the system.";
-                    userOnlineErrorMessage2 = "Do you want to log in again?";
+                    loginAgainMessage = "Do you want to log in again?";
                     unauthorizedMessage = "Unauthorized user access. The system administrator could have taken you from the system.";
                 }
                 if (user.UserOnline && request.Type == 0 && request.LoginType != LoginType.EmailConfirmation)
                 {
                     response.AddResponseMessage(userOnlineErrorMessage, RestResponseMessageType.UserOnline);
-                    response.AddResponseMessage(userOnlineErrorMessage2, RestResponseMessageType.UserOnline);
+                    response.AddResponseMessage(loginAgainMessage, RestResponseMessageType.UserOnline);
                     return response;
                 }
                 if (request.LoginType == LoginType.EmailConfirmation && request.manageruserid>0)

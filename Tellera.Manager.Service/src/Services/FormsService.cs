@@ -525,9 +525,9 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, conn);
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 var rep = new Repository<UploadFileList>(conn, ProviderType.SqlServer);
-                string where = "Delete from OCTOPOD_FILES Where FileID = " + request.Id;
+                string query = "Delete from OCTOPOD_FILES Where FileID = " + request.Id;
 
-                if (rep.Delete(where, true).ResultInt > 0) Model.Item = request.Id;
+                if (rep.Delete(query, true).ResultInt > 0) Model.Item = request.Id;
             }
             catch (Exception ex)
             {

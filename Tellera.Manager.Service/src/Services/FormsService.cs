@@ -625,9 +625,9 @@ namespace Tellera.Manager.Service.Services
                 int formtypemain = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", request.formname ?? "" } }).ResultInt;
                 int formtypeextra = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", request.extraformname ?? "" } }).ResultInt;
                 OctopusActions action = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
-                string fileid = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
-                string fileformtype = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
-                string mainidfrom = "Select top 1 UserTableID from " + DbTools.SqlName(request.tablename) + " WITH (NOLOCK) where " + fileid + " = " + request.Id + " and " + fileformtype + " = " + formtypemain + " and FormTypeID="+formtypeextra;
+                string idfield = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
+                string formtypefield = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
+                string mainidfrom = "Select top 1 UserTableID from " + DbTools.SqlName(request.tablename) + " WITH (NOLOCK) where " + idfield + " = " + request.Id + " and " + formtypefield + " = " + formtypemain + " and FormTypeID="+formtypeextra;
                 model.Id = rep.GetByInt(mainidfrom).ResultInt;
 
             }
@@ -687,14 +687,14 @@ namespace Tellera.Manager.Service.Services
 
                 if (Directory.Exists(path))
                 {
-                    string[] filePaths = Directory.GetDirectories(path);
+                    string[] folderPaths = Directory.GetDirectories(path);
 
-                    foreach (var itemfilePath in filePaths)
+                    foreach (var folderPath in folderPaths)
                     {
-                        var filePaths2 = Directory.GetFiles(itemfilePath);
-                        foreach (var itemfilePath2 in filePaths2)
+                        var filePaths = Directory.GetFiles(folderPath);
+                        foreach (var filePath in filePaths)
                         {
-                            var file = new FileInfo(itemfilePath2);
+                            var file = new FileInfo(filePath);
                             if (file.Extension == ".dll")
                             {
                                 Model.SelectItemList.Add(new SelectListItemTellera { Text = file.Name, Value = file.FullName });

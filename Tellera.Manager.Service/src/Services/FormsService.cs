@@ -52,15 +52,13 @@ namespace Tellera.Manager.Service.Services
                 if (request.LoginType == LoginType.ClientMobil)
                 {
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
-                    Dictionary<string, string> dic = serializer.Deserialize<Dictionary<string, string>>(request.formdatamobile);
-                    request.formdata = dic;
+                    request.formdata = serializer.Deserialize<Dictionary<string, string>>(request.formdatamobile);
 
                     if (request.ExtraFormData != null)
                     {
                         foreach (ExtraFormData extraFormData in request.ExtraFormData)
                         {
-                            Dictionary<string, string> extraDic = serializer.Deserialize<Dictionary<string, string>>(extraFormData.FormDataMobile);
-                            extraFormData.FormData = extraDic;
+                            extraFormData.FormData = serializer.Deserialize<Dictionary<string, string>>(extraFormData.FormDataMobile);
                         }
                     }
 
@@ -164,8 +162,7 @@ namespace Tellera.Manager.Service.Services
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
                         string text = dt.Columns[i].ColumnName;
-                        object value = new object();
-                        value = dt.Rows.Count > 0 ? dt.Rows[0][i] : "";
+                        object value = dt.Rows.Count > 0 ? dt.Rows[0][i] : "";
                         if (dt.Columns[i].DataType == typeof(Byte[]) && value is byte[])
                         {
                             value = Encoding.UTF8.GetString((byte[])value);

@@ -99,8 +99,7 @@ namespace Tellera.Manager.Service.Services
                     {
                         var text = response.DataTable.Columns.Count > 1 ? response.DataTable.Rows[i].ItemArray[1] : response.DataTable.Rows[i].ItemArray[0];
 
-                        var value = new object();
-                        value = response.DataTable.Rows[i].ItemArray[0];
+                        var value = response.DataTable.Rows[i].ItemArray[0];
                         if (response.DataTable.Columns[0].DataType == typeof(byte[]))
                             value = Encoding.UTF8.GetString((byte[])value);
 
@@ -862,8 +861,7 @@ namespace Tellera.Manager.Service.Services
                     {
                         var text = result.ResultTable.Columns[j].ColumnName;
 
-                        var value = new object();
-                        value = result.ResultTable.Rows.Count > 0 ? result.ResultTable.Rows[i][j] : "";
+                        var value = result.ResultTable.Rows.Count > 0 ? result.ResultTable.Rows[i][j] : "";
 
                         if (result.ResultTable.Columns[j].DataType == typeof(byte[]))
                             value = Encoding.UTF8.GetString((byte[])value);

@@ -67,9 +67,9 @@ namespace Tellera.Manager.Service.Services
                         if (project.GridColList.Count == 0)
                         {
                             request.projectid = project.ProjectID;
-                            var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
-                            if (updatedproject.Detail.GridColList.Count > 0)
-                                detail.GridColList.AddRange(updatedproject.Detail.GridColList);
+                            var storedProject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
+                            if (storedProject.Detail.GridColList.Count > 0)
+                                detail.GridColList.AddRange(storedProject.Detail.GridColList);
                         }
                         else
                         {
@@ -305,9 +305,9 @@ namespace Tellera.Manager.Service.Services
                         if (project.GridColList.Count == 0)
                         {
                             request.projectid = project.ProjectID;
-                             var updatedproject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
-                             if (updatedproject.Detail.GridColList.Count > 0)
-                                 detail.GridColList.AddRange(updatedproject.Detail.GridColList);
+                             var storedProject = Tools.GetProjectID(project.ProjectID, false, request.UserId, connection);
+                             if (storedProject.Detail.GridColList.Count > 0)
+                                 detail.GridColList.AddRange(storedProject.Detail.GridColList);
                         }
                         else
                         {
@@ -633,25 +633,23 @@ namespace Tellera.Manager.Service.Services
                     for (int i = 0; i < jarray.Count; i++)
                     {
                         var jobject = (IEnumerable<KeyValuePair<string, object>>)jarray[i];
-                        string mastertbl = "0";
+                        string usertableid = "0";
                         string formtypeid = "0";
 
                         foreach (KeyValuePair<string, object> kvp in jobject)
                         {
                             if (kvp.Key == "FormTypeID") formtypeid = kvp.Value.ToString();
-                            if (kvp.Key == "UserTableID") mastertbl = kvp.Value.ToString();
+                            if (kvp.Key == "UserTableID") usertableid = kvp.Value.ToString();
                         }
 
-                        if (Convert.ToInt32(mastertbl) > 0 && Convert.ToInt32(formtypeid) > 0)
+                        if (Convert.ToInt32(usertableid) > 0 && Convert.ToInt32(formtypeid) > 0)
                         {
-                            var ClientHost = request.ClientHost;
-
                             var _repfrmtype = new Repository<OctopusFormTypes>(connection, ProviderType.SqlServer);
                             var frmrecord = _repfrmtype.GetById("", "FormTypeID = " + Convert.ToInt32(formtypeid), 0, true, null).ResultT;
                             if (frmrecord.FormTypeID > 0)
                             {
-                                var mresponse = MailService.SendEmail(request.actionid, Convert.ToInt32(mastertbl), request.projectid, frmrecord.FormName, null, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, connection, 0, false, "", command.ActionOpeningSave);
-                                maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = Convert.ToInt32(mastertbl), DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
+                                var mresponse = MailService.SendEmail(request.actionid, Convert.ToInt32(usertableid), request.projectid, frmrecord.FormName, null, request.ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, connection, 0, false, "", command.ActionOpeningSave);
+                                maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = Convert.ToInt32(usertableid), DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
                                 if (!string.IsNullOrEmpty(mresponse.Error))
                                 {
                                     response.AddError(mresponse.Error);
@@ -664,9 +662,7 @@ namespace Tellera.Manager.Service.Services
                 }
                 else
                 {
-                    var ClientHost = request.ClientHost;
-
-                    var mresponse = MailService.SendEmail(request.actionid, request.Id, request.projectid, request.formname, request.griddata, ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, connection, 0, false, "", command.ActionOpeningSave);
+                    var mresponse = MailService.SendEmail(request.actionid, request.Id, request.projectid, request.formname, request.griddata, request.ClientHost, request.UserId, request.EntDb, request.lang, request.formdata, connection, 0, false, "", command.ActionOpeningSave);
                     maillogs.Add(new OctopusMailLogs { CreateDate = DateTime.Now, MasterID = request.Id, DetailID = 0, Result = mresponse.Result, Error = mresponse.Error, FormName = request.formname, ProjectID = request.projectid, Mails = mresponse.Value.ToString() });
                     MailService.SaveLog(maillogs, connection, request.UserId);
 

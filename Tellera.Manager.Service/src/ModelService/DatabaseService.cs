@@ -177,7 +177,7 @@ namespace Tellera.Manager.Service.ModelService
                     var r1 = rpt.Save(builder.ToString());
                     if (r1.HasError)
                         return r1;
-                    var r2 = rpt.Update($@"UPDATE {tablename} SET {p.FieldUserName} = {GetDbDefaultValue(p.FieldType)}");
+                    rpt.Update($@"UPDATE {tablename} SET {p.FieldUserName} = {GetDbDefaultValue(p.FieldType)}");
                 }
                 #endregion
 

@@ -96,7 +96,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     _cmd.CommandTimeout = 0;
                     _conn.Open();
-                    int say = _cmd.ExecuteNonQuery();
+                    _cmd.ExecuteNonQuery();
                     _conn.Close();
                     return "";
                 }

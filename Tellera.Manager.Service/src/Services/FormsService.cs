@@ -139,8 +139,8 @@ namespace Tellera.Manager.Service.Services
 
                         Dictionary<string, object> Parameters = new Dictionary<string, object>();
                         string where = "";
-                        DataColumn usernc = new DataColumn("CreateUserName", typeof(string));
-                        dt.Columns.Add(usernc);
+                        DataColumn createUserNameColumn = new DataColumn("CreateUserName", typeof(string));
+                        dt.Columns.Add(createUserNameColumn);
                         dt.Columns["CreateUserName"].SetOrdinal(3);
 
                         where = "UserID = " + dt.Rows[0]["CreateUser"];
@@ -148,8 +148,8 @@ namespace Tellera.Manager.Service.Services
                         OctopusClientUsers user = repuser.GetById("", where, 0, true, Parameters).ResultT;
                         dt.Rows[0]["CreateUserName"] = user.UserFullName;
 
-                        DataColumn userun = new DataColumn("UpdateUserName", typeof(string));
-                        dt.Columns.Add(userun);
+                        DataColumn updateUserNameColumn = new DataColumn("UpdateUserName", typeof(string));
+                        dt.Columns.Add(updateUserNameColumn);
                         dt.Columns["UpdateUserName"].SetOrdinal(6);
                         Parameters.Clear();
                         where = "UserID = " + dt.Rows[0]["UpdateUser"];

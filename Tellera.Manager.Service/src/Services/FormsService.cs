@@ -52,15 +52,13 @@ namespace Tellera.Manager.Service.Services
                 if (request.LoginType == LoginType.ClientMobil)
                 {
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
-                    Dictionary<string, string> dic = serializer.Deserialize<Dictionary<string, string>>(request.formdatamobile);
-                    request.formdata = dic;
+                    request.formdata = serializer.Deserialize<Dictionary<string, string>>(request.formdatamobile);
 
                     if (request.ExtraFormData != null)
                     {
                         foreach (ExtraFormData extraFormData in request.ExtraFormData)
                         {
-                            Dictionary<string, string> extraDic = serializer.Deserialize<Dictionary<string, string>>(extraFormData.FormDataMobile);
-                            extraFormData.FormData = extraDic;
+                            extraFormData.FormData = serializer.Deserialize<Dictionary<string, string>>(extraFormData.FormDataMobile);
                         }
                     }
 
@@ -141,8 +139,8 @@ namespace Tellera.Manager.Service.Services
 
                         Dictionary<string, object> Parameters = new Dictionary<string, object>();
                         string where = "";
-                        DataColumn usernc = new DataColumn("CreateUserName", typeof(string));
-                        dt.Columns.Add(usernc);
+                        DataColumn createUserNameColumn = new DataColumn("CreateUserName", typeof(string));
+                        dt.Columns.Add(createUserNameColumn);
                         dt.Columns["CreateUserName"].SetOrdinal(3);
 
                         where = "UserID = " + dt.Rows[0]["CreateUser"];
@@ -150,8 +148,8 @@ namespace Tellera.Manager.Service.Services
                         OctopusClientUsers user = repuser.GetById("", where, 0, true, Parameters).ResultT;
                         dt.Rows[0]["CreateUserName"] = user.UserFullName;
 
-                        DataColumn userun = new DataColumn("UpdateUserName", typeof(string));
-                        dt.Columns.Add(userun);
+                        DataColumn updateUserNameColumn = new DataColumn("UpdateUserName", typeof(string));
+                        dt.Columns.Add(updateUserNameColumn);
                         dt.Columns["UpdateUserName"].SetOrdinal(6);
                         Parameters.Clear();
                         where = "UserID = " + dt.Rows[0]["UpdateUser"];
@@ -164,8 +162,7 @@ namespace Tellera.Manager.Service.Services
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
                         string text = dt.Columns[i].ColumnName;
-                        object value = new object();
-                        value = dt.Rows.Count > 0 ? dt.Rows[0][i] : "";
+                        object value = dt.Rows.Count > 0 ? dt.Rows[0][i] : "";
                         if (dt.Columns[i].DataType == typeof(Byte[]) && value is byte[])
                         {
                             value = Encoding.UTF8.GetString((byte[])value);
@@ -525,9 +522,9 @@ namespace Tellera.Manager.Service.Services
                 SetContextUser(request, conn);
                 WriteLog(GetType().Name + "." + MethodBase.GetCurrentMethod().Name, conn, request.CustomerID, request.UserId);
                 var rep = new Repository<UploadFileList>(conn, ProviderType.SqlServer);
-                string where = "Delete from OCTOPOD_FILES Where FileID = " + request.Id;
+                string query = "Delete from OCTOPOD_FILES Where FileID = " + request.Id;
 
-                if (rep.Delete(where, true).ResultInt > 0) Model.Item = request.Id;
+                if (rep.Delete(query, true).ResultInt > 0) Model.Item = request.Id;
             }
             catch (Exception ex)
             {
@@ -625,9 +622,9 @@ namespace Tellera.Manager.Service.Services
                 int formtypemain = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", request.formname ?? "" } }).ResultInt;
                 int formtypeextra = rep.GetByInt("select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + request.projectid + " and FormName = @FormName", true, new Dictionary<string, object> { { "@FormName", request.extraformname ?? "" } }).ResultInt;
                 OctopusActions action = project.Detail.Actions.FirstOrDefault(p => p.ActionID.Equals(request.actionid));
-                string fileid = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
-                string fileformtype = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
-                string mainidfrom = "Select top 1 UserTableID from " + DbTools.SqlName(request.tablename) + " WITH (NOLOCK) where " + fileid + " = " + request.Id + " and " + fileformtype + " = " + formtypemain + " and FormTypeID="+formtypeextra;
+                string idfield = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraIDField)).FieldUserName;
+                string formtypefield = project.Detail.Items.FirstOrDefault(p => p.FormID.Equals(request.extraformname) && p.FieldName.Equals(action.ActionExtraFormTypeField)).FieldUserName;
+                string mainidfrom = "Select top 1 UserTableID from " + DbTools.SqlName(request.tablename) + " WITH (NOLOCK) where " + idfield + " = " + request.Id + " and " + formtypefield + " = " + formtypemain + " and FormTypeID="+formtypeextra;
                 model.Id = rep.GetByInt(mainidfrom).ResultInt;
 
             }
@@ -687,14 +684,14 @@ namespace Tellera.Manager.Service.Services
 
                 if (Directory.Exists(path))
                 {
-                    string[] filePaths = Directory.GetDirectories(path);
+                    string[] folderPaths = Directory.GetDirectories(path);
 
-                    foreach (var itemfilePath in filePaths)
+                    foreach (var folderPath in folderPaths)
                     {
-                        var filePaths2 = Directory.GetFiles(itemfilePath);
-                        foreach (var itemfilePath2 in filePaths2)
+                        var filePaths = Directory.GetFiles(folderPath);
+                        foreach (var filePath in filePaths)
                         {
-                            var file = new FileInfo(itemfilePath2);
+                            var file = new FileInfo(filePath);
                             if (file.Extension == ".dll")
                             {
                                 Model.SelectItemList.Add(new SelectListItemTellera { Text = file.Name, Value = file.FullName });

@@ -25,7 +25,7 @@ namespace Tellera.Manager.Service.ModelService
                 if (firstflowdata.FieldType == "a13")
                 {
                     var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
                     var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
                     var qtable = GetFlowQueryTable(dataTable, detailDataTable, firstflowdata, entdb, connection, userid);
                     foreach (DataRow dr in qtable.Rows)
@@ -48,7 +48,7 @@ namespace Tellera.Manager.Service.ModelService
                     else
                     {
                         var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
                         var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
                         var queryTable = GetFlowQueryTable(dataTable, detailDataTable, currentflow, entdb, connection, userid);
 
@@ -74,7 +74,7 @@ namespace Tellera.Manager.Service.ModelService
                 if (mailBody.Contains("$P"))
                 {
                     var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
                     var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
 
                     var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
@@ -118,7 +118,7 @@ namespace Tellera.Manager.Service.ModelService
                     if (mailSubject.Contains("$P"))
                     {
                         var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
+                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid,connection);
                         var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
 
                         var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
@@ -167,7 +167,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (firstflow.FieldQuery.ToUpper().Contains("SELECT"))
                         {
                             var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid,connection);
+                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid,connection);
                             detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
                             var queryparams = new Dictionary<string, object>();
                             var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1, "", queryparams);
@@ -186,7 +186,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (master.Columns.Count == 0)
                         {
                             var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, Convert.ToInt32(masterid), "", userid, connection);
+                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
                             detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
                         }
                         var queryparams = new Dictionary<string, object>();
@@ -209,7 +209,7 @@ namespace Tellera.Manager.Service.ModelService
                     #endregion
 
                     MailService.MailGonderYeni(mailSubject, mailBody, sendusers, project, formname,
-                        Convert.ToInt32(masterid), firstflow.FieldVisible, detailCount,firstflow.FieldTypeOption, entdb, connection, userid, false, 0, "", attachments);
+                        masterid, firstflow.FieldVisible, detailCount,firstflow.FieldTypeOption, entdb, connection, userid, false, 0, "", attachments);
                 }
                 return true;
             }

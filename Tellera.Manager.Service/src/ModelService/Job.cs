@@ -641,7 +641,7 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     var logs = new List<OctopusMailLogs>();
                     var middlelog = MailService.GetMailLogs(projectid, formname, recordid, connection, 1);
-                    var middlelogitem = middlelog.FirstOrDefault(p => p.DetailID.Equals(Convert.ToInt32(recordid)) && p.Result.Equals(true));
+                    var middlelogitem = middlelog.FirstOrDefault(p => p.DetailID.Equals(recordid) && p.Result.Equals(true));
                     // A log entry is added only if no successful log exists for this record.
                     // SaveLog still receives the list when it is empty.
                     if (middlelogitem == null)

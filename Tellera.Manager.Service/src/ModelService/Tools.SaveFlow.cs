@@ -33,7 +33,7 @@ namespace Tellera.Manager.Service.ModelService
                         FlowProjectID = project.ProjectID,
                         FlowState = flowstate,
                         FlowFormName = formname,
-                        FlowDocumentID = Convert.ToInt32(masterid),
+                        FlowDocumentID = masterid,
                         FlowProses = firstflow.FieldType,
                         FlowItemName = firstflow.FieldName,
                         FlowDescription = description,
@@ -78,7 +78,7 @@ namespace Tellera.Manager.Service.ModelService
                             // app.post child * eğer app post gerekli ise
                             // app.post child -> app.get child onay işlemi verilmiş ise
 
-                            var formdata = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "", userid,
+                            var formdata = GetUserFormDataListDataTable(form.TableName, masterid, "", userid,
                                 connection);
                             var detaildata = GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid, connection);
                             // formdan gelen posttaki verileri alıyoruz
@@ -153,7 +153,7 @@ namespace Tellera.Manager.Service.ModelService
                                 var flowemails = "";
                                 flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                                 if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
-                                var formdata23 = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
+                                var formdata23 = GetUserFormDataListDataTable(form.TableName, masterid, "",
                                     useridlog, connection);
                                 var detaildata23 = GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid,
                                     connection);
@@ -309,7 +309,7 @@ namespace Tellera.Manager.Service.ModelService
 
 
                                     MailService.MailGonderYeni(subject, smail, flowemails, project, formname,
-                                        Convert.ToInt32(masterid),
+                                        masterid,
                                         firstflow.FieldVisible, bodycontent, firstflow.FieldTypeOption, entdb, connection,
                                         useridlog, true, 0, firstflow.LinkText, atch);
                                 }
@@ -374,7 +374,7 @@ namespace Tellera.Manager.Service.ModelService
                                 flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(w => w.Source == firstflow.FieldName);
                                 if (flowcon != null) flow = project.Detail.WorkFlow.FirstOrDefault(w => w.FieldName == flowcon.Target);
                                 var smail = HttpUtility.HtmlDecode(firstflow.FieldEmail);
-                                var mformdata = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
+                                var mformdata = GetUserFormDataListDataTable(form.TableName, masterid, "",
                                     useridlog, connection);
                                 var mdetaildata = GetUserFormDetailList(form.TableName, masterid.ToString(), false, useridlog,
                                     connection);
@@ -462,7 +462,7 @@ namespace Tellera.Manager.Service.ModelService
 
                                 if (flowemails != "" && firstflow.TaskFormMail)
                                     MailService.MailGonderYeni(firstflow.FieldQuery3, smail, flowemails, project,
-                                        firstflow.FieldTypeOption, Convert.ToInt32(masterid), firstflow.FieldVisible,
+                                        firstflow.FieldTypeOption, masterid, firstflow.FieldVisible,
                                         firstflow.FieldFormat, firstflow.FieldTypeOption, entdb, connection, useridlog,
                                         true, flid.ResultInt, "", null);
 
@@ -485,7 +485,7 @@ namespace Tellera.Manager.Service.ModelService
                             break;
                         case "a26":
                             // smail flowları tobla
-                            var fdata26 = GetUserFormDataListDataTable(form.TableName, Convert.ToInt32(masterid), "",
+                            var fdata26 = GetUserFormDataListDataTable(form.TableName, masterid, "",
                                 useridlog, connection);
                             var detaildata26 = GetUserFormDetailList(form.TableName, masterid.ToString(), false, useridlog,
                                     connection);

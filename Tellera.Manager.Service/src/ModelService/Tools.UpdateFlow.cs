@@ -35,7 +35,7 @@ namespace Tellera.Manager.Service.ModelService
                 OctopusWorkFlow targetstate = new OctopusWorkFlow();
                 OctopusWorkFlows updateflow = new OctopusWorkFlows();
                 var where = "";
-                var q = "select COUNT(*) from OCTOPOD_WORK_FLOWS WITH (NOLOCK) where FlowProses = 'a25' and FlowProjectID = " + project.ProjectID + " and FlowFormName = '" + (formname ?? "").Replace("'", "''") + "' and FlowDocumentID = " + Convert.ToInt32(masterid);
+                var q = "select COUNT(*) from OCTOPOD_WORK_FLOWS WITH (NOLOCK) where FlowProses = 'a25' and FlowProjectID = " + project.ProjectID + " and FlowFormName = '" + (formname ?? "").Replace("'", "''") + "' and FlowDocumentID = " + masterid;
                 var fls = rpt.GetByInt(q, false).ResultInt;
                 if (fls > 0)
                 {
@@ -65,7 +65,7 @@ namespace Tellera.Manager.Service.ModelService
                         FlowProjectID = project.ProjectID,
                         FlowState = 1,
                         FlowFormName = formname,
-                        FlowDocumentID = Convert.ToInt32(masterid),
+                        FlowDocumentID = masterid,
                         FlowProses = "a25",
                         FlowItemName = firstflow.FieldName,
                         FlowDescription = description,

@@ -17,16 +17,15 @@ namespace Tellera.Manager.Service.ModelService
             try
             {
                 var sendusers = "";
-                var flowcon = new OctopusWorkFlowConnection();
-                flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.Target.Equals(firstflow.FieldName));
+                var flowcon = project.Detail.WorkFlowConnects.FirstOrDefault(p => p.Target.Equals(firstflow.FieldName));
                 var firstflowdata = project.Detail.WorkFlow.FirstOrDefault(p => p.FieldName.Equals(flowcon.Source));
 
 
                 if (firstflowdata.FieldType == "a13")
                 {
-                    var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
-                    var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                    var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                    var dataTable = Tools.GetUserFormDataListDataTable(form.TableName, masterid, "", userid, connection);
+                    var detailDataTable = Tools.GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid, connection);
                     var qtable = GetFlowQueryTable(dataTable, detailDataTable, firstflowdata, entdb, connection, userid);
                     foreach (DataRow dr in qtable.Rows)
                     {
@@ -47,9 +46,9 @@ namespace Tellera.Manager.Service.ModelService
                         sendusers = currentflow.FieldQuery;
                     else
                     {
-                        var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
-                        var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                        var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                        var dataTable = Tools.GetUserFormDataListDataTable(form.TableName, masterid, "", userid, connection);
+                        var detailDataTable = Tools.GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid, connection);
                         var queryTable = GetFlowQueryTable(dataTable, detailDataTable, currentflow, entdb, connection, userid);
 
                         foreach (DataRow dr in queryTable.Rows)
@@ -73,9 +72,9 @@ namespace Tellera.Manager.Service.ModelService
                 var mailBody = HttpUtility.HtmlDecode(firstflow.FieldEmail);
                 if (mailBody.Contains("$P"))
                 {
-                    var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                    var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
-                    var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                    var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                    var dataTable = Tools.GetUserFormDataListDataTable(form.TableName, masterid, "", userid, connection);
+                    var detailDataTable = Tools.GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid, connection);
 
                     var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
                     foreach (var itm in itemlist)
@@ -117,9 +116,9 @@ namespace Tellera.Manager.Service.ModelService
                 {
                     if (mailSubject.Contains("$P"))
                     {
-                        var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                        var dataTable = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid,connection);
-                        var detailDataTable = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
+                        var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                        var dataTable = Tools.GetUserFormDataListDataTable(form.TableName, masterid, "", userid,connection);
+                        var detailDataTable = Tools.GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid,connection);
 
                         var itemlist = project.Detail.WorkFlow.Where(w => w.FieldType.Equals("a5"));
                         foreach (var itm in itemlist)
@@ -166,9 +165,9 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         if (firstflow.FieldQuery.ToUpper().Contains("SELECT"))
                         {
-                            var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid,connection);
-                            detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid,connection);
+                            var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                            master = Tools.GetUserFormDataListDataTable(form.TableName, masterid, "", userid,connection);
+                            detail = Tools.GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid,connection);
                             var queryparams = new Dictionary<string, object>();
                             var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 1, "", queryparams);
                             var dt = ReportService.ReportResult(querytext, false, entdb, connection, userid, 0, queryparams).ResultTable;
@@ -185,9 +184,9 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         if (master.Columns.Count == 0)
                         {
-                            var currefrm = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
-                            master = Tools.GetUserFormDataListDataTable(currefrm.TableName, masterid, "", userid, connection);
-                            detail = Tools.GetUserFormDetailList(currefrm.TableName, masterid.ToString(), false, userid, connection);
+                            var form = project.Detail.Forms.FirstOrDefault(p => p.Name.Equals(formname));
+                            master = Tools.GetUserFormDataListDataTable(form.TableName, masterid, "", userid, connection);
+                            detail = Tools.GetUserFormDetailList(form.TableName, masterid.ToString(), false, userid, connection);
                         }
                         var queryparams = new Dictionary<string, object>();
                         var querytext = GetFlowQueryText(master, detail, firstflow, entdb, connection, userid, 3, "", queryparams);
@@ -200,9 +199,7 @@ namespace Tellera.Manager.Service.ModelService
                             var dr = dt.Rows[i];
                             var bytefile = (Byte[]) dr[1];
 
-                            var attch = new Attachment(new MemoryStream(bytefile), dr[0].ToString());
-
-                            attachments.Add(attch);
+                            attachments.Add(new Attachment(new MemoryStream(bytefile), dr[0].ToString()));
                         }
                     }
 

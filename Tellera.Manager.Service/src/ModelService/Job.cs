@@ -736,8 +736,7 @@ namespace Tellera.Manager.Service.ModelService
 
         public static string GetErrorContent(OctopodAssistant assistant, string error)
         {
-            var content = "";
-            content = "Assistan ID   :" + assistant.AssistantID + Environment.NewLine;
+            var content = "Assistan ID   :" + assistant.AssistantID + Environment.NewLine;
             content += "Assistan Name :" + assistant.AssistantName + Environment.NewLine;
             content += "Error Message :" + error + Environment.NewLine;
             return content;
@@ -800,10 +799,10 @@ namespace Tellera.Manager.Service.ModelService
                                 var middlelogitem = middlelog.FirstOrDefault(p => p.DetailID.Equals(Convert.ToInt32(recordid)) && p.Result.Equals(true));
                                 if (middlelogitem == null)
                                 {
-                                    var mline = MailService.SendEmail(action.ActionID, Convert.ToInt32(recordid), proje.ProjectID,
+                                    var mailResult = MailService.SendEmail(action.ActionID, Convert.ToInt32(recordid), proje.ProjectID,
                                                 form.Name, null, "", 1, proje.IntegrationDbName, "", formdata, connection,
                                                 Convert.ToInt32(recordid), false, "", action.ActionOpeningSave);
-                                    logs.Add(new OctopusMailLogs() { CreateDate = DateTime.Now, MasterID = Convert.ToInt32(recordid), DetailID = Convert.ToInt32(recordid), Result = mline.Result, Error = mline.Error, FormName = form.Name, ProjectID = proje.ProjectID, Mails = mline.Value.ToString() });
+                                    logs.Add(new OctopusMailLogs() { CreateDate = DateTime.Now, MasterID = Convert.ToInt32(recordid), DetailID = Convert.ToInt32(recordid), Result = mailResult.Result, Error = mailResult.Error, FormName = form.Name, ProjectID = proje.ProjectID, Mails = mailResult.Value.ToString() });
                                 }
                                 MailService.SaveLog(logs, connection, 1);
                             break;

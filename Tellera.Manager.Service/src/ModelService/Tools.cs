@@ -340,13 +340,11 @@ namespace Tellera.Manager.Service.ModelService
                                 item.FieldReadOnly = false;
                             else if (itemau.AuthorityUsersType == 2)
                             {
-                                bool res = itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
-                                item.FieldReadOnly = res;
+                                item.FieldReadOnly = itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
                             }
                             else if (itemau.AuthorityUsersType == 1)
                             {
-                                bool res = itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
-                                item.FieldReadOnly = !res;
+                                item.FieldReadOnly = !itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
                             }
                         }
                     }
@@ -397,13 +395,11 @@ namespace Tellera.Manager.Service.ModelService
                                 item.FieldVisible = false;
                             else if (itemau.AuthorityUsersType == 2)
                             {
-                                bool res = itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
-                                item.FieldVisible = res;
+                                item.FieldVisible = itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
                             }
                             else if (itemau.AuthorityUsersType == 1)
                             {
-                                bool res = itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
-                                item.FieldVisible = !res;
+                                item.FieldVisible = !itemau.AuthorityUsers.Split(',').Contains(userid.ToString());
                             }
                         }
                     }

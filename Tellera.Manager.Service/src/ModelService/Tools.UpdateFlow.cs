@@ -213,21 +213,21 @@ namespace Tellera.Manager.Service.ModelService
 
         public static OctopusClientUsers GetUserID(int id, string connection)
         {
-            var f = new OctopusClientUsers();
+            var user = new OctopusClientUsers();
 
             try
             {
                 Repository<OctopusClientUsers> rpt = new Repository<OctopusClientUsers>(connection);
-                f = rpt.GetById("", "UserID = " + id, 0, true).ResultT;
-                f.UserMenuStr = System.Text.Encoding.UTF8.GetString(f.UserMenu);
-                f.UserImageBase64 = System.Text.Encoding.UTF8.GetString(f.UserImage);
-                if (string.IsNullOrEmpty(f.UserImageBase64)) f.UserImageBase64 = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAADIAAAAyBAMAAADsEZWCAAAAElBMVEXR0dGqqqrCwsKysrK5ubnKysqGpJ8RAAAAtUlEQVQ4y72TMQ7CMAxFTaAH+CnsKRI7QepOBvZWgvtfBaESSv1jKRKob32K/W238iOP40lKuATAC9NEvLiy6TBxoSdvwa+2WVCrER+USbMJSxNhNcLMeW3D2UwTzEkHWnXG3FsrtdVg760qdW22nXltSRSNyolmVIPyZ+XJNOo6HGEQo9xeLOP/ZDZmH9t0VmqHiZ5WkNThWKBdKBfxxa1wUP3n34GycmD6vH4m5CbEIc/OyBPDUSvwZuB80QAAAABJRU5ErkJggg==";
+                user = rpt.GetById("", "UserID = " + id, 0, true).ResultT;
+                user.UserMenuStr = System.Text.Encoding.UTF8.GetString(user.UserMenu);
+                user.UserImageBase64 = System.Text.Encoding.UTF8.GetString(user.UserImage);
+                if (string.IsNullOrEmpty(user.UserImageBase64)) user.UserImageBase64 = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAADIAAAAyBAMAAADsEZWCAAAAElBMVEXR0dGqqqrCwsKysrK5ubnKysqGpJ8RAAAAtUlEQVQ4y72TMQ7CMAxFTaAH+CnsKRI7QepOBvZWgvtfBaESSv1jKRKob32K/W238iOP40lKuATAC9NEvLiy6TBxoSdvwa+2WVCrER+USbMJSxNhNcLMeW3D2UwTzEkHWnXG3FsrtdVg760qdW22nXltSRSNyolmVIPyZ+XJNOo6HGEQo9xeLOP/ZDZmH9t0VmqHiZ5WkNThWKBdKBfxxa1wUP3n34GycmD6vH4m5CbEIc/OyBPDUSvwZuB80QAAAABJRU5ErkJggg==";
             }
             catch (Exception ex)
             {
                 Tools.LogYaz(ex.Message, connection, id);
             }
-            return f;
+            return user;
         }
 
         public static OctopusIntegration GetIntegrationID(string formname, int Id, int userid, int projectid, string connection, string reportquery = "", Dictionary<string, object> paramlist = null)
@@ -235,7 +235,7 @@ namespace Tellera.Manager.Service.ModelService
             try
             {
                 Repository<OctopusIntegration> rpt = new Repository<OctopusIntegration>(connection);
-                OctopusIntegration f = new OctopusIntegration();
+                OctopusIntegration integration = new OctopusIntegration();
 
                 if (!string.IsNullOrEmpty(reportquery))
                 {
@@ -243,20 +243,20 @@ namespace Tellera.Manager.Service.ModelService
                     Id = rpt.GetByInt(reportquery, true, paramlist).ResultInt;
                 }
 
-                f = string.IsNullOrEmpty(formname) ? rpt.GetById("", "IntegrationID = " + Id, 0, true).ResultT :
+                integration = string.IsNullOrEmpty(formname) ? rpt.GetById("", "IntegrationID = " + Id, 0, true).ResultT :
                     rpt.GetById("", "IntegrationProjectID = " + projectid + " and IntegrationProjectFormName = '" + formname.Replace("'", "''") + "'", 0, true).ResultT;
 
-                f.Details = new List<OctopusIntegrationDetail>();
-                using (var stream = new MemoryStream(f.IntegrationData))
+                integration.Details = new List<OctopusIntegrationDetail>();
+                using (var stream = new MemoryStream(integration.IntegrationData))
                 {
                     var formatter = new BinaryFormatter();
                     formatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
                     formatter.Binder = new PreMergeToMergedDeserializationBinder();
 
-                    f.Details.AddRange((List<OctopusIntegrationDetail>)formatter.Deserialize(stream));
+                    integration.Details.AddRange((List<OctopusIntegrationDetail>)formatter.Deserialize(stream));
                 }
 
-                return f;
+                return integration;
             }
             catch (Exception ex)
             {

@@ -93,9 +93,9 @@ namespace Tellera.Manager.Service.ModelService
 
                     var pObject = new Object();
                     DataTable dtSqlMain = new DataTable("mainnew");
-                    foreach (var intGround in integrationdetails.OrderBy(s => s.Key))
+                    foreach (var intGroup in integrationdetails.OrderBy(s => s.Key))
                     {
-                        IEntDataSet mt = ent.FindDataSet(intGround.Key);
+                        IEntDataSet mt = ent.FindDataSet(intGroup.Key);
                         DataTable dt = new DataTable("new");
                         var frm = proje.Detail.Forms.FirstOrDefault(s => s.Name == formname);
                         if (integration.IntegrationDataSourceID == 0)
@@ -113,7 +113,7 @@ namespace Tellera.Manager.Service.ModelService
                             var cName = mt.Name == "Main" ? "UserTableID" : "UserDetailTableID";
                             if (integration.IntegrationDataSourceID > 0) cName="UserTableID";
                             var id = Convert.ToInt32(string.IsNullOrEmpty(dt.Rows[i][cName].ToString()) ? "0" : dt.Rows[i][cName]);
-                            foreach (var col in intGround)
+                            foreach (var col in intGroup)
                             {
                                 if (string.IsNullOrEmpty(col.ColName))
                                 {
@@ -146,7 +146,7 @@ namespace Tellera.Manager.Service.ModelService
                             }
                             if (works.Count > 0)
                             {
-                                var hde = intGround.FirstOrDefault().FullName.Contains("DetailViews") ? "Detail" : "Header";
+                                var hde = intGroup.FirstOrDefault().FullName.Contains("DetailViews") ? "Detail" : "Header";
                                 mt.AddData(frm.Name + "-" + hde + "-" + id,works);
                             }
                         }
@@ -155,9 +155,9 @@ namespace Tellera.Manager.Service.ModelService
                     var saveresult = ent.Save();
                     if (saveresult.ResultType == EntResultType.Success)
                     {
-                        foreach (var intGround in integrationdetails.OrderBy(s => s.Key))
+                        foreach (var intGroup in integrationdetails.OrderBy(s => s.Key))
                         {
-                            foreach (var entdr in ent.FindDataSet(intGround.Key).RecordInfo())
+                            foreach (var entdr in ent.FindDataSet(intGroup.Key).RecordInfo())
                             {
                                 var obj = entdr.TargetObject;
                                 var fsplit = entdr.SourceObject.ToString().Split('-');

@@ -276,8 +276,8 @@ namespace Tellera.Manager.Service.ModelService
                             {
                                 var copyfileids = string.Join(",", copyfileid.Split(',').Select(x => Convert.ToInt32(x)));
                                 var uploadRepository = new Repository<UploadFileList>(forminfo.Connection, ProviderType.MsSqlProvider);
-                                var copyfileLit = uploadRepository.GetAll("", "FileID in (" + copyfileids + ")", "", "", null).ResultList;
-                                foreach (var uploadFileList in copyfileLit)
+                                var copyfileList = uploadRepository.GetAll("", "FileID in (" + copyfileids + ")", "", "", null).ResultList;
+                                foreach (var uploadFileList in copyfileList)
                                 {
                                         uploadFileList.FormTypeID = form.FormFormType;
                                         uploadFileList.ProjectID = forminfo.ExtraProjectID;

@@ -40,7 +40,7 @@ namespace Tellera.Manager.Service.ModelService
                 if (form != null)
                 {
                     //tasarim  id bilgisi
-                    var _projectformid = rpt.GetByInt(
+                    var formType = rpt.GetByInt(
                         "select FormTypeID from OCTOPOD_FORM_TYPES WITH (NOLOCK) where ProjectID = " + project.ProjectID +
                         " and FormName = @FormName", false,
                         new Dictionary<string, object>() { { "FormName", form.Name } });
@@ -79,7 +79,7 @@ namespace Tellera.Manager.Service.ModelService
                                 if (!long.TryParse(itemvalue, out itemkey))
                                     continue;
                                 var mastercol = " where " + master + " = " + itemkey + " and " + formkey + " = " +
-                                                _projectformid.ResultInt;
+                                                formType.ResultInt;
                                 var exvalue =
                                     rpt.GetByInt(
                                         "Select UserTableID from " + extraform.TableName + " WITH (NOLOCK) " +

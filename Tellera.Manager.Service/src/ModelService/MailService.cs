@@ -43,7 +43,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (string.IsNullOrEmpty(mailUserName))
                     mailUserName = mailfrom;
-                DataSet reportDataSet = new DataSet("new"); ;
+                DataSet reportDataSet = new DataSet("new");
 
                 var approot = ConfigurationManager.AppSettings["ClientPath"];
 
@@ -459,7 +459,6 @@ namespace Tellera.Manager.Service.ModelService
 
 
 
-                ;
                 smtp.Send(message);
 
                 var res2 = new RecordResult { Result = true, Value = mailislist };
@@ -929,10 +928,10 @@ namespace Tellera.Manager.Service.ModelService
                 if (query.Contains("$P"))
                 {
 
-                    foreach (KeyValuePair<string, object> item2 in data)
+                    foreach (KeyValuePair<string, object> item in data)
                     {
 
-                        query = query.Replace("$P" + item2.Key + "$", item2.Value.ToString());
+                        query = query.Replace("$P" + item.Key + "$", item.Value.ToString());
                     }
 
                     foreach (KeyValuePair<string, object> item in data)

@@ -24,7 +24,7 @@ namespace Tellera.Manager.Service.ModelService
 
         public static RecordResult SendEmail(string actionid, int id, int projectid, string formname, string griddata, string confirmationlink, int userid, string entdb, string lang, Dictionary<string, string> formdata, string connection, int masterid = 0,bool detail =false,string  groupdata ="",bool cc =false)
         {
-            var mailislist = "";
+            var maillist = "";
             try
             {
                 var project = Tools.GetProjectID(projectid,false,userid,connection);
@@ -298,7 +298,7 @@ namespace Tellera.Manager.Service.ModelService
                         if (IsValidEmail(mailaddress))
                         {
                             message.To.Add(mailaddress);
-                            mailislist += mailaddress + ";";
+                            maillist += mailaddress + ";";
                         }
                         else
                         {
@@ -310,7 +310,7 @@ namespace Tellera.Manager.Service.ModelService
                 else
                 {
                     var adlist = action.ActionQuery.Split(';');
-                    mailislist += action.ActionQuery;
+                    maillist += action.ActionQuery;
                     foreach (var ad in adlist)
                     {
                         if (string.IsNullOrEmpty(ad))
@@ -341,7 +341,7 @@ namespace Tellera.Manager.Service.ModelService
                     var dh = Tools.GetDataTableData(action.ActionQuery2, entdb, userid, connection, query2params);
 
                     if (dh.Rows.Count > 0)
-                        mailislist += ";";
+                        maillist += ";";
 
                     for (int i = 0; i < dh.Rows.Count; i++)
                     {
@@ -357,7 +357,7 @@ namespace Tellera.Manager.Service.ModelService
                             else
                             message.CC.Add(mailaddress);
 
-                            mailislist += mailaddress + ";";
+                            maillist += mailaddress + ";";
                         }
                         else
                         {
@@ -369,10 +369,10 @@ namespace Tellera.Manager.Service.ModelService
                 else
                 {
                     if (!string.IsNullOrEmpty(action.ActionQuery2))
-                        mailislist += ";";
+                        maillist += ";";
 
                     var adlist = (action.ActionQuery2 ?? "").Split(';');
-                    mailislist += action.ActionQuery2;
+                    maillist += action.ActionQuery2;
                     foreach (var ad in adlist)
                     {
                         if (string.IsNullOrEmpty(ad))
@@ -421,7 +421,7 @@ namespace Tellera.Manager.Service.ModelService
                     {
                         var hata = reportpathtxt + " Dizininde Dosya Bulunamadı";
                         Tools.LogYaz(hata, connection, userid);
-                        var res = new RecordResult { Result = false, Error = hata, Value = mailislist };
+                        var res = new RecordResult { Result = false, Error = hata, Value = maillist };
                         return res;
                     }
                 }
@@ -461,7 +461,7 @@ namespace Tellera.Manager.Service.ModelService
 
                 smtp.Send(message);
 
-                var res2 = new RecordResult { Result = true, Value = mailislist };
+                var res2 = new RecordResult { Result = true, Value = maillist };
 
                 return res2;
 
@@ -471,7 +471,7 @@ namespace Tellera.Manager.Service.ModelService
             {
                 Tools.LogYaz(ex.Message, connection, userid);
 
-                var res = new RecordResult { Result = false, Error = ex.Message, Value = mailislist };
+                var res = new RecordResult { Result = false, Error = ex.Message, Value = maillist };
 
                 return res;
 

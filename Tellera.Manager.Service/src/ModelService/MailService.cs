@@ -274,8 +274,8 @@ namespace Tellera.Manager.Service.ModelService
 
                 if (!string.IsNullOrEmpty(action.ActionQuery6))
                 {
-                    var attaclist = GetAttachFileQuery(action.ActionQuery6, entdb, connection, userid, query6params);
-                    foreach (var c in attaclist)
+                    var attachlist = GetAttachFileQuery(action.ActionQuery6, entdb, connection, userid, query6params);
+                    foreach (var c in attachlist)
                     {
                         message.Attachments.Add(c);
                     }
@@ -960,7 +960,7 @@ namespace Tellera.Manager.Service.ModelService
         public static bool MailGonderYeni(string konu, string icerik, string mailbcc,  OctopusProject project,
             string formname, int DocumentID, bool attach, string filename, string attachformat,
             string entdb, string connection, int userid, bool confirm = true, int flowid = 0, string maillinktext = "",
-            IList<Attachment> attaclist = null)
+            IList<Attachment> attachlist = null)
         {
             try
             {
@@ -1083,9 +1083,9 @@ namespace Tellera.Manager.Service.ModelService
                     }
                 }
 
-                if (attaclist != null)
+                if (attachlist != null)
                 {
-                    foreach (var a in attaclist)
+                    foreach (var a in attachlist)
                         message.Attachments.Add(a);
                 }
 
